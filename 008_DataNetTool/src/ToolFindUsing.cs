@@ -1,0 +1,8 @@
+namespace DataNetTool
+{
+	public enum ToolFindUsing
+	{
+		Barcode = 0,
+		Name = 1,
+	}
+}

@@ -1,0 +1,10 @@
+using System.Collections;
+
+namespace DataNetUtil
+{
+	//
+	// Callbacks
+	//
+
+	public delegate int CallbackUtilStoreCount(ArrayList list);
+}

@@ -1,0 +1,5 @@
+namespace Library
+{
+	// progress indicator
+	public delegate bool CallbackProdCalcProgress(int Percent);
+}

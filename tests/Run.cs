@@ -24,6 +24,28 @@ namespace Tests
 			return p;
 		}
 
+		// runs an input of examples/Calc through the loaders, as the example host does
+		public static Packet Calc(string example, string action, Action<Packet> change = null)
+		{
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.Load(Path.Combine(Dir, "..", "examples", "Calc", example + ".xml"));
+			System.Xml.XmlElement ex = doc.DocumentElement;
+			Packet person = Markup(ex["Person"].OuterXml, "Person");
+			Packet input = Markup(ex["In"].OuterXml, "In");
+			Packet output = new Packet();
+			if (change != null) change(input);
+			if (ex.HasAttribute("Base"))
+			{
+				BaseCalcLoad.Invoke(Dir, ex.GetAttribute("Base"), person, input, output, action);
+			}
+			else
+			{
+				ProdProfile p = Profile(ex.GetAttribute("Profile"), ex.GetAttribute("Product"));
+				ProdCalcLoad.Invoke(Dir, p.GetString("ObjCalc"), p, person, input, output, action);
+			}
+			return output;
+		}
+
 		public static Packet Markup(string xml, string root)
 		{
 			Packet p = new Packet();

@@ -23,6 +23,58 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AnnFlexValuesAndFind()
+		{
+			Packet v = Run.Calc("AnnFlexCalc", "VALUES");
+			Assert.Equal(12512.98m, v.GetDecimal("GAV", 45));
+			Assert.True(v.GetDecimal("GSV", 45) < v.GetDecimal("GAV", 45));
+			Assert.Equal(2559.26m, Run.Calc("AnnFlexCalc", "FIND").GetDecimal("Premium"));
+			Exception e = Assert.Throws<Exception>(() => Run.Calc("AnnFlexCalc.badprem", "VALUES"));
+			Assert.Contains("\"Premium\" must be from 2000 to 1000000", e.Message);
+		}
+
+		[Fact]
+		public void GALVAVANTwoTiersAndAgeLimit()
+		{
+			Packet v = Run.Calc("GALVAVANCalc", "VALUES");
+			Assert.Equal(50500.00m, v.GetDecimal("GAV", 60));
+			Assert.Equal(52000.00m, v.GetDecimal("IAV", 60));
+			Assert.Equal(67556.42m, Run.Calc("GALVAVANCalc", "FIND").GetDecimal("Premium"));
+			Exception e = Assert.Throws<Exception>(() => Run.Calc("GALVAVANCalc.badage", "VALUES"));
+			Assert.Contains("not available at age 90", e.Message);
+		}
+
+		[Fact]
+		public void SS7BonusYearAndStateLimit()
+		{
+			Packet v = Run.Calc("SS7Calc", "VALUES");
+			Assert.Equal(104600.00m, v.GetDecimal("GAV", 65));
+			Assert.Equal(105983.66m, Run.Calc("SS7Calc", "FIND").GetDecimal("Premium"));
+			Exception e = Assert.Throws<Exception>(() => Run.Calc("SS7Calc.badstate", "VALUES"));
+			Assert.Contains("not available in state \"NY\"", e.Message);
+		}
+
+		[Fact]
+		public void StarsStripesStepRatesAndType()
+		{
+			Packet v = Run.Calc("StarsStripesCalc", "VALUES");
+			Assert.Equal(74320.31m, v.GetDecimal("GAV", 72));
+			Assert.Equal(64002.94m, Run.Calc("StarsStripesCalc", "FIND").GetDecimal("Premium"));
+			Exception e = Assert.Throws<Exception>(() => Run.Calc("StarsStripesCalc.badtype", "VALUES"));
+			Assert.Contains("Invalid \"Type\"", e.Message);
+		}
+
+		[Fact]
+		public void BaseCalcsThroughTheirLoader()
+		{
+			Assert.Equal(22.9m, Run.Calc("RMDCalc", "ULTFactor").GetDecimal("RMDFactor"));
+			Assert.Equal(10416.67m, Run.Calc("RMDCalc", "VALUES").GetDecimal("RMD"));
+			Assert.Equal(562.7m, Run.Calc("AnnOptionCalc", "VALUES").GetDecimal("AnnPayout", 0));
+			Exception e = Assert.Throws<Exception>(() => Run.Calc("AnnOptionCalc.badmode", "VALUES"));
+			Assert.StartsWith("BaseCalcLoad.Invoke - Error in class \"AnnOptionCalc\"", e.Message);
+		}
+
+		[Fact]
 		public void UnknownPlugInIsReported()
 		{
 			Exception e = Assert.Throws<Exception>(() => ProdCalcLoad.Invoke(Run.Dir, "NoSuchCalc", new ProdProfile(), new Packet(), new Packet(), new Packet(), "VALUES"));

@@ -75,6 +75,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EIAValuesFindAndAgeLimit()
+		{
+			Packet v = Run.Calc("EIACalc", "VALUES");
+			Assert.Equal(104129.00m, v.GetDecimal("GTAV", 60));
+			Assert.Equal(104429.00m, v.GetDecimal("ITAV", 60));
+			decimal premium = Run.Calc("EIACalc", "FIND").GetDecimal("Premium");
+			Assert.InRange(Run.Calc("EIACalc", "VALUES", i => i["Premium"] = premium).GetDecimal("ITAV", 70), 149999m, 150001m);
+			Exception e = Assert.Throws<Exception>(() => Run.Calc("EIACalc.badage", "VALUES"));
+			Assert.Contains("not available at age 88", e.Message);
+		}
+
+		[Fact]
 		public void UnknownPlugInIsReported()
 		{
 			Exception e = Assert.Throws<Exception>(() => ProdCalcLoad.Invoke(Run.Dir, "NoSuchCalc", new ProdProfile(), new Packet(), new Packet(), new Packet(), "VALUES"));

@@ -1,9 +1,5 @@
 using System;
 using Library;
-using ProdProfile;
-using ProdGraph;
-using TextForm;
-using Graph;
 
 namespace EIAPrint {
 	public partial class EIAPrint : ProdPrint {

@@ -9,19 +9,6 @@ using System.Text;
 
 using System.Security.Cryptography;
 
-using LibFileHead;
-using LibImaging;
-using LibByteStream;
-using LibCRC16;
-using LibTextForm;
-using LibUIThunk;
-using LibAssembly;
-using LibResource;
-using LibPicture;
-using LibPrinter;
-using LibMyConvert;
-using LibUtilSwap;
-using LibCtrlPreview;
 
 namespace Library
 {

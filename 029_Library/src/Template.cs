@@ -13,7 +13,7 @@ namespace Library {
 
 	// attempt at a simple rich text format parser and composer
 
-	public class Template {
+	public partial class Template {
 
 		// private vars
 		private int Bump;

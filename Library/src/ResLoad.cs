@@ -74,7 +74,7 @@ namespace Library
 			}
 		}
 
-		public Image LoadImage(string path)
+		public Bitmap LoadImage(string path)
 		{
 			return new Bitmap(new MemoryStream(LoadByte(path)));
 		}

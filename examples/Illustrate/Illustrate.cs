@@ -19,7 +19,7 @@ namespace Illustrate
 				return 2;
 			}
 			string run = Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location)) + Path.DirectorySeparatorChar;
-			string outdir = (args.Length > 1) ? args[1] : "out";
+			string outdir = (args.Length > 1) ? args[1] : run + "out";
 			Directory.CreateDirectory(outdir);
 			XmlDocument doc = new XmlDocument();
 			doc.Load(args[0]);
@@ -60,7 +60,6 @@ namespace Illustrate
 			catch (Exception e)
 			{
 				Console.WriteLine("Error: " + e.Message);
-				if (Environment.GetEnvironmentVariable("ILLUSTRATE_TRACE") != null) Console.WriteLine(e);
 				return 1;
 			}
 			return 0;

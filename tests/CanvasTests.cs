@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Xml;
+using Library;
+using Xunit;
+
+namespace Tests
+{
+	// Canvas to PDF, the rich text Template, and each print plug-in through ProdPrintLoad.
+	public class CanvasTests
+	{
+		private static string Pdf(Canvas c)
+		{
+			string f = Path.GetTempFileName();
+			try
+			{
+				c.ExportToPDF(f);
+				return Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(f));
+			}
+			finally { File.Delete(f); }
+		}
+
+		[Fact]
+		public void CanvasExportsTextPagesToPdf()
+		{
+			Canvas c = new Canvas();
+			c.PutText("Hello from page one");
+			c.NewPage();
+			c.PutText("{FontBold,True} Second");
+			string pdf = Pdf(c);
+			Assert.StartsWith("%PDF-", pdf);
+			Assert.Equal(2, c.PageTotal);
+			Assert.Contains("(Hello", pdf);
+			Assert.Contains("Second", pdf);
+			Assert.Contains("/Count 2", pdf);
+		}
+
+		[Fact]
+		public void TemplateSubstitutesTokensLogicAndTables()
+		{
+			string rtf = Path.GetTempFileName();
+			File.WriteAllText(rtf, "{\\rtf1{\\info{\\doccomm VNum=3\\'0aImageA=a.png}}\\paperw15840\\paperh12240 "
+				+ "Dear $Name,$#if $Yes shown$#else hidden$#endif $#if $No gone$#endif "
+				+ "$#table ROWS <head>$#entry [~2|~1|~9]$#endentry<tail>$#endtable $#table OTHER x$#entry y$#endentry$#endtable}");
+			string outf = Path.GetTempFileName();
+			try
+			{
+				Template t = new Template();
+				TemplateInfo info = t.FileRead(rtf);
+				Assert.Equal(15840, info.PageXSize);
+				Assert.Equal("3", info.Comments.GetString("VNum"));
+				Assert.Equal("a.png", info.Comments.GetString("ImageA"));
+				t.SubToken("$Name", "Pat");
+				t.SubToken("$Yes");
+				t.DoLogic();
+				t.DoSub();
+				t.TableEntry("1~a|2~b");
+				t.DoTable("rows");
+				t.FileWrite(outf);
+				string s = File.ReadAllText(outf);
+				Assert.Contains("Dear Pat, shown ", s);
+				Assert.DoesNotContain("hidden", s);
+				Assert.DoesNotContain("gone", s);
+				Assert.Contains("<head> [a|1|] [b|2|]<tail>", s);
+				Assert.Contains("$#table OTHER", s);
+			}
+			finally { File.Delete(rtf); File.Delete(outf); }
+		}
+
+		// runs an input of examples/Calc, then the print plug-in into a Canvas, and returns the PDF's text
+		private static string Print(string example, string print, Action<Packet> option, out Packet output)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.Load(Path.Combine(Run.Dir, "..", "examples", "Calc", example + ".xml"));
+			XmlElement ex = doc.DocumentElement;
+			Packet person = Run.Markup(ex["Person"].OuterXml, "Person");
+			Packet input = Run.Markup(ex["In"].OuterXml, "In");
+			output = new Packet();
+			output["Client"] = person.GetString("ClientName");
+			ProdProfile p = Run.Profile(ex.HasAttribute("Profile") ? ex.GetAttribute("Profile") : "ProductAnnDef.NETRes", ex.HasAttribute("Product") ? ex.GetAttribute("Product") : "ADSAMPLE");
+			if (ex.HasAttribute("Base"))
+				BaseCalcLoad.Invoke(Run.Dir, ex.GetAttribute("Base"), person, input, output, "VALUES");
+			else
+				ProdCalcLoad.Invoke(Run.Dir, p.GetString("ObjCalc"), p, person, input, output, "VALUES");
+			Packet o = new Packet();
+			option(o);
+			Canvas c = new Canvas();
+			ProdPrintLoad.Invoke(Run.Dir, print ?? p.GetString("ObjPrint"), p, person, input, output, o, c);
+			return Pdf(c);
+		}
+
+		[Theory]
+		[InlineData("AnnDefCalc", "IAV")]
+		[InlineData("AnnFlexCalc", "IAV")]
+		[InlineData("EIACalc", "ITAV")]
+		[InlineData("GALVAVANCalc", "IAV")]
+		[InlineData("StarsStripesCalc", "IAV")]
+		public void PrintPlugInLaysOutTheLedger(string example, string value)
+		{
+			Packet output;
+			string pdf = Print(example, null, o => { o["PageCover"] = 1; o["PageLedger"] = 1; }, out output);
+			int age = output.GetInt32("AgeStart");
+			Assert.Contains("Prepared for " + output.GetString("Client"), pdf);
+			Assert.Contains("(" + TextForm.SetReal(output.GetDecimal(value, age + 1), 0) + ")", pdf);
+			Assert.Contains("/Subtype /Image", pdf);
+			Assert.Contains("Page 2 of", pdf);
+		}
+
+		[Fact]
+		public void AnnOptionPrintLaysOutTheReport()
+		{
+			Packet output;
+			string pdf = Print("AnnOptionCalc", "AnnOptionPrint", o => o["PageReport"] = 1, out output);
+			Assert.Contains("Pat Sample", pdf);
+			Assert.Contains("Page 1 of 1", pdf);
+		}
+
+		[Fact]
+		public void PrintWithNoPagesGivesThePlugInsError()
+		{
+			Packet output;
+			Exception e = Assert.Throws<Exception>(() => Print("AnnDefCalc", null, o => { }, out output));
+			Assert.Contains("AnnDefPrint", e.Message);
+			Assert.Contains("Empty output", e.Message);
+		}
+	}
+}

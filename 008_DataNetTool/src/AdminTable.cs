@@ -1,5 +1,4 @@
 using System.Xml;
-using LibTextForm;
 using Library;
 
 namespace DataNetTool

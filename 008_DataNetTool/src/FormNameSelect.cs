@@ -13,7 +13,6 @@ using System.Windows.Forms;
 using System.Xml;
 
 using Library;
-using DataNetUtilAdmin;
 
 namespace DataNetTool
 {

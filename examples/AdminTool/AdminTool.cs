@@ -328,8 +328,14 @@ namespace AdminToolExample
 				if (i == 0)
 				{
 					TableBasic app = Add("App", c);
-					app["FormData"].MyData = "<Packet><ClientName Type=\"String\" Value=\"Mary Smith\" /><ClientSex Type=\"Int32\" Value=\"1\" /><ClientDOB Type=\"DateTime\" Value=\"1980-03-15\" />"
-						+ "<BenefitAmount Type=\"Decimal\" Value=\"250000\" /><PremiumMode Type=\"Int32\" Value=\"3\" /><PremiumAmount Type=\"Decimal\" Value=\"200\" /></Packet>";
+					Packet form = new Packet();
+					form["ClientName"] = "Mary Smith";
+					form["ClientSex"] = 1;
+					form["ClientDOB"] = new DateTime(1980, 3, 15);
+					form["BenefitAmount"] = 250000m;
+					form["PremiumMode"] = 3;
+					form["PremiumAmount"] = 200m;
+					app["FormData"].MyData = "<Packet>" + form.MarkupOut(true) + "</Packet>";
 					TheDatabase.Insert(app, clerk, null);
 				}
 			}

@@ -312,7 +312,8 @@ namespace AdminToolExample
 			john["Age"].MyData = 52;
 			TheDatabase.Insert(john, clerk, null);
 
-			string [,] contracts = { {"P-2001", "Annuity Plus", "true", "false"}, {"P-2002", "Income Plan", "true", "true"} };
+			// In force, lapsed and waiting for issue.
+			string [,] contracts = { {"P-2001", "Annuity Plus", "false", "true", "false"}, {"P-2002", "Income Plan", "false", "true", "true"}, {"P-2003", "Annuity Plus", "true", "false", "false"} };
 			for (int i = 0; i < contracts.GetLength(0); i++)
 			{
 				TableBasic c = Add("Contract", mary);
@@ -322,8 +323,10 @@ namespace AdminToolExample
 				c["ProductName"].MyData = contracts[i, 1];
 				c["CurrencyCode"].MyData = "USD";
 				c["Total"].MyData = 12500.50m * (i + 1);
-				c["IsIssued"].MyData = bool.Parse(contracts[i, 2]);
-				c["IsClosed"].MyData = bool.Parse(contracts[i, 3]);
+				c["PendingIssue"].MyData = bool.Parse(contracts[i, 2]);
+				c["IsIssued"].MyData = bool.Parse(contracts[i, 3]);
+				c["IsClosed"].MyData = bool.Parse(contracts[i, 4]);
+				c["ClosedCode"].MyData = c["IsClosed"].GetBoolean() ? 1 : 0;
 				TheDatabase.Insert(c, clerk, null);
 				if (i == 0)
 				{

@@ -110,7 +110,7 @@ namespace Library
 										string excl = string.Empty;
 										if( e_row.HasAttribute("Exclude") ) { excl = e_row.GetAttribute("Exclude"); }
 
-										q_list.Add( tab + "\t" + wher + "\t" + orde + "\t" + excl );
+										q_list.Add( new QueryItem( new TableBasic( tab ), wher, orde, excl.Length > 0 ? excl.Split(',') : new string[0] ) );
 									}
 								}
 							}

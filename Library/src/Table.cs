@@ -326,7 +326,7 @@ public class Table
 	/// </summary>
 	public static Int64 GetCRC32(string s)
 	{
-		return (Int64)Force.Crc32.Crc32Algorithm.Compute(Encoding.UTF8.GetBytes(s == null ? string.Empty : s));
+		return (Int64)System.IO.Hashing.Crc32.HashToUInt32(Encoding.UTF8.GetBytes(s == null ? string.Empty : s));
 	}
 
 	#endregion

@@ -22,7 +22,15 @@ namespace Library
         None = 0,
         Y = 0x1,
         X = 0x2,
-        Both = 0x3
+        Both = 0x3,
+        // the names the forms use: a click selects the row, or (All) the cell
+        All = Both,
+        Row = Y,
+        Data = Y,
+        Item = Y,
+        Mouse = Y,
+        MouseSingle = Y,
+        jumpFirst = Y
     }
     [Flags]
     public enum LedgerCellLines
@@ -40,6 +48,13 @@ namespace Library
         None = 0,
         Y = 0x1,
         X = 0x2,
-        Both = 0x3
+        Both = 0x3,
+        All = Both,
+        none = None
     }
+    // CtrlLedger's CellAlignX/CellAlignY are ints: 0 left (top), 1 centre (middle), 2 right (bottom)
+    public static class LedgerAlignX { public const int Left = 0; }
+    public static class LedgerAlignY { public const int Middle = 1; }
+    public static class LedgerCellAlignX { public const int general = 0; }
+    public static class LedgerCellAlignY { public const int top = 0; }
 }

@@ -1,4 +1,3 @@
-using LibMyMessage;
 
 namespace Library
 {
@@ -37,12 +36,12 @@ namespace Library
 			this.PushBackup = new System.Windows.Forms.Button();
 			this.PushRestore = new System.Windows.Forms.Button();
 			this.PanelList = new System.Windows.Forms.Panel();
-			this.GridList = new LibCtrlLedger.CtrlLedger();
+			this.GridList = new CtrlLedger();
 			this.PanelPush = new System.Windows.Forms.Panel();
 			this.PushCancel = new System.Windows.Forms.Button();
 			this.PushOK = new System.Windows.Forms.Button();
-			this.LangDocument = new LibCtrlLangDocument.CtrlLangDocument();
-			this.TableMess = new LibCtrlStringTable.CtrlStringTable();
+			this.LangDocument = new CtrlLangDocument();
+			this.TableMess = new CtrlStringTable();
 			this.PanelList.SuspendLayout();
 			this.PanelPush.SuspendLayout();
 			this.SuspendLayout();
@@ -119,15 +118,15 @@ namespace Library
 			this.GridList.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
 			| System.Windows.Forms.AnchorStyles.Left) 
 			| System.Windows.Forms.AnchorStyles.Right)));
-			this.GridList.AutoSelect = LibCtrlLedger.LedgerAutoSelect.jumpFirst;
+			this.GridList.AutoSelect = LedgerAutoSelect.jumpFirst;
 			this.GridList.CanScrollH = true;
 			this.GridList.CanScrollV = true;
-			this.GridList.CellAlignX = LibCtrlLedger.LedgerCellAlignX.general;
-			this.GridList.CellAlignY = LibCtrlLedger.LedgerCellAlignY.top;
+			this.GridList.CellAlignX = LedgerCellAlignX.general;
+			this.GridList.CellAlignY = LedgerCellAlignY.top;
 			this.GridList.Effects = false;
 			this.GridList.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.GridList.FootnoteSize = 0;
-			this.GridList.GridLines = LibCtrlLedger.LedgerGridLines.none;
+			this.GridList.GridLines = LedgerGridLines.none;
 			this.GridList.HeadingSize = 0;
 			this.GridList.HotTracking = false;
 			this.GridList.Location = new System.Drawing.Point(4, 4);
@@ -139,7 +138,7 @@ namespace Library
 			this.GridList.TabStop = false;
 			this.GridList.TipActive = false;
 			this.GridList.UseVisualStyleBackColor = false;
-			this.GridList.CellDoubleClick += new LibCtrlLedger.EventLedgerDoubleClick(this.GridList_CellDoubleClick);
+			this.GridList.CellDoubleClick += new EventLedgerDoubleClick(this.GridList_CellDoubleClick);
 			//
 			// PanelPush
 			//
@@ -188,7 +187,7 @@ namespace Library
 			this.TableMess.Name = "TableMess";
 			this.TableMess.Size = new System.Drawing.Size(52, 16);
 			this.TableMess.TabIndex = 6;
-			this.TableMess.Table = new LibCtrlStringTable.StringTable(resources.GetString("TableMess.Table"));
+			this.TableMess.Table = new StringTable(resources.GetString("TableMess.Table"));
 			this.TableMess.TabStop = false;
 			this.TableMess.Visible = false;
 			//
@@ -234,8 +233,8 @@ namespace Library
 		private System.Windows.Forms.Panel PanelPush;
 		private System.Windows.Forms.Button PushCancel;
 		private System.Windows.Forms.Button PushOK;
-		private LibCtrlLedger.CtrlLedger GridList;
-		private LibCtrlLangDocument.CtrlLangDocument LangDocument;
-		private LibCtrlStringTable.CtrlStringTable TableMess;
+		private CtrlLedger GridList;
+		private CtrlLangDocument LangDocument;
+		private CtrlStringTable TableMess;
 	}
 }

@@ -16,12 +16,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Resources;
 using System.Xml;
-using LibUIThunk;
-using LibWorkPath;
-using LibMyMessage;
-using LibCtrlLedger;
-using LibCtrlLangDocument;
-using LibCtrlStringTable;
 
 namespace Library
 {
@@ -492,6 +486,76 @@ private void ShowList()
 	{
 	// Refreshes with an empty path.
 	ShowList(String.Empty);
+	}
+private void ShowList(String f_path)
+	{
+	// OK, Edit and Delete act on a selected row, so they are enabled only when there are rows.
+	PushOK.Enabled     = false;
+	PushEdit.Enabled   = false;
+	PushDelete.Enabled = false;
+
+	// The files are sorted by the record field SortBy, or by file name when SortBy is empty.
+	String[] files = Directory.GetFiles(PathStore, "*.XML");
+	String[] keys  = new String[files.Length];
+	for (Int32 k = 0; k < files.Length; ++k)
+		{
+		keys[k] = Path.GetFileName(files[k]);
+		if (SortBy.Length > 0)
+			{
+			Packet d = new Packet();
+			try
+				{
+				d.MarkupIn(TextFile.Read(files[k]), "Packet");
+				}
+			catch {}
+			keys[k] = d.GetString(SortBy);
+			}
+		}
+	Array.Sort(keys, files, StringComparer.CurrentCultureIgnoreCase);
+
+	GridList.Suspend();
+	GridList.Reset();
+	GridList.CanScrollV  = true;
+	GridList.CanScrollH  = true;
+	GridList.AutoSelect  = LedgerAutoSelect.Row;
+	// Each column entry's first part is its heading; without columns there is no heading row.
+	GridList.HeadingSize = (CList.Count > 0) ? 1 : 0;
+	GridList.FontName    = GridList.Font.Name;
+	GridList.FontSize    = (Int32)GridList.Font.Size;
+	if (CList.Count > 0)
+		{
+		GridList.FontBold = true;
+		for (Int32 j = 0; j < CList.Count; ++j)
+			{
+			GridList[j+1+1, 1] = ((String)CList[j]).Split('\t')[0].Trim();
+			}
+		GridList.YSize(1, GridList.YAuto(1));
+		GridList.FontBold = false;
+		}
+
+	Int32 select = -1;
+	for (Int32 k = 0; k < files.Length; ++k)
+		{
+		ShowFile(k + GridList.HeadingSize + 1, files[k]);
+		if (String.Compare(files[k], f_path, true) == 0) {select = k;}
+		}
+
+	// Column 1 holds the path for Selected and is not shown.
+	GridList.XSize(1, 0);
+	for (Int32 j = 2; j <= GridList.GridWidth; ++j)
+		{
+		GridList.XSize(j, GridList.XAuto(j) + (Int32)GridList.Font.Size);
+		}
+	if (select == -1 && files.Length > 0) {select = 0;}
+	GridList.SelectedY = select;
+	GridList.Resume();
+
+	if (files.Length > 0)
+		{
+		PushOK.Enabled     = true;
+		PushEdit.Enabled   = true;
+		PushDelete.Enabled = true;
+		}
 	}
 private void ShowFile(Int32 i, String f_path)
 	{

@@ -30,7 +30,7 @@ public class MyContacts {
 
 	/// <summary>
 	/// Uses the build folder when TheBuild is set and the gate folder otherwise, then appends
-	/// FileDir and a backslash.
+	/// FileDir and a directory separator.
 	/// </summary>
 	public string PathToStore {
 		get {
@@ -49,7 +49,7 @@ public class MyContacts {
 					);
 				}
 				if (FileDir.Length > 0) {
-					s += FileDir + "\\";
+					s += FileDir + Path.DirectorySeparatorChar;
 				} else {
 					throw (new Exception ("Invalid \"FileDir\""));
 				}
@@ -62,7 +62,7 @@ public class MyContacts {
 	public string PathToBackup {
 		get {
 			string s = WorkPath.FolderRoot (WorkPathType.UserLocal);
-			s += "Backup\\";
+			s += "Backup" + Path.DirectorySeparatorChar;
 			return (s);
 		}
 	}

@@ -35,7 +35,7 @@ public class MyStore
             {
             string path;
             path = WorkPath.FolderRoot(WorkPathType.Local);
-            path += "Backup\\";
+            path += "Backup" + Path.DirectorySeparatorChar;
             return path;
             }
         }
@@ -62,7 +62,7 @@ public class MyStore
                     }
                 if (this.FileDir.Length > 0)
                     {
-                    path += this.FileDir + "\\";
+                    path += this.FileDir + Path.DirectorySeparatorChar;
                     }
                 else
                     {
@@ -104,7 +104,7 @@ public class MyStore
             {
             if (this.FileDir.Length > 0)
                 {
-                work = path + this.FileDir + "\\";
+                work = path + this.FileDir + Path.DirectorySeparatorChar;
                 if (Directory.Exists(work))
                     {
                     source_dir = work;

@@ -3536,6 +3536,8 @@ namespace Library
             int cy = ClientSize.Height;
             int lx = cx - vsx;
             int ly = cy - hsx;
+            // a grid not yet sized (or smaller than its scroll bars) has nothing to draw
+            if(lx <= 0 || ly <= 0) return;
 
             Color fcolor = this.ForeColor;
             Color bcolor = this.BackColor;

@@ -293,19 +293,19 @@ namespace EIAGraph {
                     } else {
                         TheGraph.DataAdd(
                             "Total Income",
-                            AgeStart + Governor, AgeStop + Governor - 1,
+                            AgeStart + Governor, 95 + Governor - 1,
                             Color.FromArgb(0x60, 0xFF, 0x60),
                             1.0F
                         );
                         TheGraph.DataAdd(
                             "Projected Value",
-                            AgeStart + Governor, AgeStop + Governor - 1,
+                            AgeStart + Governor, 95 + Governor - 1,
                             Color.FromArgb(0x60, 0x60, 0xFF),
                             2.0F
                         );
                         TheGraph.DataAdd(
                             "Total Paid",
-                            AgeStart + Governor, AgeStop + Governor - 1,
+                            AgeStart + Governor, 95 + Governor - 1,
                             Color.FromArgb(0xFF, 0xFF, 0x60),
                             3.0F
                         );

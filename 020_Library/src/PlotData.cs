@@ -19,21 +19,25 @@ namespace Library
     public enum ChartRender
     {
         Fill,
-        Draw
+        Draw,
+        FillPath,
+        Both
     }
 
     public enum ChartXAlign
     {
         Left,
         Center,
-        Right
+        Right,
+        Cursor
     }
 
     public enum ChartYAlign
     {
         Top,
         Center,
-        Bottom
+        Bottom,
+        Over
     }
 
     public enum PlotNode
@@ -42,7 +46,10 @@ namespace Library
         Circle,
         Square,
         Diamond,
-        Triangle
+        Triangle,
+        Square80,
+        Circle80,
+        Star80
     }
 
     public class PlotData

@@ -1238,9 +1238,9 @@ namespace Library
 			}
 
 		public void
-		DataAdd(string ID,int index_min,int index_max,Color c_draw,int type)
+		DataAdd(string ID,int index_min,int index_max,Color c_draw,float type)
 			{
-			DataAdd(ID,index_min,index_max,c_draw,type,0);
+			DataAdd(ID,index_min,index_max,c_draw,(int)type,0);
 			}
 
 		public void

@@ -249,7 +249,7 @@ namespace Library
 
 		//********************************
 
-    public static string SetDollar(decimal v,int p)
+    public static string SetDollar(decimal v,int p=0)
 		{
       return TextForm.SetDollar(v,p,CultureInfoCurrent.NumberFormat);
 		}
@@ -260,7 +260,7 @@ namespace Library
 			return v.ToString("C",x);
 		}
 
-		public static string SetDollar(double v,int p)
+		public static string SetDollar(double v,int p=0)
 		{
 			return TextForm.SetDollar(v,p,CultureInfoCurrent.NumberFormat);
 		}

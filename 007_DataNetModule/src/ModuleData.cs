@@ -31,6 +31,8 @@ public abstract class ModuleData
 
     public static void NewInternals(TableBasic t)
     {
+		if (!t.FieldTest("Extension"))
+			t.FieldAdd(new FieldString("Extension", 16));
     }
 
 	public string Table

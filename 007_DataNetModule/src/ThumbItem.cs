@@ -129,7 +129,7 @@ namespace DataNetModule
 			return position;
 		}
 		//
-		protected ThumbXAlign GetXAlign(XmlElement e)
+		protected static ThumbXAlign GetXAlign(XmlElement e)
 		{
 			ThumbXAlign xalign = ThumbXAlign.Left;
 			if (e.HasAttribute("XAlign"))
@@ -147,7 +147,7 @@ namespace DataNetModule
 			//
 			return xalign;
 		}
-		protected ThumbYAlign GetYAlign(XmlElement e)
+		protected static ThumbYAlign GetYAlign(XmlElement e)
 		{
 			ThumbYAlign yalign = ThumbYAlign.Top;
 			if (e.HasAttribute("YAlign"))

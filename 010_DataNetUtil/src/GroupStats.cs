@@ -3,7 +3,6 @@ using System.Xml;
 using Library;
 using DataNetModule;
 using DataNetCommon;
-using DataNetUtilAdmin;
 
 namespace DataNetUtil
 {

@@ -1,0 +1,52 @@
+using System;
+using System.Collections;
+using System.Xml;
+using Library;
+
+namespace DataNetUtil
+{
+	/// <summary>
+	/// The rate history of one account: its AccountRate records (DateRate, Rate), as
+	/// <RateAccount Guid=..><Rate Date=.. Data=../>...</RateAccount>.
+	/// </summary>
+	public class RateAccount
+	{
+		public string Guid;
+		public SortedList Rates;
+
+		public RateAccount(TableBasic t_account)
+		{
+			Guid = t_account.MyGuid;
+			Rates = new SortedList();
+		}
+
+		public void Read(UtilityStore store, string table, string guid)
+		{
+			Rates.Clear();
+			TableBasic t_rate = store.GetTable("AccountRate");
+			ArrayList q_list = new ArrayList();
+			q_list.Add(new QueryItem(t_rate,
+				"ParentTable = '" + table.Replace("'", "''") + "'"
+				+ " AND ParentGuid = '" + guid.Replace("'", "''") + "'"
+				+ " AND IsDeleted = 0"));
+			foreach (TableBasic t in store.Query(q_list))
+				Rates[t["DateRate"].GetDateTime()] = t["Rate"].GetDecimal();
+		}
+
+		public string DocumentOut()
+		{
+			XmlDocument d = new XmlDocument();
+			XmlElement e = d.CreateElement("RateAccount");
+			e.SetAttribute("Guid", Guid);
+			for (int i = 0; i < Rates.Count; i++)
+			{
+				XmlElement r = d.CreateElement("Rate");
+				r.SetAttribute("Date", MyConvert.ToString((DateTime)Rates.GetKey(i)));
+				r.SetAttribute("Data", MyConvert.ToString((decimal)Rates.GetByIndex(i)));
+				e.AppendChild(r);
+			}
+			d.AppendChild(e);
+			return d.OuterXml;
+		}
+	}
+}

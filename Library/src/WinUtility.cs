@@ -1,0 +1,13 @@
+using System.Windows.Forms;
+
+namespace Library
+{
+	public class WinUtility
+	{
+		// lets the window messages waiting in the queue be handled while a caller waits
+		public static void DoEvents()
+		{
+			Application.DoEvents();
+		}
+	}
+}

@@ -24,12 +24,12 @@ namespace DataNetUtil
 		public UtilityDatabase(string r_path, string d_name)
 		{
 			this.r_path = r_path;
-			this.w_path = r_path + "Database\\";
+			this.w_path = r_path + "Database" + Path.DirectorySeparatorChar;
 			this.d_name = d_name;
 			database = null;
 			// Throw an error if the database does not exist.
 			string plan;
-			plan = w_path + d_name + "\\" + d_name + ".Init";
+			plan = w_path + d_name + Path.DirectorySeparatorChar + d_name + ".Init";
 			if (File.Exists(plan)) {
 				InitFile binder = new InitFile();
 				binder.FileLoad(plan);
@@ -110,7 +110,7 @@ namespace DataNetUtil
 			t = (TableBasic) tables[n];
 			if (t == null) {
 				string path;
-				path = w_path + d_name + "\\" + n + ".XML";
+				path = w_path + d_name + Path.DirectorySeparatorChar + n + ".XML";
 				if (File.Exists(path)) {
 					byte[] array;
                     System.IO.FileStream stream = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read);

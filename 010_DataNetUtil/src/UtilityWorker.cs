@@ -27,7 +27,7 @@ namespace DataNetUtil
             string file_path;
             Library.InitFile t_initfile;
 
-            file_path = RPath + "Database\\" + DName + "\\" + DName + ".Init";
+            file_path = RPath + "Database" + Path.DirectorySeparatorChar + DName + Path.DirectorySeparatorChar + DName + ".Init";
             if (System.IO.File.Exists(file_path))
             {
                 t_initfile = new Library.InitFile();
@@ -35,7 +35,7 @@ namespace DataNetUtil
                 param = new UtilityDataParam(t_initfile);
                 if (param.mode_store == Library.DataModeStore.Local && param.the_server.Length == 0 && param.the_database.IndexOf(':') == -1)
                 {
-                    param.the_database = RPath + "Database\\" + param.the_database;
+                    param.the_database = RPath + "Database" + Path.DirectorySeparatorChar + param.the_database;
                 }
             }
             else throw new System.Exception("DataNetUtil.UtilityWorker - Database \"" + DName + "\" not found");
@@ -62,7 +62,7 @@ namespace DataNetUtil
             string file_text;
             UTF8Encoding encode;
 
-            file_path = RPath + "Database\\" + DName + "\\" + TName + ".XML";
+            file_path = RPath + "Database" + Path.DirectorySeparatorChar + DName + Path.DirectorySeparatorChar + TName + ".XML";
             if (File.Exists(file_path))
             {
                 file_stream = new System.IO.FileStream(file_path, FileMode.Open, FileAccess.Read);

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
-using System.Windows.Forms;
 
 namespace DataNetModule
 {
@@ -86,16 +85,10 @@ namespace DataNetModule
 			if (x_align == DrawTextXAlign.Right) p.X -= s.Width;
 			if (y_align == DrawTextYAlign.Center) p.Y -= s.Height / 2;
 			if (y_align == DrawTextYAlign.Bottom) p.Y -= s.Height;
-			if (use_gdi)
-			{
-				TextRenderer.DrawText(g, the_string, f, p, the_color, TextFormatFlags.NoPadding);
-			}
-			else
-			{
-				SolidBrush b = new SolidBrush(the_color);
-				g.DrawString(the_string, f, b, p, StringFormat.GenericTypographic);
-				b.Dispose();
-			}
+			// GDI-style text keeps the default layout (with its padding), the other the typographic one
+			SolidBrush b = new SolidBrush(the_color);
+			g.DrawString(the_string, f, b, p, use_gdi ? StringFormat.GenericDefault : StringFormat.GenericTypographic);
+			b.Dispose();
 			f.Dispose();
 		}
 	}

@@ -35,6 +35,7 @@ namespace Library
 		public string Status;
 		public string Url;
 		public int Timeout;
+		public bool UsePopup;
 		private ProxySetup setup;
 
 		public ManagerObj(ProxySetup a_setup)
@@ -43,6 +44,7 @@ namespace Library
 			Status = string.Empty;
 			Url = string.Empty;
 			Timeout = 60;
+			UsePopup = true;
 		}
 
 		public string Service(string request, string signature)

@@ -1,0 +1,184 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Xml;
+using Library;
+using DataNetCommon;
+using DataNetModule;
+using DataNetUtil;
+using Xunit;
+
+namespace Tests
+{
+	public class DataNetTests
+	{
+		static string Input = Path.Combine(Run.Dir, "..", "examples", "DataNet", "Input.xml");
+
+		// a fresh DataNet database in a folder of its own, from the shipped definitions
+		static UtilityStore Store(out string rpath)
+		{
+			rpath = Path.Combine(Path.GetTempPath(), "DataNetTests" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+			string defs = Path.Combine(rpath, "Database", "DataNet");
+			Directory.CreateDirectory(defs);
+			foreach (string f in Directory.GetFiles(Path.Combine(Run.Dir, "Database", "DataNet")))
+				File.Copy(f, Path.Combine(defs, Path.GetFileName(f)));
+			return DataNet.Program.OpenStore(rpath, "DataNet");
+		}
+
+		static XmlElement Example()
+		{
+			XmlDocument x = new XmlDocument();
+			x.Load(Input);
+			return x.DocumentElement;
+		}
+
+		[Fact]
+		public void CashStreamRateAndAnnualize()
+		{
+			CashStream s = new CashStream();
+			s.MarkupIn("<Stream PerYear=\"12\"><_60 Data=\"100\"/><_61 Data=\"105\"/></Stream>");
+			Assert.Equal(5.00m, s.GetRate(60));
+			Assert.Equal(0m, s.GetRate(61));
+			s.Annualize();
+			Assert.Equal(1, s.PerYear);
+			Assert.Equal(1260m, s.GetData(61));
+		}
+
+		[Fact]
+		public void BarcodeAndTypeSplitJoin()
+		{
+			string code = DataNetBarcode.Join("DN", "T", 42, 9);
+			Assert.Equal("DN-T000000042", code);
+			string c = null, n = null;
+			long i = 0;
+			DataNetBarcode.Split(code, ref c, ref n, ref i);
+			Assert.Equal(new object[] { "DN", "T", 42L }, new object[] { c, n, i });
+			Assert.Throws<Exception>(() => DataNetBarcode.Split("T42", ref c, ref n, ref i));
+			Assert.Equal("Person.TelnoVio", DataNetType.Join("Person", "TelnoVio"));
+			Assert.True(DataNetType.IsMatch("Person", "person.TelnoVio"));
+			Assert.False(DataNetType.IsMatch("Person.Other", "Person.TelnoVio"));
+		}
+
+		[Fact]
+		public void LinkItemDiscountPacket()
+		{
+			LinkList links = new LinkList(Example()["LinkList"].OuterXml);
+			Assert.Equal(42L, links[0].group_identity);
+			Packet p = links.MakePacket(new DateTime(2024, 1, 1), "flx");
+			Assert.Equal(1.5m, p.GetDecimal("DRate"));
+			Assert.True(p.GetBoolean("HasCommission"));
+			Assert.Equal(3m, p.GetDecimal("CRate", 1));
+			Assert.False(links.MakePacket(new DateTime(2024, 1, 1), "OTHER").GetBoolean("HasCommission"));
+			Assert.Null(links.MakePacket(new DateTime(2019, 1, 1), "FLX"));
+		}
+
+		[Fact]
+		public void ListsSortAndFind()
+		{
+			XmlElement e = Example();
+			CompanyList companies = new CompanyList(e["CompanyList"].OuterXml);
+			Assert.Equal("American Mutual", companies.GetAt(0).name);
+			Assert.Equal("100", companies.Find("pl").number);
+			CertifyList certify = new CertifyList(e["CertifyList"].OuterXml);
+			Assert.Equal("Ethics", certify.GetAt(0).c_name);
+			Packet funds = new FundsList(e["FundsList"].OuterXml).Data;
+			Assert.Equal(3m, funds.GetDecimal("FundsListRate"));
+			Assert.Equal(60000m, funds.GetDecimal("FundsListBalance"));
+			GroupStats stats = new GroupStats();
+			stats.Compile(new MemberList(e["MemberList"].OuterXml));
+			Assert.Equal("<Stats><Count Total=\"2\" /></Stats>", stats.Stats);
+		}
+
+		[Fact]
+		public void RecordsPullAndReconcile()
+		{
+			string rpath;
+			UtilityStore store = Store(out rpath);
+			XmlElement e = Example();
+			Packet client = DataNet.Program.ClientPacket(e);
+			TableBasic user = DataNet.Program.Add(store, DataNet.Program.UserMarkup(e), null);
+			TableBasic house = DataNet.Program.Add(store, TableHousehold.Markup(client, "Client"), user);
+			TableBasic person = DataNet.Program.Add(store, TablePerson.Markup(client, "Client"), house);
+			TableBasic address = DataNet.Program.Add(store, TableAddress.Markup(client, "Client"), house);
+
+			Packet p = new Packet();
+			TablePerson.Pull(p, DataNet.Program.Read(store, person), "Client");
+			TableAddress.Pull(p, DataNet.Program.Read(store, address), "Client", 0);
+			TableUser.Pull(p, DataNet.Program.Read(store, user), 0);
+			Assert.StartsWith("Smith", p.GetString("ClientNameReverse"));
+			Assert.Equal(PersonAge.CalcAgeLast(new DateTime(1960, 3, 15)), p.GetInt32("ClientAge"));
+			Assert.Equal("Springfield, IL 62701", p.GetString("ClientLocale"));
+			Assert.Equal("Doe Agency", p.GetString("AgentAgency"));
+
+			Assert.Equal(user.MyGuid, ReconcileUtil.Add(store, "USD", 100m, (long)PaymentMethod.Cash, "Person", person.MyGuid, "", "", "", "T1"));
+			Assert.Equal(user.MyGuid, ReconcileUtil.Add(store, "EUR", 45m, (long)PaymentMethod.Cash, "Person", person.MyGuid, "", "", "", "T2"));
+			Assert.Equal("", ReconcileUtil.Add(store, "USD", 70m, (long)PaymentMethod.Check, "Person", person.MyGuid, "", "", "", "T3"));
+			Assert.Throws<Exception>(() => ReconcileUtil.Add(store, "USD", 1m, 0, "Person", person.MyGuid, "", "", "", ""));
+			ModCashier cashier = new ModCashier();
+			cashier.Enable = true;
+			cashier.MarkupIn("<Cashier HasAccount=\"True\" CurrencyCode=\"USD\"/>");
+			ReconcileStat stat = new ReconcileStat(cashier);
+			ReconcileUtil.StatGet(DataNet.Program.Read(store, user), stat);
+			Assert.Equal(150m, stat.the_balance);
+			Assert.Equal(user.MyGuid, ReconcileUtil.Delete(store, "", "", "", "T1"));
+			ReconcileUtil.StatSync(store, user.MyGuid, stat);
+			Assert.Equal(50m, stat.the_balance);
+		}
+
+		[Fact]
+		public void ReconcileStreamTotals()
+		{
+			TableBasic t = new TableBasic("CashTransItem");
+			t.MarkupIn(TableModeMarkup.Query, "<Table Name=\"CashTransItem\"><Class Type=\"Integer\"/><Amount Type=\"Decimal\"/><ClearedState Type=\"Integer\"/></Table>");
+			System.Collections.ArrayList rows = new System.Collections.ArrayList();
+			foreach (object[] r in new object[][] { new object[] { 1, 100m, 0 }, new object[] { 0, 30m, 0 }, new object[] { 0, 20m, 3 }, new object[] { 2, 99m, 0 } })
+			{
+				TableBasic c = (TableBasic)t.Clone(false);
+				c["Class"].MyData = r[0];
+				c["Amount"].MyData = r[1];
+				c["ClearedState"].MyData = r[2];
+				rows.Add(c);
+			}
+			Packet total = ReconcileStream.Total(rows);
+			Assert.Equal(4, total.GetInt32("Count"));
+			Assert.Equal(70m, total.GetDecimal("Balance", 1));
+			Assert.Equal(70m, total.GetDecimal("Total"));
+		}
+
+		[Fact]
+		public void UnknownUtilityPlugIn()
+		{
+			Exception x = Assert.Throws<Exception>(() => UtilityPlugIn.Direct(Run.Dir, "NoSuchUtility", "Run", "", new UtilityStore(), new Packet(), null));
+			Assert.StartsWith("UtilityPlugIn.Direct - Cannot load file", x.Message);
+		}
+
+		[Fact]
+		public void ModuleDataMarkup()
+		{
+			string rpath;
+			UtilityStore store = Store(out rpath);
+			Packet client = DataNet.Program.ClientPacket(Example());
+			TableBasic phone = DataNet.Program.Add(store, TablePhone.Markup(client, "Client"), null);
+			ModuleData d = ModuleData.FromTable(DataNet.Program.Read(store, phone));
+			Assert.Equal("Phone.TelnoVio", d.Type);
+			Assert.Contains("<MyNumber Data=\"(217) 555-0100\"/>", d.Markup);
+			Assert.Throws<Exception>(() => d.GetField("Extension"));
+			Exception x = Assert.Throws<Exception>(() => d.Markup = "<Phone.Other/>");
+			Assert.StartsWith("ModuleData.Markup - Cannot parse markup", x.Message);
+		}
+
+		[Fact]
+		public void ThumbLayoutDrawn()
+		{
+			Bitmap b = DataNet.Program.Draw(Path.GetTempPath(), File.ReadAllText(Path.Combine(Run.Dir, "..", "examples", "DataNet", "Thumb.xml")));
+			Assert.Equal(new Size(260, 130), b.Size);
+			Color mat = b.GetPixel(200, 125);
+			int dark = 0;
+			for (int y = 40; y < 90; y++)
+				for (int x = 10; x < 120; x++)
+					if (b.GetPixel(x, y).GetBrightness() < 0.4f) dark++;
+			Assert.True(dark > 100);
+			Assert.True(mat.B > mat.R);
+		}
+	}
+}

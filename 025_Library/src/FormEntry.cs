@@ -3711,7 +3711,7 @@ namespace Library
 							on = op.Substring(0, oi).Trim();
 							oo = op.Substring(oi + 1).Trim();
 				}
-						ExternalLoad(APath, on, bank, oo);
+						ExternalLoad.Invoke(APath, on, bank, oo);
 				}
 				else
 				{

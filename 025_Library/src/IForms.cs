@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Xml;
-using LibInit;
 
 namespace Library
 {

@@ -5,11 +5,6 @@ using System.Text;
 using System.Drawing;
 using System.Windows.Forms;
 using Library;
-using Library.CanvasLib;
-using Library.ControlLib;
-using Library.FileHead;
-using Library.PacketLib;
-using Library.SizerLib;
 
 namespace Library
 {

@@ -182,7 +182,7 @@ namespace Library
             f.Read(buffer, 0, count);
             Variable = code.GetString(buffer, 0, count);
 
-            Storage = (int)Math.Min(1, Math.Max(0, ByteStream.GetByte(f)));
+            Storage = (int)Math.Min(1, Math.Max(0, (int)ByteStream.GetByte(f)));
 
             count = ByteStream.GetInt16(f);
             buffer = new byte[count];

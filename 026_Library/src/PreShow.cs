@@ -17,8 +17,6 @@ namespace Library
 	public delegate object CallbackGetObject(string n);
 	public delegate void CallbackSetObject(string n, object o);
 	public delegate void CallbackDoAction(string a);
-	public delegate string CallbackGetString(string n);
-	public delegate XmlElement CallbackGetElement();
 
 	public class PreShow
 	{

@@ -1289,7 +1289,7 @@ namespace Library
         private string GetPath(string fname)
         {
             // Find last slash
-            int pos = fname.LastIndexOf('\\');
+            int pos = fname.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             string hold = fname.Substring(0, pos + 1);
             return hold;
         }
@@ -1307,7 +1307,7 @@ namespace Library
         private string GetName(string fname)
         {
             // Find last slash
-            int s = fname.LastIndexOf('\\');
+            int s = fname.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             // Find first marker after the slash
             int p = fname.IndexOf('!', s + 1);
             // Check, if not exist find the first period after the slash
@@ -1370,7 +1370,7 @@ namespace Library
                     iDate.Area = new Rectangle(dateTag.pos, dateTag.size);
                     iDate.Enable = false;
                     iDate.Require = false;
-                    iDate.FromSig = sigName;
+                    iDate.FromSig = iSig.Name;
                     iDate.Style = 2;
                     iDate.Format = dateTag.format;
                     if (dateTag.date.Ticks > 0) iDate.Value = dateTag.date;
@@ -1627,7 +1627,7 @@ namespace Library
         private string GetName(string fname)
         {
             // Find last slash
-            int s = fname.LastIndexOf('\\');
+            int s = fname.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             // Find first marker after the slash
             int p = fname.IndexOf('!', s + 1);
             // Check, if not exist find the first period after the slash

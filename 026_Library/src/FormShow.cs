@@ -1117,6 +1117,7 @@ namespace Library
 									TheAnim = new PreAnim(TheImage,bm);
 									break;
 							}
+						}
 							// create tmp frame buffer
 							Bitmap tmp = new Bitmap(TheAnim.bx,TheAnim.by);
 							Graphics tg = Graphics.FromImage(tmp);
@@ -1141,7 +1142,6 @@ namespace Library
 								AnimFrame++;
 								AnimStep = 0;
 							}
-						}
 					}
 					else
 					{

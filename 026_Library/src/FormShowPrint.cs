@@ -92,6 +92,7 @@ namespace Library
 			Radio1PP.Name = "Radio1PP";
 			Radio1PP.Size = new System.Drawing.Size(116, 20);
 			Radio1PP.TabIndex = 1;
+			Radio1PP.Tag = "1";
 			Radio1PP.TabStop = true;
 			Radio1PP.Text = "1 Slide Per Page";
 			Radio1PP.UseVisualStyleBackColor = true;
@@ -102,6 +103,7 @@ namespace Library
 			Radio2PP.Name = "Radio2PP";
 			Radio2PP.Size = new System.Drawing.Size(116, 20);
 			Radio2PP.TabIndex = 2;
+			Radio2PP.Tag = "2";
 			Radio2PP.TabStop = true;
 			Radio2PP.Text = "2 Slides Per Page";
 			Radio2PP.UseVisualStyleBackColor = true;
@@ -112,6 +114,7 @@ namespace Library
 			Radio4PP.Name = "Radio4PP";
 			Radio4PP.Size = new System.Drawing.Size(116, 20);
 			Radio4PP.TabIndex = 3;
+			Radio4PP.Tag = "4";
 			Radio4PP.TabStop = true;
 			Radio4PP.Text = "4 Slides Per Page";
 			Radio4PP.UseVisualStyleBackColor = true;
@@ -122,6 +125,7 @@ namespace Library
 			Radio8PP.Name = "Radio8PP";
 			Radio8PP.Size = new System.Drawing.Size(116, 20);
 			Radio8PP.TabIndex = 4;
+			Radio8PP.Tag = "8";
 			Radio8PP.TabStop = true;
 			Radio8PP.Text = "8 Slides Per Page";
 			Radio8PP.UseVisualStyleBackColor = true;

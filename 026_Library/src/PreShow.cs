@@ -414,11 +414,11 @@ namespace Library
 		// Internal
 		private string GetPath(string fname)
 		{
-			return fname.Substring(0, fname.LastIndexOf('\\')+1);
+			return fname.Substring(0, fname.LastIndexOf(System.IO.Path.DirectorySeparatorChar)+1);
 		}
 		private string GetName(string fname)
 		{
-			int i = fname.LastIndexOf('\\');
+			int i = fname.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 			int j = fname.LastIndexOf('.');
 			if (j <= i)
 				j = fname.Length;

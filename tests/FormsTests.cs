@@ -1,0 +1,130 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Xml;
+using Library;
+using Xunit;
+
+public class FormsTests
+{
+	static IFormsForm NewForm()
+	{
+		IFormsForm form = new IFormsForm();
+		form.Title = "Test form";
+		form.GetString = new CallbackGetString(delegate(string n) { return n; });
+		IFormsPage page = new IFormsPage();
+		page.Parent = form;
+		page.Name = "P1";
+		page.TheCanvas.Reset(string.Empty, page.Paper);
+		page.TheCanvas.PutText("Name:");
+		form.List.Add(page);
+		IFormsDataString s = new IFormsDataString();
+		s.Parent = page;
+		s.Name = "Name";
+		s.Area = new Rectangle(1440, 1440, 4320, 360);
+		s.Text = "Jane Doe";
+		page.List.Add(s);
+		IFormsDataDate d = new IFormsDataDate();
+		d.Parent = page;
+		d.Name = "When";
+		d.Require = true;
+		d.Area = new Rectangle(1440, 2160, 2880, 360);
+		page.List.Add(d);
+		return form;
+	}
+
+	[Fact]
+	public void FormFileRoundTripAndData()
+	{
+		string file = Path.Combine(Path.GetTempPath(), "Test.NETIForms");
+		NewForm().FileOut(file);
+		IFormsForm form = new IFormsForm();
+		form.FileIn(file);
+		form.GetString = new CallbackGetString(delegate(string n) { return n; });
+		Assert.Equal("Test", form.Name);
+		Assert.Equal("Test form", form.Title);
+		Assert.Equal("Jane Doe", ((IFormsDataString)form.GetData("name")).Text);
+		Assert.IsType<IFormsDataDate>(form.GetData("When"));
+		// A required date still empty is what the form reports as missing.
+		IFormsStatus status = form.DataStatus();
+		Assert.Equal(1, status.dnum);
+		XmlDocument doc = new XmlDocument();
+		XmlElement e = doc.CreateElement("Data");
+		form.GetData("Name").DataOut(e);
+		Assert.Equal("Name", e.GetAttribute("Name"));
+		Assert.Equal("Jane Doe", e.GetAttribute("Text"));
+		System.Collections.ArrayList images = new System.Collections.ArrayList();
+		form.ToImage(images, 48, 48);
+		Assert.Single(images);
+	}
+
+	[Fact]
+	public void FieldValidation()
+	{
+		IFormsForm form = NewForm();
+		IFormsPage page = (IFormsPage)form.List[0];
+		IFormsDataCCNumber cc = new IFormsDataCCNumber();
+		cc.Parent = page;
+		cc.Area = new Rectangle(0, 0, 4320, 360);
+		cc.Require = true;
+		cc.Number = "4111111111111112";
+		Assert.False(cc.Valid);
+		cc.Number = "4111111111111111";
+		Assert.True(cc.Valid, "card");
+		IFormsDataDate d = (IFormsDataDate)form.GetData("When");
+		d.Max = new DateTime(2000, 1, 1);
+		Assert.Equal((int)my_template.MaxValueType.Value, d.MaxTest);
+		CtrlCCExpire x = new CtrlCCExpire();
+		x.AllowNull = true;
+		x.NullValue = true;
+		x.Text = "13/40";
+		Assert.True(x.NullValue);
+		x.Text = "12/" + ((DateTime.Today.Year + 1) % 100).ToString("00");
+		Assert.Equal(12, x.Value.Month);
+	}
+
+	[Fact]
+	public void ScriptsSetVariablesAndRunCommands()
+	{
+		ScriptEngine engine = new ScriptEngine();
+		Packet bank = new Packet();
+		object r = engine.Process("a = \"x\"\r\nReturn a", bank);
+		Assert.Equal("x", r);
+		Assert.Throws<Exception>(() => engine.Process("Nothing 1", bank));
+	}
+
+	[Fact]
+	public void ShowFileRoundTripAndDraw()
+	{
+		PreShow show = new PreShow();
+		show.AspectX = 4;
+		show.AspectY = 3;
+		PreSlide slide = new PreSlide();
+		slide.Parent = show;
+		slide.Name = "One";
+		PreFrameText text = new PreFrameText();
+		text.Parent = slide;
+		text.Area = new Rectangle(100, 100, 800, 200);
+		text.Text = "Hello";
+		slide.List.Add(text);
+		PreFrameEdit edit = new PreFrameEdit();
+		edit.Parent = slide;
+		edit.Variable = "Who";
+		edit.Area = new Rectangle(100, 500, 800, 100);
+		slide.List.Add(edit);
+		show.List.Add(slide);
+		string file = Path.Combine(Path.GetTempPath(), "Test.NETPresent");
+		show.FileOut(file);
+		PreShow back = new PreShow();
+		back.FileIn(file);
+		PreSlide s = (PreSlide)back.List[0];
+		Assert.Equal("Hello", ((PreFrameText)s.List[0]).Text);
+		Assert.Equal("Who", ((PreFrameEdit)s.List[1]).Variable);
+		Bitmap b = s.DrawSlide(new Size(320, 240), SlideMode.MakePreview);
+		bool ink = false;
+		for (int y = 0; y < b.Height && !ink; y++)
+			for (int x = 0; x < b.Width && !ink; x++)
+				ink = b.GetPixel(x, y).ToArgb() != b.GetPixel(0, 0).ToArgb();
+		Assert.True(ink);
+	}
+}

@@ -7,6 +7,20 @@ namespace Library
 	// Outlines built in code.
 	public class AutoShape
 	{
+		// the rectangle's outline
+		public static GraphicsPath Rectangle(Rectangle r)
+		{
+			GraphicsPath path = new GraphicsPath();
+			path.AddRectangle(r);
+			return path;
+		}
+		// the ellipse inside the rectangle
+		public static GraphicsPath Ellipse(Rectangle r)
+		{
+			GraphicsPath path = new GraphicsPath();
+			path.AddEllipse(r);
+			return path;
+		}
 		// the rectangle with its corners rounded to radius
 		public static GraphicsPath RectangleRounded(Rectangle r, float radius)
 		{

@@ -30,7 +30,7 @@ namespace DataNetWeb
                 // The code is kept as the item value and the name from CreditCardNumber as the
                 // text, so SelectedValue gives back the code.
                 string the_text = CreditCardNumber.GetTypeName(the_value);
-                d.Items.Add(new ListItem(the_text, the_value));
+                d.Items.Add(new System.Web.UI.WebControls.ListItem(the_text, the_value));
                 }
             }
 
@@ -46,7 +46,7 @@ namespace DataNetWeb
                 {
                 // Months are written without padding, so the values run from "1" to "12".
                 string value = i.ToString();
-                d.Items.Add(new ListItem(value, value));
+                d.Items.Add(new System.Web.UI.WebControls.ListItem(value, value));
                 }
             }
 
@@ -60,7 +60,7 @@ namespace DataNetWeb
             for (int i = start; i <= finish; i++)
                 {
                 string value = i.ToString();
-                d.Items.Add(new ListItem(value, value));
+                d.Items.Add(new System.Web.UI.WebControls.ListItem(value, value));
                 }
             }
 

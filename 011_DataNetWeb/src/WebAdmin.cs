@@ -1345,7 +1345,7 @@ namespace DataNetWeb
 			
 			DataNetType.Split(my_data_type, ref my_data_type_a, ref my_data_type_b);
 			
-			TableBasic t_insert = (TableBasic)Store.GetTable(my_data_type).Clone(false);
+			TableBasic t_insert = (TableBasic)Store.GetTable(my_data_type_a).Clone(false);
 			
 			ModuleData.NewInternals(t_insert);
 			t_insert["Extension"].MyData = my_data_type_b;

@@ -7,6 +7,8 @@ namespace Library
 	{
 		Alpha		= 1,
 		Numeric		= 2,
+		Number		= Numeric,
+		All			= Alpha | Numeric,
 	}
 
 	public class GenNormalize

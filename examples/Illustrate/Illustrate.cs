@@ -7,7 +7,8 @@ namespace Illustrate
 {
 	// The illustration host's part after the calculation: runs the product's calculation plug-in on a
 	// client's input (the inputs of examples/Calc), has the product's print plug-in lay the illustration
-	// out on a Canvas, and exports the Canvas as a PDF file.
+	// out on a Canvas, and exports the Canvas as a PDF file; each graph in the calculation's GraphList is
+	// drawn by the product's graph plug-in and saved as PNG.
 	// Usage: mono run/Illustrate.exe examples/Calc/<input>.xml [output folder]
 	public class Program
 	{
@@ -44,6 +45,23 @@ namespace Illustrate
 				profile.LoadResource(run + ex.GetAttribute("Profile"));
 				profile.Root = "Product(" + ex.GetAttribute("Product") + ")";
 				ProdCalcLoad.Invoke(run, profile.GetString("ObjCalc"), profile, person, input, output, "VALUES");
+
+				// each graph the calculation names, drawn by the product's graph plug-in
+				string graph = profile.GetString("ObjGraph");
+				if (graph.Length != 0)
+				{
+					foreach (string g in output.GetString("GraphList").Split(','))
+					{
+						if (g.Trim().Length == 0) continue;
+						Packet goption = new Packet();
+						goption["Graph"] = g.Trim();
+						Graph drawing = new Graph();
+						ProdGraphLoad.Invoke(run, graph, profile, person, input, output, goption, drawing);
+						string png = Path.Combine(outdir, name + "." + g.Trim() + ".png");
+						using (System.Drawing.Bitmap b = drawing.Draw(800, 500)) b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+						Console.WriteLine(png);
+					}
+				}
 
 				string print = profile.GetString("ObjPrint");
 				if (print.Length == 0)

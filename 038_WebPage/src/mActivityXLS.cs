@@ -66,7 +66,7 @@ namespace WebPage
 			set
 			{
 				l_folder = value;
-				l_path = System.IO.Path.GetFullPath( r_path + ".." ) + @"\" + l_folder + @"\";
+				l_path = System.IO.Path.Combine( System.IO.Path.GetFullPath( r_path + ".." ), l_folder ) + System.IO.Path.DirectorySeparatorChar;
 			}
 		}
 

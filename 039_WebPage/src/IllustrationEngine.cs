@@ -199,10 +199,10 @@ public class IllustrationEngine {
     public IllustrationEngine() {
         AssemblyInfo a_info = new AssemblyInfo();
         RPath = a_info.RPath;
-        DPath = RPath + "Database\\";
-        PPath = RPath + "Product\\";
-        OPath = System.IO.Path.GetFullPath(a_info.RPath + "..") + "\\Output\\";
-        CPath = System.IO.Path.GetFullPath(a_info.RPath + "..") + "\\Canvas\\";
+        DPath = System.IO.Path.Combine(RPath, "Database") + System.IO.Path.DirectorySeparatorChar;
+        PPath = System.IO.Path.Combine(RPath, "Product") + System.IO.Path.DirectorySeparatorChar;
+        OPath = System.IO.Path.Combine(System.IO.Path.GetFullPath(a_info.RPath + ".."), "Output") + System.IO.Path.DirectorySeparatorChar;
+        CPath = System.IO.Path.Combine(System.IO.Path.GetFullPath(a_info.RPath + ".."), "Canvas") + System.IO.Path.DirectorySeparatorChar;
         EName = RPath + MyErrorLog.DefaultFile;
 
         pending_prefix = "Pending";

@@ -12,7 +12,7 @@ namespace WebPage
             d.Items.Clear();
             for (int i = 0, j = s_list.States.Count; i < j; i++)
             {
-                StateItem s_item = (StateItem)s_list.States[i];
+                Library.StateItem s_item = (Library.StateItem)s_list.States[i];
                 d.Items.Add(new ListItem(s_item.StateName, s_item.StateCode));
             }
         }

@@ -1,0 +1,111 @@
+using System;
+using System.Text;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using Library;
+using WebPage;
+
+namespace WebSite
+{
+	// The page's part: fills the drop-downs from the engine's product and state lists, and on post-back
+	// runs the illustration (calculation, graph JPEG, print PDF) and links the files it wrote.
+	public class IllustrationPage : Page
+	{
+		protected HtmlForm FormMain;
+		protected DropDownList Product, State, Age, Sex, Mode;
+		protected TextBox ClientName, Premium;
+		protected Label ErrorMessage;
+		protected Panel Result;
+		protected Literal Values;
+		protected HyperLink GraphLink, PrintLink;
+
+		private static IllustrationEngine engine;
+
+		private static IllustrationEngine Engine()
+		{
+			if (engine == null)
+			{
+				engine = new IllustrationEngine();
+				engine.SetupProduct();
+			}
+			return engine;
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			if (!IsPostBack)
+			{
+				ProdProfile all = Engine().GetProductAll();
+				DropDownProduct.Fill(Product, all);
+				DropDownState.Fill(State, Engine().GetStateList());
+				UtilDropDownList.SelectValue(State, Engine().DefaultState);
+				int age_min = 0, age_max = 0;
+				Engine().GetAgeRange(all, ref age_min, ref age_max);
+				DropDownAge.Fill(Age, age_min, age_max + 1);
+				UtilDropDownList.SelectValue(Age, "55");
+				DropDownSex.Fill(Sex);
+				DropDownMode.Fill(Mode);
+			}
+		}
+
+		protected void Run_Click(object sender, EventArgs e)
+		{
+			FormLabels.ErrorOff(Controls);
+			Result.Visible = false;
+			try
+			{
+				string index = UtilDropDownList.PullValue(Product);
+				ProdProfile p = Engine().GetProduct(index);
+				Engine().GetProfile(p);
+				p.Root = "Product(" + index + ")";
+
+				int age = Convert.ToInt32(UtilDropDownList.PullValue(Age));
+				DateTime today = DateTime.Today;
+				Packet person = new Packet();
+				person["ClientName"] = ClientName.Text;
+				person["ClientAge"] = age;
+				person["ClientDOB"] = today.AddYears(-age).AddDays(-1);
+				person["ClientSex"] = Convert.ToInt32(UtilDropDownList.PullValue(Sex));
+				Packet input = new Packet();
+				input["DateOfProposal"] = today;
+				input["PropStateCode"] = UtilDropDownList.PullValue(State);
+				input["PropStateName"] = UtilDropDownList.PullText(State);
+				input["Type"] = 0;
+				input["Premium"] = Convert.ToDecimal(Premium.Text);
+				input["ModePrem"] = Convert.ToInt32(UtilDropDownList.PullValue(Mode));
+				input["ModeWith"] = 0;
+				input["WithType"] = "Amount";
+				Packet output = new Packet();
+				Engine().InvokeCalc(p, person, input, output, "VALUES");
+
+				StringBuilder t = new StringBuilder("<table border=\"1\"><tr><th>Age</th><th>Guaranteed value</th><th>Illustrated value</th></tr>");
+				for (int i = age; i < age + 10; i++)
+				{
+					t.Append("<tr><td>" + i + "</td><td>" + output.GetDecimal("GAV", i).ToString("C") + "</td><td>" + output.GetDecimal("IAV", i).ToString("C") + "</td></tr>");
+				}
+				Values.Text = t.Append("</table>").ToString();
+
+				GraphLink.Visible = p.GetString("ObjGraph").Length > 0;
+				if (GraphLink.Visible)
+				{
+					string description = String.Empty;
+					GraphLink.NavigateUrl = "Output/" + Engine().InvokeGraph(p, person, input, output, new Packet(), 640, 400, ref description);
+				}
+				PrintLink.Visible = p.GetString("ObjPrint").Length > 0;
+				if (PrintLink.Visible)
+				{
+					PrintLink.NavigateUrl = "Output/" + Engine().InvokePrint(p, person, input, output, new Packet());
+				}
+				Result.Visible = true;
+			}
+			catch (Exception ex)
+			{
+				ErrorMessage.Text = Server.HtmlEncode(ex.Message);
+				ErrorMessage.Visible = true;
+				Engine().AppendErrorLog(ex);
+			}
+		}
+	}
+}

@@ -14,7 +14,7 @@ namespace WebSite
 	{
 		protected HtmlForm FormMain;
 		protected DropDownList Product, State, Age, Sex, Mode;
-		protected TextBox ClientName, Premium;
+		protected TextBox ClientName, Premium, EMailTo;
 		protected Label ErrorMessage;
 		protected Panel Result;
 		protected Literal Values;
@@ -87,16 +87,25 @@ namespace WebSite
 				}
 				Values.Text = t.Append("</table>").ToString();
 
-				GraphLink.Visible = p.GetString("ObjGraph").Length > 0;
-				if (GraphLink.Visible)
+				// (a link's Visible reads false while the Result panel is hidden: keep the flags apart)
+				bool graph = p.GetString("ObjGraph").Length > 0, print = p.GetString("ObjPrint").Length > 0;
+				GraphLink.Visible = graph;
+				PrintLink.Visible = print;
+				if (graph)
 				{
 					string description = String.Empty;
 					GraphLink.NavigateUrl = "Output/" + Engine().InvokeGraph(p, person, input, output, new Packet(), 640, 400, ref description);
 				}
-				PrintLink.Visible = p.GetString("ObjPrint").Length > 0;
-				if (PrintLink.Visible)
+				if (print)
 				{
 					PrintLink.NavigateUrl = "Output/" + Engine().InvokePrint(p, person, input, output, new Packet());
+				}
+				if (EMailTo.Text.Trim().Length > 0 && print)
+				{
+					InitFile init = new InitFile();
+					init.FileLoad(Engine().PathToResource + "WebPageIllustration.Init");
+					string pdf = PrintLink.NavigateUrl.Substring("Output/".Length);
+					Engine().EMailOutput("illustration@localhost", EMailTo.Text.Trim(), "Your illustration", "<p>Your illustration is attached.</p>", new string[] { pdf }, init.GetString("SmtpServer"));
 				}
 				Result.Visible = true;
 			}

@@ -9,7 +9,7 @@ namespace WebSite
 	// The illustration web site's host: lays the site run/WebSite/ (its bin/ gets the run folder's assemblies
 	// and data, which is the engine's RPath; the engine writes to Output/ beside it) and serves it through
 	// ASP.NET in this process, from an HttpListener on 127.0.0.1.
-	// mono run/WebSite.exe [port]
+	// mono run/WebSite.exe [port]  (mail sent by the page lands in run/WebSite/Mail/)
 	public class Program
 	{
 		public static void Main(string[] args)
@@ -18,6 +18,10 @@ namespace WebSite
 			string run = AppDomain.CurrentDomain.BaseDirectory;
 			string site = Path.Combine(run, "WebSite");
 			Lay(run, Path.Combine(site, "bin"));
+			// the e-mail of the page goes to the SMTP sink (stubs/) when the settings name this machine
+			Library.InitFile init = new Library.InitFile();
+			init.FileLoad(Path.Combine(run, "WebPageIllustration.Init"));
+			if (init.GetString("SmtpServer") == "127.0.0.1") new Stubs.SmtpSink("127.0.0.1", 25, Path.Combine(site, "Mail"));
 			Host host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", site);
 			host.Listen("http://127.0.0.1:" + port + "/");
 		}
@@ -70,6 +74,9 @@ namespace WebSite
 		}
 
 		public override string GetHttpVerbName() { return context.Request.HttpMethod; }
+		public override string GetFilePath() { return context.Request.Url.AbsolutePath; }
+		public override string GetPathInfo() { return String.Empty; }
+		public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, context.Request.Url.AbsolutePath.TrimStart('/')); }
 		public override string GetKnownRequestHeader(int index) { return context.Request.Headers[GetKnownRequestHeaderName(index)]; }
 		public override string GetUnknownRequestHeader(string name) { return context.Request.Headers[name]; }
 		public override byte[] GetPreloadedEntityBody() { return body; }

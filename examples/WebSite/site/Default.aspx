@@ -13,6 +13,7 @@
 <tr><td>Sex</td><td><asp:DropDownList id="Sex" runat="server"/></td></tr>
 <tr><td>Premium</td><td><asp:TextBox id="Premium" runat="server" Text="100000"/></td></tr>
 <tr><td>Mode</td><td><asp:DropDownList id="Mode" runat="server"/></td></tr>
+<tr><td>E-mail to</td><td><asp:TextBox id="EMailTo" runat="server"/></td></tr>
 </table>
 <asp:Button id="Run" runat="server" Text="Illustrate" OnClick="Run_Click"/>
 <asp:Label id="ErrorMessage" runat="server" ForeColor="Red" Visible="false"/>

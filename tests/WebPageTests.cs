@@ -48,6 +48,9 @@ namespace Tests
 			e.GetAgeRange(all, ref min, ref max);
 			Assert.Equal(new[] { 0, 85 }, new[] { min, max });
 			Assert.Equal("Texas", e.GetStateName(e.DefaultState));
+			StateList states = e.GetStateList();
+			Assert.Equal(51, states.States.Count);
+			Assert.Equal("", e.GetStateName("PR"));
 
 			ProdProfile p = e.GetProduct("ADSAMPLE,EIASAMPLE,SS7SAMPLE");
 			e.FilterIndex(p, "ADSAMPLE,EIASAMPLE");

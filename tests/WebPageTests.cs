@@ -106,9 +106,14 @@ namespace Tests
 			e.InvokeCalc(p, person, input, output, "VALUES");
 			Assert.Equal(101000.00m, output.GetDecimal("GAV", 55));
 			string d = String.Empty;
-			byte[] jpeg = File.ReadAllBytes(e.PathToOutput + e.InvokeGraph(p, person, input, output, new Packet(), 400, 300, ref d));
+			Packet o = new Packet();
+			o["Graph"] = output.GetString("GraphList").Split(',')[0];
+			byte[] jpeg = File.ReadAllBytes(e.PathToOutput + e.InvokeGraph(p, person, input, output, o, 400, 300, ref d));
 			Assert.Equal(new byte[] { 0xFF, 0xD8 }, new[] { jpeg[0], jpeg[1] });
-			Assert.StartsWith("%PDF-", File.ReadAllText(e.PathToOutput + e.InvokePrint(p, person, input, output, new Packet())));
+			o["PageCover"] = 1;
+			string pdf = File.ReadAllText(e.PathToOutput + e.InvokePrint(p, person, input, output, o));
+			Assert.StartsWith("%PDF-", pdf);
+			Assert.Contains("Pat Sample", pdf);
 
 			person["ClientDOB"] = input.GetDateTime("DateOfProposal").AddYears(-90).AddDays(-1);
 			Exception x = Assert.Throws<Exception>(() => e.InvokeCalc(p, person, input, new Packet(), "VALUES"));

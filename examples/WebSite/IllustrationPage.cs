@@ -94,11 +94,16 @@ namespace WebSite
 				if (graph)
 				{
 					string description = String.Empty;
-					GraphLink.NavigateUrl = "Output/" + Engine().InvokeGraph(p, person, input, output, new Packet(), 640, 400, ref description);
+					Packet graph_option = new Packet();
+					graph_option["Graph"] = output.GetString("GraphList").Split(',')[0];
+					GraphLink.NavigateUrl = "Output/" + Engine().InvokeGraph(p, person, input, output, graph_option, 640, 400, ref description);
 				}
 				if (print)
 				{
-					PrintLink.NavigateUrl = "Output/" + Engine().InvokePrint(p, person, input, output, new Packet());
+					Packet print_option = new Packet();
+					print_option["PageCover"] = 1;
+					print_option["PageLedger"] = 1;
+					PrintLink.NavigateUrl = "Output/" + Engine().InvokePrint(p, person, input, output, print_option);
 				}
 				if (EMailTo.Text.Trim().Length > 0 && print)
 				{

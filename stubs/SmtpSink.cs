@@ -1,6 +1,7 @@
-// Stand-in for a mail server: a local SMTP sink on 127.0.0.1 that accepts every message and keeps it
-// as a file NNN.eml in a folder (no mail leaves the machine). Used by examples/WebSite and the tests
-// for IllustrationEngine.EMailOutput.
+// Stand-in for the SMTP mail server that WebEMail sends through (the EMail.Init "SmtpServer") and that
+// IllustrationEngine.EMailOutput sends through (WebPageIllustration.Init "SmtpServer", port 25),
+// which can't be had here. It listens on a local port, answers the plain SMTP dialogue with
+// success codes and keeps each message it receives, as sent, in a file NNN.eml of a folder.
 using System;
 using System.IO;
 using System.Net;
@@ -16,15 +17,21 @@ namespace Stubs
 		private string folder;
 		private int count;
 
-		public SmtpSink(string host, int port, string folder)
+		public SmtpSink(int port, string folder)
 		{
 			this.folder = folder;
 			Directory.CreateDirectory(folder);
-			listener = new TcpListener(IPAddress.Parse(host), port);
+			listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
-			Thread t = new Thread(Accept);
+			Thread t = new Thread(Serve);
 			t.IsBackground = true;
 			t.Start();
+		}
+
+		// the files of the messages received so far
+		public string[] Messages
+		{
+			get { return Directory.GetFiles(folder, "*.eml"); }
 		}
 
 		public void Stop()
@@ -32,11 +39,17 @@ namespace Stubs
 			listener.Stop();
 		}
 
-		private void Accept()
+		private void Serve()
 		{
 			try
 			{
-				while (true) Talk(listener.AcceptTcpClient());
+				while (true)
+				{
+					using (TcpClient c = listener.AcceptTcpClient())
+					{
+						Talk(c.GetStream());
+					}
+				}
 			}
 			catch (SocketException)
 			{
@@ -46,35 +59,37 @@ namespace Stubs
 			}
 		}
 
-		private void Talk(TcpClient c)
+		private void Talk(NetworkStream s)
 		{
-			using (c)
+			StreamReader r = new StreamReader(s, Encoding.ASCII);
+			StreamWriter w = new StreamWriter(s, Encoding.ASCII);
+			w.NewLine = "\r\n";
+			w.AutoFlush = true;
+			w.WriteLine("220 localhost SMTP sink");
+			string line;
+			while ((line = r.ReadLine()) != null)
 			{
-				NetworkStream s = c.GetStream();
-				StreamReader r = new StreamReader(s, Encoding.ASCII);
-				StreamWriter w = new StreamWriter(s, Encoding.ASCII);
-				w.NewLine = "\r\n";
-				w.AutoFlush = true;
-				w.WriteLine("220 localhost SMTP sink");
-				string line;
-				while ((line = r.ReadLine()) != null)
+				string verb = line.Length >= 4 ? line.Substring(0, 4).ToUpper() : line.ToUpper();
+				if (verb == "DATA")
 				{
-					string verb = line.Length >= 4 ? line.Substring(0, 4).ToUpper() : line.ToUpper();
-					if (verb == "EHLO" || verb == "HELO") w.WriteLine("250 localhost");
-					else if (verb == "DATA")
+					w.WriteLine("354 End data with <CR><LF>.<CR><LF>");
+					StringBuilder m = new StringBuilder();
+					while ((line = r.ReadLine()) != null && line != ".")
 					{
-						w.WriteLine("354 end with <CRLF>.<CRLF>");
-						StringBuilder m = new StringBuilder();
-						while ((line = r.ReadLine()) != null && line != ".") m.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
-						File.WriteAllText(Path.Combine(folder, Interlocked.Increment(ref count).ToString("000") + ".eml"), m.ToString());
-						w.WriteLine("250 queued");
+						m.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
 					}
-					else if (verb == "QUIT")
-					{
-						w.WriteLine("221 bye");
-						break;
-					}
-					else w.WriteLine("250 ok");
+					count++;
+					File.WriteAllText(Path.Combine(folder, count.ToString("000") + ".eml"), m.ToString());
+					w.WriteLine("250 OK");
+				}
+				else if (verb == "QUIT")
+				{
+					w.WriteLine("221 Bye");
+					return;
+				}
+				else
+				{
+					w.WriteLine("250 OK");
 				}
 			}
 		}

@@ -132,7 +132,7 @@ namespace Tests
 			InitFile i = new InitFile();
 			i.FileLoad(e.PathToResource + "WebPageIllustration.Init");
 			string mail = Path.Combine(Path.GetTempPath(), "mail-" + Guid.NewGuid().ToString("N"));
-			Stubs.SmtpSink sink = new Stubs.SmtpSink(i.GetString("SmtpServer"), 25, mail);
+			Stubs.SmtpSink sink = new Stubs.SmtpSink(25, mail);
 			try
 			{
 				e.EMailOutput("agent@example.com", "client@example.com", "Your application", "<p>Attached</p>", new[] { f }, i.GetString("SmtpServer"));

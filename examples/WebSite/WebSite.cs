@@ -21,7 +21,7 @@ namespace WebSite
 			// the e-mail of the page goes to the SMTP sink (stubs/) when the settings name this machine
 			Library.InitFile init = new Library.InitFile();
 			init.FileLoad(Path.Combine(run, "WebPageIllustration.Init"));
-			if (init.GetString("SmtpServer") == "127.0.0.1") new Stubs.SmtpSink("127.0.0.1", 25, Path.Combine(site, "Mail"));
+			if (init.GetString("SmtpServer") == "127.0.0.1") new Stubs.SmtpSink(25, Path.Combine(site, "Mail"));
 			Host host = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", site);
 			host.Listen("http://127.0.0.1:" + port + "/");
 		}

@@ -43,6 +43,7 @@ namespace Tests
 		}
 	}
 
+	[Collection("SMTP sink")]  // shares the sink's port (App.config) with WebPageTests
 	public class DataNetWebTests : IClassFixture<WebSite>
 	{
 		WebSite site;

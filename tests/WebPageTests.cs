@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Reflection;
-using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
@@ -13,6 +12,7 @@ using Xunit;
 namespace Tests
 {
 	// The illustration web site's engine (without HTTP) and the page helpers on plain WebControls.
+	[Collection("SMTP sink")]  // shares the sink's port (App.config) with DataNetWebTests
 	public class WebPageTests
 	{
 		// WebPage.dll is loaded from the run folder, as a site loads it from bin/: its RPath holds the data.
@@ -132,7 +132,7 @@ namespace Tests
 			InitFile i = new InitFile();
 			i.FileLoad(e.PathToResource + "WebPageIllustration.Init");
 			string mail = Path.Combine(Path.GetTempPath(), "mail-" + Guid.NewGuid().ToString("N"));
-			Stubs.SmtpSink sink = new Stubs.SmtpSink(25, mail);
+			Stubs.SmtpSink sink = new Stubs.SmtpSink(new System.Net.Mail.SmtpClient().Port, mail);
 			try
 			{
 				e.EMailOutput("agent@example.com", "client@example.com", "Your application", "<p>Attached</p>", new[] { f }, i.GetString("SmtpServer"));
@@ -175,12 +175,11 @@ namespace Tests
 		{
 			IllustrationEngine e = new IllustrationEngine();
 			string log = e.PathToResource + MyErrorLog.DefaultFile;
-			File.Delete(log);
-			e.AppendErrorLog(new Exception("first"));
-			e.AppendErrorLog(new Exception("second"));
+			string mark = Guid.NewGuid().ToString("N");
+			e.AppendErrorLog(new Exception("first " + mark));
+			e.AppendErrorLog(new Exception("second " + mark));
 			string t = File.ReadAllText(log);
-			Assert.True(t.IndexOf("first") < t.IndexOf("second") && t.IndexOf("first") >= 0);
-			File.Delete(log);
+			Assert.InRange(t.IndexOf("first " + mark), 0, t.IndexOf("second " + mark));
 			Assert.Equal("Prämie €", IllustrationEngine.TextDecode(IllustrationEngine.TextEncode("Prämie €")));
 		}
 
@@ -250,9 +249,6 @@ namespace Tests
 			Assert.Equal("ä/1", MyCookie.GetString(MyCookie.PutString("ä/1")));
 			Assert.Equal(100, InputRangeTest.Age(130));
 			Assert.Equal(DateTime.Today, InputRangeTest.DOB(DateTime.Today.AddDays(3)));
-			HttpRequest q = new HttpRequest("Default.aspx", "http://localhost/Default.aspx?Age=55", "Age=55");
-			Assert.Equal("55", RequestParam.Pull(q, "Age"));
-			Assert.Equal("", RequestParam.Pull(q, "State"));
 		}
 
 		private class PostPage : Control

@@ -3536,6 +3536,7 @@ namespace Library
             int cy = ClientSize.Height;
             int lx = cx - vsx;
             int ly = cy - hsx;
+            if(lx <= 0 || ly <= 0) return; // Mono paints a control before it has a size (1x1)
 
             Color fcolor = this.ForeColor;
             Color bcolor = this.BackColor;

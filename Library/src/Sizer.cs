@@ -58,9 +58,9 @@ namespace Library
 		public void Update(float rate)
 		{
 			if (rate <= 0f) rate = 1f;
+			form.ClientSize = new Size(Scale(client.Width, rate), Scale(client.Height, rate));
 			form.SuspendLayout();
 			form.Font = Scale(font, rate);
-			form.ClientSize = new Size(Scale(client.Width, rate), Scale(client.Height, rate));
 			foreach (Item i in items)
 			{
 				if (i.Font != null) i.Ctrl.Font = Scale(i.Font, rate);

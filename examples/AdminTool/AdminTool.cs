@@ -132,14 +132,15 @@ namespace AdminToolExample
 		{
 			if (Press.Length > 0)
 			{
-				f.Shown += delegate(object sender, EventArgs e) { PressButton(f, f); };
+				// a dialog without such a button (the details have only Close) is closed as the title bar's X does
+				f.Shown += delegate(object sender, EventArgs e) { if (!PressButton(f, f)) f.Close(); };
 			}
 			DialogResult r = f.ShowDialog();
 			Console.WriteLine(f.Text + ": " + r);
 			return r;
 		}
 
-		private void PressButton(Form f, Control parent)
+		private bool PressButton(Form f, Control parent)
 		{
 			foreach (Control c in parent.Controls)
 			{
@@ -148,10 +149,11 @@ namespace AdminToolExample
 					: (b.DialogResult == DialogResult.Cancel || b.DialogResult == DialogResult.No)))
 				{
 					b.PerformClick();
-					return;
+					return true;
 				}
-				PressButton(f, c);
+				if (PressButton(f, c)) return true;
 			}
+			return false;
 		}
 
 		private void Print(string what, string choice)

@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using Library;
 
+// Windows Forms under Mono is not safe across threads: the test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
 	// The run folder that the build fills with the plug-ins and their data files.

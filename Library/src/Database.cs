@@ -111,6 +111,7 @@ public class Database
 		{
 			bool exists = TableNames(c).Contains(t.MyName.ToLower());
 			if (!exists) Execute(c, Dialect(t.Schema));
+			if (!exists && kind == Kind.Sqlite) IdentityNumbers(c, t);
 			if (exists && !add_fields) return;
 
 			DataTable s = ColumnSchema(c, t.MyName);
@@ -125,6 +126,22 @@ public class Database
 		finally
 		{
 			c.Close();
+		}
+	}
+
+	/// <summary>
+	/// SQLite numbers only its INTEGER PRIMARY KEY: a trigger gives each Identity column of a new
+	/// row the next number, as Jet's COUNTER and SQL Server's IDENTITY do.
+	/// </summary>
+	private void IdentityNumbers(DbConnection c, Table t)
+	{
+		ArrayList a = new ArrayList();
+		t.AllFields(a);
+		foreach (Field f in a)
+		{
+			if (!(f is FieldIdentity)) continue;
+			Execute(c, "CREATE TRIGGER " + t.MyName + "_" + f.MyName + " AFTER INSERT ON " + t.MyName + " WHEN NEW." + f.MyName + " IS NULL BEGIN UPDATE "
+				+ t.MyName + " SET " + f.MyName + " = (SELECT IFNULL(MAX(" + f.MyName + "), 0) + 1 FROM " + t.MyName + ") WHERE rowid = NEW.rowid; END");
 		}
 	}
 
@@ -170,6 +187,8 @@ public class Database
 	public void Insert(Table t, object context, ArrayList limit_list)
 	{
 		Change(t, t.WhereNew, true, limit_list, delegate(DataTable table) { t.Insert(table, 0, context); return null; });
+		// the record as stored, with the numbers the store gave its Identity columns
+		Read(t);
 	}
 
 	public void Read(Table t)

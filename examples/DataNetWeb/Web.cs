@@ -40,6 +40,7 @@ namespace AgencyWeb
 			option["PageLedger"] = 1;
 			option["PageGraph"] = 1;
 			product.InvokeCalc(profile, person, input, output, "VALUES");
+			option["Graph"] = output.GetString("GraphList").Split(',')[0].Trim();
 			Graph graph = new Graph();
 			product.InvokeGraph(profile, person, input, output, option, graph);
 			Canvas canvas = new Canvas();

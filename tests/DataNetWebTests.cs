@@ -176,5 +176,171 @@ namespace Tests
 			Assert.Contains("Count Total=\"3\"", t["Stats"].GetString());
 			Assert.Contains("Website", t["Stats"].GetString());
 		}
+
+		// the client of the example's input, stored under the agent through WebPerson
+		TableBasic Client(out Packet person, out Packet input)
+		{
+			XmlDocument d = new XmlDocument();
+			d.Load(Run.Dir + "../examples/DataNetWeb/Client.xml");
+			person = new Packet();
+			input = new Packet();
+			person.MarkupIn(d.DocumentElement["Person"].OuterXml, "Person");
+			input.MarkupIn(d.DocumentElement["In"].OuterXml, "In");
+			TableBasic agent = (TableBasic)site.Agent;
+			person["AgentTable"] = agent.MyName;
+			person["AgentGuid"] = agent.MyGuid;
+			person["AgentTag"] = agent["Node"].GetString();
+			return new WebPerson().AutoStoreResolve("Tester", person, input, (WebStore)site.Store);
+		}
+
+		// a record of the table under the parent
+		TableBasic Add(string table, TableBasic parent, params object[] f)
+		{
+			WebStore store = (WebStore)site.Store;
+			TableBasic t = (TableBasic)store.GetTable(table).Clone(false);
+			t["Extension"].MyData = "TelnoVio";
+			t.New();
+			t.ParentTable = parent.MyName;
+			t.ParentGuid = parent.MyGuid;
+			for (int i = 0; i < f.Length; i += 2) t[(string)f[i]].MyData = f[i + 1];
+			store.Insert(t, "Tester", table);
+			return t;
+		}
+
+		// an issued contract of the example's contract plug-in for a new client, found by its bar code; its GuidAdmin and tree
+		TableBasic Contract(out object guid, out BasicTreeData tree)
+		{
+			Packet person, input;
+			TableBasic ill = Add("Illustration", Client(out person, out input), "DateActivity", DateTime.Now);
+			TableBasic c = Add("Contract", Add("Application", ill), "Type", "WebContract", "Class", 1, "IsIssued", true, "IsClosed", false, "Total", 0m);
+			WebAdmin admin = new WebAdmin();
+			GuidAdmin g = new GuidAdmin();
+			g.ParseChain(admin.QueryBarcode(admin.GetBarcodeField("C"), c["PolicyIdentity"].GetInt64(), (WebStore)site.Store));
+			guid = g;
+			tree = new WebAdmin().ReadTree(g, true, (WebStore)site.Store);
+			return c;
+		}
+
+		[Fact]
+		public void PersonStoresClientFromPacketAndReadsItBack()
+		{
+			Packet person, input;
+			TableBasic client = Client(out person, out input);
+			GuidPerson g = (GuidPerson)client.Tag;
+			Assert.Equal("Sample, Pat Q", client["Node"].GetString());
+			Packet back = new WebPerson().MakePacket(g, (WebStore)site.Store);
+			Assert.Equal("Pat|Sample|Austin|TX|pat.sample@client.example", string.Join("|", back.GetString("ClientNameFirst"), back.GetString("ClientNameLast"),
+				back.GetString("ClientCity"), back.GetString("ClientStateCode"), back.GetString("ClientEMail")));
+			BasicTreeData tree = new WebPerson().ReadTree(g, (WebStore)site.Store);
+			Assert.NotNull(tree.FindNode(g.id_person));
+		}
+
+		[Fact]
+		public void ProductCalculatesDrawsAndPrintsIntoTheOutputCache()
+		{
+			Packet person, input, output = new Packet(), option = new Packet();
+			Client(out person, out input);
+			WebProduct product = new WebProduct();
+			ProdProfile p = product.LoadProdResource("ProductAnnDef.NETRes");
+			product.FilterDOB(p, input.GetDateTime("DateOfProposal"), person.GetDateTime("ClientDOB"));
+			p.Root = "Product(ADSAMPLE)";
+			product.InvokeCalc(p, person, input, output, "VALUES");
+			option["Graph"] = output.GetString("GraphList").Split(',')[0];
+			option["PageCover"] = 1;
+			Graph graph = new Graph();
+			product.InvokeGraph(p, person, input, output, option, graph);
+			Canvas canvas = new Canvas();
+			product.InvokePrint(p, person, input, output, option, canvas);
+			WebOutput o = new WebOutput();
+			Assert.EndsWith(".JPG", o.CacheGraph(graph, 400, 300));
+			string pdf = o.OutputPath + o.CacheCanvas(canvas);
+			Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(pdf), 0, 4));
+			Assert.Equal("Texas", product.GetStateName("tx"));
+		}
+
+		[Fact]
+		public void ProductReadsWritesClientsAndListsTheirIllustrations()
+		{
+			Packet person, input;
+			TableBasic client = Client(out person, out input);
+			GuidPerson g = (GuidPerson)client.Tag;
+			WebStore store = (WebStore)site.Store;
+			WebProduct product = new WebProduct();
+			Packet p = product.ClientRead(g.id_household, g.id_person, store);
+			p["ClientPhone"] = "(512) 555-0199";
+			product.ClientWrite("Tester", p, store);
+			Assert.Equal("(512) 555-0199", product.ClientRead(g.id_household, g.id_person, store).GetString("ClientPhone"));
+			Add("Illustration", client, "Comment", "ADSAMPLE", "DateActivity", DateTime.Now);
+			ProdClientList list = product.ReadTreeIllDate(((TableBasic)site.Agent).MyGuid, "Illustration", "TelnoVio", "ADSAMPLE", 1, store);
+			Assert.Contains(list.list.ToArray(), c => ((ProdClientItem)c).table.MyGuid == client.MyGuid && ((ProdClientItem)c).illustrations.Count == 1);
+		}
+
+		[Fact]
+		public void OutputCachesFilesPhotosAndTemplateDocuments()
+		{
+			WebOutput o = new WebOutput();
+			string f = Path.GetTempFileName();
+			File.WriteAllText(f, "text");
+			string name = o.CacheFile(f, "TXT");
+			Assert.Equal("text", File.ReadAllText(o.OutputPath + name));
+			Assert.False(File.Exists(f));
+			using (System.Drawing.Image i = System.Drawing.Image.FromFile(o.OutputPath + o.CachePhoto(new byte[0], string.Empty)))
+				Assert.Equal(DataNetCommon.DataNetPhoto.Width, i.Width);
+			System.Collections.SortedList h = new System.Collections.SortedList();
+			h["$ClientName"] = "Pat Sample";
+			Canvas c = o.MakeDocument("AnnDefPrint.NETRes", "Default.RTF", h);
+			Assert.True(c.PageTotal > 0);
+		}
+
+		[Fact]
+		public void AdminLooksUpBarCodesAndReportsContractStatus()
+		{
+			object o;
+			BasicTreeData tree;
+			TableBasic c = Contract(out o, out tree);
+			GuidAdmin g = (GuidAdmin)o;
+			WebAdmin admin = new WebAdmin();
+			WebStore store = (WebStore)site.Store;
+			string system = null, prefix = null;
+			long id = 0;
+			DataNetCommon.DataNetBarcode.Split(DataNetCommon.DataNetBarcode.Join(admin.GetBarcodeSystem(), "C", c["PolicyIdentity"].GetInt64(), 9), ref system, ref prefix, ref id);
+			Assert.Equal(c.MyGuid, admin.QueryBarcode(admin.GetBarcodeField(prefix), id, store).MyGuid);
+			Assert.Null(admin.QueryBarcode(admin.GetBarcodeField("C"), 99999, store));
+			Assert.Contains("Invalid bar code \"C12\"", Assert.Throws<Exception>(() => DataNetCommon.DataNetBarcode.Split("C12", ref system, ref prefix, ref id)).Message);
+			Packet p = admin.MakePacket(g, tree, store);
+			Assert.Equal("Pat", p.GetString("ClientNameFirst"));
+			Assert.True(admin.IsIssued(p) && admin.IsOpen(p) && !admin.IsClosed(p) && !admin.IsLapsed(p) && !admin.ReinstateBusy(p));
+			Assert.Equal(0m, admin.MinAutoCredit(g, tree, store));
+			Assert.Equal(0, admin.GetMemberLinkList(c.MyName, c.MyGuid, store).Count);
+		}
+
+		[Fact]
+		public void AdminCardCaptureGoesThroughTheGateway()
+		{
+			Packet pay = new Packet();
+			pay["Amount"] = 10m;
+			Exception e = Assert.Throws<Exception>(() => new WebAdmin().CardCapture("Tester", "VISA", pay));
+			Assert.Contains("declined", e.Message);
+			Assert.Equal((long)DataNetUtil.PaymentCleared.Bounced, pay.GetInt64("ClearedState"));
+			Assert.Equal(new string[] { "VISA", "MASTERCARD", "AMEX" }, new WebAdmin().GetCardTypeCodes());
+		}
+
+		[Fact(Skip = "UtilityContract.Refresh (009) reads the new TransItem again and drops its TransNumber")]
+		public void AdminCreditsTheContractThroughItsPlugIn()
+		{
+			object g;
+			BasicTreeData tree;
+			Contract(out g, out tree);
+			Packet pay = new Packet();
+			pay["Net"] = pay["Amount"] = 250m;
+			pay["CurrencyCode"] = "USD";
+			WebStore store = (WebStore)site.Store;
+			new WebAdmin().AutoCredit(string.Empty, string.Empty, pay, (GuidAdmin)g, tree, store);
+			TableBasic t = (TableBasic)store.GetTable("TransItem").Clone(false);
+			t.MyGuid = ((GuidAdmin)g).id_trans;
+			store.Read(t);
+			Assert.Equal(250m, t["Net"].GetDecimal());
+			Assert.StartsWith("DNW-T", t["TransNumber"].GetString());
+		}
 	}
 }

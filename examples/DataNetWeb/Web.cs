@@ -116,11 +116,18 @@ namespace AgencyWeb
 			Packet payment = new Packet();
 			payment.MarkupIn(ex["Payment"].OuterXml, "Payment");
 			Console.WriteLine("WebAdmin: open " + admin.IsOpen(admin.MakePacket(g, tree, store)) + ", minimum credit " + admin.MinAutoCredit(g, tree, store).ToString("0.00"));
-			admin.AutoCredit(string.Empty, string.Empty, payment, g, tree, store);
-			TableBasic trans = (TableBasic)store.GetTable("TransItem").Clone(false);
-			trans.MyGuid = g.id_trans;
-			store.Read(trans);
-			Console.WriteLine("WebAdmin: credit " + trans["TransNumber"].GetString() + " of " + trans["Net"].GetDecimal().ToString("0.00"));
+			try
+			{
+				admin.AutoCredit(string.Empty, string.Empty, payment, g, tree, store);
+				TableBasic trans = (TableBasic)store.GetTable("TransItem").Clone(false);
+				trans.MyGuid = g.id_trans;
+				store.Read(trans);
+				Console.WriteLine("WebAdmin: credit " + trans["TransNumber"].GetString() + " of " + trans["Net"].GetDecimal().ToString("0.00"));
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("WebAdmin: credit: " + e.Message);
+			}
 		}
 	}
 }

@@ -1,4 +1,5 @@
-// Stand-in for the SMTP mail server that WebEMail sends through (the EMail.Init "SmtpServer"),
+// Stand-in for the SMTP mail server that WebEMail sends through (the EMail.Init "SmtpServer") and that
+// IllustrationEngine.EMailOutput sends through (WebPageIllustration.Init "SmtpServer", port 25),
 // which can't be had here. It listens on a local port, answers the plain SMTP dialogue with
 // success codes and keeps each message it receives, as sent, in a file NNN.eml of a folder.
 using System;

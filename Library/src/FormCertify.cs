@@ -10,6 +10,12 @@ namespace Library
 		public InitFile Init = new InitFile();
 		private RadioButton[] choice = new RadioButton[3];
 
+		/// <summary>Language pass: CtrlLangDocument makes one with its document so the dialog's texts join it.</summary>
+		public FormCertify(System.Xml.XmlElement e) : this()
+		{
+			LangManager.PushControl(e, this);
+		}
+
 		public FormCertify()
 		{
 			Text = "Signature";

@@ -19,6 +19,12 @@ namespace Library
 		private CtrlPreview Preview;
 		private Panel Buttons;
 
+		/// <summary>Language pass: CtrlLangDocument makes one with its document so the dialog's texts join it.</summary>
+		public FormOutput(System.Xml.XmlElement e) : this(FormOutputMode.Out1)
+		{
+			LangManager.PushControl(e, this);
+		}
+
 		public FormOutput(FormOutputMode mode)
 		{
 			Text = "Output";

@@ -11,6 +11,12 @@ namespace Library
 		public InitFile Init = new InitFile();
 		private ComboBox ListPrinter;
 
+		/// <summary>Language pass: CtrlLangDocument makes one with its document so the dialog's texts join it.</summary>
+		public FormPrinter(System.Xml.XmlElement e) : this(1.0F)
+		{
+			LangManager.PushControl(e, this);
+		}
+
 		public FormPrinter(float FontScale)
 		{
 			Text = "Print";

@@ -22,6 +22,12 @@ namespace Library
 		private ArrayList strokes = new ArrayList();
 		private ArrayList stroke;
 
+		/// <summary>Language pass: CtrlLangDocument makes one with its document so the dialog's texts join it.</summary>
+		public FormSignature(System.Xml.XmlElement e) : this()
+		{
+			LangManager.PushControl(e, this);
+		}
+
 		public FormSignature()
 		{
 			Text = "Signature";

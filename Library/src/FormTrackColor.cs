@@ -10,6 +10,12 @@ namespace Library
 		public InitFile Init = new InitFile();
 		private Panel Sample;
 
+		/// <summary>Language pass: CtrlLangDocument makes one with its document so the dialog's texts join it.</summary>
+		public FormTrackColor(System.Xml.XmlElement e) : this()
+		{
+			LangManager.PushControl(e, this);
+		}
+
 		public FormTrackColor()
 		{
 			Text = "Tracking color";

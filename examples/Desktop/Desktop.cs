@@ -8,7 +8,8 @@ using Library;
 namespace Desktop
 {
 	// The desktop host's part: opens by a command-line word the contact list, the file store
-	// (select, load, save, backup, restore) or a form with a ledger and an outlay editor, and
+	// (select, load, save, backup, restore), a form with a ledger and an outlay editor, a filled
+	// form (form) or a slide show (show), and
 	// prints what the user chose or entered when the dialog closes. The host's settings are the
 	// file Desktop.Init in the user's working folder; the store is the gate "Desktop".
 	public class Desktop
@@ -69,8 +70,14 @@ namespace Desktop
 				case "outlay":
 					Outlay();
 					break;
+				case "form":
+					Forms.Run(args);
+					break;
+				case "show":
+					Show.Run(args);
+					break;
 				default:
-					Console.WriteLine("Desktop contacts | select | save [NAME] | load [NAME] | backup | restore | outlay");
+					Console.WriteLine("Desktop contacts | select | save [NAME] | load [NAME] | backup | restore | outlay | form [FILE] | show");
 					return 1;
 			}
 			init.FileSave("Desktop.Init");

@@ -65,8 +65,11 @@ static class Forms
 		form.Title = "Sample application";
 		form.AppendTemplate(art);
 		IFormsPage page = (IFormsPage)form.List[0];
-		Add(page, new IFormsDataString(), "Name", "Client name", 1440);
-		Add(page, new IFormsDataNumber(), "Amount", "Premium amount", 1920);
+		Add(page, new IFormsDataText(), "Name", "Client name", 1440);
+		IFormsDataNumber amount = new IFormsDataNumber();
+		Add(page, amount, "Amount", "Premium amount", 1920);
+		amount.Precision = 2;
+		amount.Max = 1000000m;
 		IFormsDataDate birth = new IFormsDataDate();
 		Add(page, birth, "Birth", "Date of birth", 2400);
 		birth.Max = DateTime.Today;

@@ -79,8 +79,8 @@ public class FormsTests
 		x.NullValue = true;
 		x.Text = "13/40";
 		Assert.True(x.NullValue);
-		x.Text = "12/" + ((DateTime.Today.Year + 1) % 100).ToString("00");
-		Assert.Equal(12, x.Value.Month);
+		x.Text = "12/" + ((DateTime.Today.Year + 5) % 100).ToString("00");
+		Assert.Equal(new DateTime(DateTime.Today.Year + 5, 12, 1), x.Value);
 	}
 
 	[Fact]

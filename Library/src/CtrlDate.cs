@@ -99,7 +99,10 @@ namespace Library
 		protected override bool Parse(string t, out DateTime d)
 		{
 			string[] formats = { "MM/yy", "M/yy", "MM/yyyy", "M/yyyy", "MMyy" };
-			bool ok = DateTime.TryParseExact(t, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out d);
+			// two-digit years fall in the window that ends at MaxYear ("30" is 2030, not 1930)
+			CultureInfo c = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+			c.DateTimeFormat.Calendar.TwoDigitYearMax = MaxYear;
+			bool ok = DateTime.TryParseExact(t, formats, c, DateTimeStyles.None, out d);
 			return ok && d.Year >= MinYear && d.Year <= MaxYear;
 		}
 	}

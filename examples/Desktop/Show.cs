@@ -4,7 +4,8 @@ using System.IO;
 using Library;
 
 // The desktop host's "show" word: builds a small show, saves it as .NETPresent, reads it back,
-// plays it in FormShow and prints the DataBank the input frames wrote.
+// plays it in FormShow, prints the DataBank the input frames wrote and offers the visited slides
+// for print or PDF (Output).
 static class Show
 {
 	public static int Run(string[] args)
@@ -23,6 +24,7 @@ static class Show
 		form.TheShow.FileIn(file);
 		form.DoShow();
 		Console.WriteLine(form.DataBank.TextOut());
+		form.Output(null, new InitFile(), 1f);
 		return 0;
 	}
 

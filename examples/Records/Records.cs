@@ -1,8 +1,9 @@
 // The agency host's part on the record layer: makes a Database (a local SQLite file, or with
 // --server a PostgreSQL database on 127.0.0.1), sets up its tables from the shipped <Table>.XML
 // definitions, then inserts, reads, queries, lists, counts, writes, deletes and undeletes
-// TableBasic records and prints each result, the logbook and the Crash of a stale write.
-//   mono run/Records.exe [--server] [definitions folder]
+// TableBasic records and prints each result, the logbook and the Crash of a stale write; with
+// --forms (under Xvfb) it then opens the logbook and crash dialogs (Forms.cs).
+//   mono run/Records.exe [--server] [--forms] [definitions folder]
 using System;
 using System.Collections;
 using System.IO;
@@ -149,6 +150,7 @@ namespace Records
 			Console.Write("Root query under the household:");
 			foreach (TableBasic p in root.result) Console.Write(" " + p["NameFirst"].GetString() + "(" + p.Tag + ")");
 			Console.WriteLine();
+			if (crash != null && Array.IndexOf(Environment.GetCommandLineArgs(), "--forms") != -1) Forms.Show(ann, crash);
 		}
 
 		private static void PrintNames(Database d, TableBasic person, string where)

@@ -59,6 +59,33 @@ public class FormsTests
 	}
 
 	[Fact]
+	public void EntryTakesDataInAndGivesItOut()
+	{
+		IFormsForm form = NewForm();
+		IFormsPage page = (IFormsPage)form.List[0];
+		IFormsDataCCExpire x = new IFormsDataCCExpire();
+		x.Parent = page;
+		x.Name = "Exp";
+		x.Area = new Rectangle(1440, 2880, 1440, 360);
+		page.List.Add(x);
+		string file = Path.Combine(Path.GetTempPath(), "Entry.NETIForms");
+		form.FileOut(file);
+		// FormEntry makes each of its dialogs once with the language document
+		FormEntry entry = new FormEntry();
+		entry.TheForm.FileIn(file);
+		XmlDocument doc = new XmlDocument();
+		XmlElement e = doc.CreateElement("Form");
+		e.InnerXml = "<Data Name=\"Name\" Text=\"Ann Lee\" />";
+		entry.DataIn(e);
+		entry.DataOut(e);
+		Assert.Equal("Ann Lee", ((XmlElement)e.SelectSingleNode("Data[@Name='Name']")).GetAttribute("Text"));
+		// a field read from the file is sized for its input box
+		System.Windows.Forms.Panel host = new System.Windows.Forms.Panel();
+		Assert.False(entry.TheForm.GetData("Exp").InputOn(96, 96, host, 0, 0));
+		Assert.Equal("input", host.Controls[0].Name);
+	}
+
+	[Fact]
 	public void FieldValidation()
 	{
 		IFormsForm form = NewForm();

@@ -326,7 +326,7 @@ namespace Tests
 			Assert.Equal(new string[] { "VISA", "MASTERCARD", "AMEX" }, new WebAdmin().GetCardTypeCodes());
 		}
 
-		[Fact(Skip = "UtilityContract.Refresh (009) reads the new TransItem again and drops its TransNumber")]
+		[Fact]
 		public void AdminCreditsTheContractThroughItsPlugIn()
 		{
 			object g;

@@ -35,12 +35,11 @@ namespace DataNetUtil
 			return n_last;
 		}
 
-		// reads the contract and every record under it again from the store
+		// reads the contract record again from the store; the records under it stay as the caller
+		// holds them (a new transaction may carry values, such as its number, not yet written)
 		public static void Refresh(BasicNodeData n_contract, UtilityStore store)
 		{
 			store.Read(n_contract.my_table);
-			for (int i = 0; i < n_contract.Count; i++)
-				Refresh(n_contract[i], store);
 		}
 	}
 }

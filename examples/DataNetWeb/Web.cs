@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml;
 using Library;
 using DataNetCommon;
+using DataNetUtil;
 using DataNetWeb;
 
 namespace AgencyWeb
@@ -128,6 +129,39 @@ namespace AgencyWeb
 			{
 				Console.WriteLine("WebAdmin: credit: " + e.Message);
 			}
+
+			// the contract lapses unpaid for two months; the client's payment reinstates it
+			TableBasic lapse = tree.FindNode(g.id_contract).my_table;
+			lapse["IsClosed"].MyData = true;
+			lapse["ClosedCode"].MyData = 1;
+			lapse["DatePaidTo"].MyData = DateTime.Today.AddMonths(-2);
+			store.Update(lapse);
+			try
+			{
+				Console.WriteLine("WebAdmin: lapsed " + admin.IsLapsed(admin.MakePacket(g, tree, store)) + ", paid to " + DateTime.Today.AddMonths(-2).ToString("yyyy-MM-dd") + ", minimum to reinstate " + admin.MinReinstate(g, tree, store).ToString("0.00"));
+				admin.Reinstate(string.Empty, string.Empty, payment, g, tree, store);
+				tree = admin.ReadTree(g, true, store);
+				string list = string.Empty;
+				BasicNodeData n_contract = tree.FindNode(g.id_contract);
+				for (int i = 0; i < n_contract.Count; i++)
+					for (int f = 0; f < n_contract[i].Count; f++)
+						list += " " + n_contract[i][f].my_table["TransNumber"].GetString() + " " + n_contract[i][f].my_table["Net"].GetDecimal().ToString("0.00");
+				Console.WriteLine("WebAdmin: reinstated, open " + admin.IsOpen(admin.MakePacket(g, tree, store)) + "; transactions" + list);
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("WebAdmin: reinstate: " + e.Message);
+			}
+
+			// the agency's rate history, kept as the system note the admin utility plug-in hands back
+			XmlDocument book = new XmlDocument();
+			book.LoadXml(ex["RateBook"].OuterXml);
+			store.SetSysNotes(book);
+			RateProduct rates = admin.GetRateHistory(store).GetProduct(ex.GetAttribute("Product"));
+			string history = string.Empty;
+			for (int i = 0; i < rates.Rates.Count; i++)
+				history += " " + ((DateTime)rates.Rates.GetKey(i)).ToString("yyyy-MM-dd") + " " + ((decimal)rates.Rates.GetByIndex(i)).ToString("0.00") + "%";
+			Console.WriteLine("WebAdmin: rate history of " + rates.Index + ":" + history);
 		}
 	}
 }

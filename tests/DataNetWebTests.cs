@@ -209,11 +209,13 @@ namespace Tests
 		}
 
 		// an issued contract of the example's contract plug-in for a new client, found by its bar code; its GuidAdmin and tree
-		TableBasic Contract(out object guid, out BasicTreeData tree)
+		TableBasic Contract(out object guid, out BasicTreeData tree, params object[] f)
 		{
 			Packet person, input;
 			TableBasic ill = Add("Illustration", Client(out person, out input), "DateActivity", DateTime.Now);
-			TableBasic c = Add("Contract", Add("Application", ill), "Type", "WebContract", "Class", 1, "IsIssued", true, "IsClosed", false, "Total", 0m);
+			ArrayList a = new ArrayList(new object[] { "Type", "WebContract", "Class", 1, "IsIssued", true, "IsClosed", false, "Total", 0m });
+			a.AddRange(f);
+			TableBasic c = Add("Contract", Add("Application", ill), a.ToArray());
 			WebAdmin admin = new WebAdmin();
 			GuidAdmin g = new GuidAdmin();
 			g.ParseChain(admin.QueryBarcode(admin.GetBarcodeField("C"), c["PolicyIdentity"].GetInt64(), (WebStore)site.Store));
@@ -342,6 +344,37 @@ namespace Tests
 			store.Read(t);
 			Assert.Equal(250m, t["Net"].GetDecimal());
 			Assert.StartsWith("DNW-T", t["TransNumber"].GetString());
+		}
+
+		[Fact]
+		public void AdminReinstatesALapsedContractForThePlugInsBill()
+		{
+			object o;
+			BasicTreeData tree;
+			TableBasic c = Contract(out o, out tree, "IsClosed", true, "ClosedCode", 1, "DatePaidTo", DateTime.Today.AddMonths(-2));
+			GuidAdmin g = (GuidAdmin)o;
+			WebStore store = (WebStore)site.Store;
+			WebAdmin admin = new WebAdmin();
+			Assert.Equal(125m, admin.MinReinstate(g, tree, store));  // two months of 50 and the fee of 25
+			Packet pay = new Packet();
+			pay["Net"] = pay["Amount"] = 100m;
+			Assert.Equal("Invalid payment amount.", Assert.Throws<Exception>(() => admin.Reinstate(string.Empty, string.Empty, pay, g, tree, store)).Message);
+			pay["Net"] = pay["Amount"] = 125m;
+			admin.Reinstate(string.Empty, string.Empty, pay, g, tree, store);
+			store.Read(c);
+			Assert.False(c["IsClosed"].GetBoolean());
+			Assert.Equal("The contract is not lapsed.", Assert.Throws<Exception>(() => admin.MinReinstate(g, admin.ReadTree(g, true, store), store)).Message);
+		}
+
+		[Fact]
+		public void AdminReadsTheRateHistoryFromTheAdminPlugIn()
+		{
+			XmlDocument d = new XmlDocument();
+			d.LoadXml("<RateBook><RateProduct Index=\"ADSAMPLE\"><Rate Date=\"2025-01-01\" Data=\"3.25\"/></RateProduct></RateBook>");
+			WebStore store = (WebStore)site.Store;
+			store.SetSysNotes(d);
+			DataNetUtil.RateProduct r = new WebAdmin().GetRateHistory(store).GetProduct("adsample");
+			Assert.Equal(3.25m, r.Rates[new DateTime(2025, 1, 1)]);
 		}
 	}
 }

@@ -26,8 +26,8 @@ namespace DataNetUtil
 			TableBasic t_rate = store.GetTable("AccountRate");
 			ArrayList q_list = new ArrayList();
 			q_list.Add(new QueryItem(t_rate,
-				"ParentTable = '" + table.Replace("'", "''") + "'"
-				+ " AND ParentGuid = '" + guid.Replace("'", "''") + "'"
+				"ParentTable = '" + SQLEscape.Out(table) + "'"
+				+ " AND ParentGuid = '" + SQLEscape.Out(guid) + "'"
 				+ " AND IsDeleted = 0"));
 			foreach (TableBasic t in store.Query(q_list))
 				Rates[t["DateRate"].GetDateTime()] = t["Rate"].GetDecimal();

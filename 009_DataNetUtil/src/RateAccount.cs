@@ -35,18 +35,7 @@ namespace DataNetUtil
 
 		public string DocumentOut()
 		{
-			XmlDocument d = new XmlDocument();
-			XmlElement e = d.CreateElement("RateAccount");
-			e.SetAttribute("Guid", Guid);
-			for (int i = 0; i < Rates.Count; i++)
-			{
-				XmlElement r = d.CreateElement("Rate");
-				r.SetAttribute("Date", MyConvert.ToString((DateTime)Rates.GetKey(i)));
-				r.SetAttribute("Data", MyConvert.ToString((decimal)Rates.GetByIndex(i)));
-				e.AppendChild(r);
-			}
-			d.AppendChild(e);
-			return d.OuterXml;
+			return RateProduct.RatesOut("RateAccount", "Guid", Guid, Rates);
 		}
 	}
 }

@@ -32,14 +32,20 @@ namespace DataNetUtil
 
 		public string DocumentOut()
 		{
+			return RatesOut("RateProduct", "Index", Index, Rates);
+		}
+
+		// <name key=..><Rate Date=.. Data=../>...</name> of a rate history
+		internal static string RatesOut(string name, string key, string value, SortedList rates)
+		{
 			XmlDocument d = new XmlDocument();
-			XmlElement e = d.CreateElement("RateProduct");
-			e.SetAttribute("Index", Index);
-			for (int i = 0; i < Rates.Count; i++)
+			XmlElement e = d.CreateElement(name);
+			e.SetAttribute(key, value);
+			for (int i = 0; i < rates.Count; i++)
 			{
 				XmlElement r = d.CreateElement("Rate");
-				r.SetAttribute("Date", MyConvert.ToString((DateTime)Rates.GetKey(i)));
-				r.SetAttribute("Data", MyConvert.ToString((decimal)Rates.GetByIndex(i)));
+				r.SetAttribute("Date", MyConvert.ToString((DateTime)rates.GetKey(i)));
+				r.SetAttribute("Data", MyConvert.ToString((decimal)rates.GetByIndex(i)));
 				e.AppendChild(r);
 			}
 			d.AppendChild(e);

@@ -274,6 +274,7 @@ namespace Tests
 			product.ClientWrite("Tester", p, store);
 			Assert.Equal("(512) 555-0199", product.ClientRead(g.id_household, g.id_person, store).GetString("ClientPhone"));
 			Add("Illustration", client, "Comment", "ADSAMPLE", "DateActivity", DateTime.Now);
+			Add("Illustration", client, "Comment", "ADSAMPLE", "DateActivity", DateTime.Now.AddMonths(-2));
 			ProdClientList list = product.ReadTreeIllDate(((TableBasic)site.Agent).MyGuid, "Illustration", "TelnoVio", "ADSAMPLE", 1, store);
 			Assert.Contains(list.list.ToArray(), c => ((ProdClientItem)c).table.MyGuid == client.MyGuid && ((ProdClientItem)c).illustrations.Count == 1);
 		}

@@ -648,7 +648,7 @@ namespace DataNetWeb
             part_c.Add(new CountItem(table, "MyGuid", "ParentGuid = '" + client.MyGuid + "'" +
                " AND IsDeleted = 0" +
                " AND Extension = '" + Quote(extension) + "'" +
-               " AND DateActivity > '" + date.ToString("yyyy-MM-dd") + "'"));
+               " AND DateActivity > #" + date.ToString("yyyy-MM-dd") + "#"));
             if(Store.Count(part_c) > 0)
             {
                //add client to export visible 
@@ -659,7 +659,7 @@ namespace DataNetWeb
                   " AND IsDeleted = 0" +
                   " AND Extension = '" + Quote(extension) + "'" +
                   " AND Comment = '" + Quote(comment) + "'" +
-                  " AND DateActivity > '" + date.ToString("yyyy-MM-dd") + "'";
+                  " AND DateActivity > #" + date.ToString("yyyy-MM-dd") + "#";
                string o2 = "DateActivity DESC";
                string[] f2 =
                {"SourceFunds", "DataIn", "DataOut", "DataOptPrint", "TheCanvas", "TheGraphs"};

@@ -5,7 +5,8 @@
  * the Init file's server is written as postgresql://host[:port]. Records are read into a
  * DataTable and handed to the Table's own row methods (which may answer with a Crash); the
  * changed rows go back through a command builder, so the values travel as parameters. The where
- * and order fragments come from the callers as SQL and are used as given.
+ * and order fragments come from the callers as SQL and are used as given; only their Jet date
+ * literals (#yyyy-MM-dd#) are written as SQLite and PostgreSQL read a date.
  */
 using System;
 using System.Collections;
@@ -334,7 +335,7 @@ public class Database
 		DbCommand k = factory.CreateCommand();
 		k.Connection  = c;
 		k.Transaction = x;
-		k.CommandText = sql;
+		k.CommandText = Dates(sql);
 		return k;
 	}
 
@@ -530,6 +531,21 @@ public class Database
 				return Regex.Replace(sql, @"\bBIT\b", "BOOLEAN", RegexOptions.IgnoreCase);
 		}
 		return sql;
+	}
+
+	/// <summary>
+	/// Writes each #yyyy-MM-dd# outside quotes as that midnight: for SQLite the text that
+	/// Mono.Data.Sqlite stores for a DateTime (so text order is time order), for PostgreSQL a
+	/// TIMESTAMP.
+	/// </summary>
+	private string Dates(string sql)
+	{
+		if (kind != Kind.Sqlite && kind != Kind.Postgres) return sql;
+		return Regex.Replace(sql, @"'(?:[^']|'')*'|""[^""]*""|#(\d{4}-\d{2}-\d{2})#", delegate(Match m)
+		{
+			if (!m.Groups[1].Success) return m.Value;
+			return kind == Kind.Sqlite ? "'" + m.Groups[1].Value + " 00:00:00'" : "TIMESTAMP '" + m.Groups[1].Value + "'";
+		});
 	}
 
 	#endregion

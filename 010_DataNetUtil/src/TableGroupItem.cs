@@ -12,7 +12,7 @@ namespace DataNetUtil
 		public static void Pull(Library.Packet p, DataNetModule.ModuleData d, int locale_form)
 		{
 			// Group Info
-			p["GroupIdentity"] = (long)d.GetField("GroupIdentity");
+			p["GroupIdendity"] = (long)d.GetField("GroupIdentity");
 			p["GroupNumber"] = (string)d.GetField("GroupNumber");
 			p["GroupName"] = (string)d.GetField("Name");
 

@@ -7,6 +7,7 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using ListItem = System.Web.UI.WebControls.ListItem;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using DataNetCommon;
@@ -29,12 +30,12 @@ namespace DataNetWeb
             d.Items.Clear();
             // The blank first entry lets a form show no state, and it is what DropFindState and
             // ResolveState fall back to.
-            d.Items.Add(new System.Web.UI.WebControls.ListItem(string.Empty, string.Empty));
+            d.Items.Add(new ListItem(string.Empty, string.Empty));
             int count = st.States.Count;
             for (int i = 0; i < count; i++)
                 {
                 Library.StateItem item = (Library.StateItem)st.States[i];
-                d.Items.Add(new System.Web.UI.WebControls.ListItem(item.StateName, item.StateCode));
+                d.Items.Add(new ListItem(item.StateName, item.StateCode));
                 }
             }
 

@@ -5,6 +5,7 @@
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using ListItem = System.Web.UI.WebControls.ListItem;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using DataNetCommon;
@@ -24,8 +25,8 @@ namespace DataNetWeb
             d.Items.Clear();
             // The values are "False" and "True", so bool.Parse on SelectedValue reads any of these
             // lists the same way, and index 0 is always false.
-            d.Items.Add(new System.Web.UI.WebControls.ListItem("No", false.ToString()));
-            d.Items.Add(new System.Web.UI.WebControls.ListItem("Yes", true.ToString()));
+            d.Items.Add(new ListItem("No", false.ToString()));
+            d.Items.Add(new ListItem("Yes", true.ToString()));
             }
 
         /// <summary>Fills a drop down list with Off/On bool values</summary>
@@ -34,16 +35,16 @@ namespace DataNetWeb
             d.Items.Clear();
             // Off/On uses the same values as No/Yes, so a stored bool selects the same index in
             // either list.
-            d.Items.Add(new System.Web.UI.WebControls.ListItem("Off", false.ToString()));
-            d.Items.Add(new System.Web.UI.WebControls.ListItem("On", true.ToString()));
+            d.Items.Add(new ListItem("Off", false.ToString()));
+            d.Items.Add(new ListItem("On", true.ToString()));
             }
 
         /// <summary>Fills a drop down list with False/True bool values</summary>
         public static void DropFillFalseTrue(DropDownList d)
             {
             d.Items.Clear();
-            d.Items.Add(new System.Web.UI.WebControls.ListItem("False", false.ToString()));
-            d.Items.Add(new System.Web.UI.WebControls.ListItem("True", true.ToString()));
+            d.Items.Add(new ListItem("False", false.ToString()));
+            d.Items.Add(new ListItem("True", true.ToString()));
             }
         }
     }

@@ -7,6 +7,7 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using ListItem = System.Web.UI.WebControls.ListItem;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using DataNetCommon;
@@ -30,7 +31,7 @@ namespace DataNetWeb
                 // The code is kept as the item value and the name from CreditCardNumber as the
                 // text, so SelectedValue gives back the code.
                 string the_text = CreditCardNumber.GetTypeName(the_value);
-                d.Items.Add(new System.Web.UI.WebControls.ListItem(the_text, the_value));
+                d.Items.Add(new ListItem(the_text, the_value));
                 }
             }
 
@@ -46,7 +47,7 @@ namespace DataNetWeb
                 {
                 // Months are written without padding, so the values run from "1" to "12".
                 string value = i.ToString();
-                d.Items.Add(new System.Web.UI.WebControls.ListItem(value, value));
+                d.Items.Add(new ListItem(value, value));
                 }
             }
 
@@ -60,7 +61,7 @@ namespace DataNetWeb
             for (int i = start; i <= finish; i++)
                 {
                 string value = i.ToString();
-                d.Items.Add(new System.Web.UI.WebControls.ListItem(value, value));
+                d.Items.Add(new ListItem(value, value));
                 }
             }
 

@@ -113,7 +113,7 @@ namespace Library
 							}
 
 							// Version 1.0 default
-							if( file.Major == 1 && file.Minor == 0 )
+							if( file.VerMajor == 1 && file.VerMinor == 0 )
 							{
 								for( int p = 0; p < page_num; p++ )
 								{
@@ -257,7 +257,7 @@ namespace Library
 									idx = ByteStream.GetInt16( stream );
 
 									// Version 1.0 default
-									if( file.Major == 1 && file.Minor == 0 )
+									if( file.VerMajor == 1 && file.VerMinor == 0 )
 									{
 										pic.refer = (int)views[idx];
 									}

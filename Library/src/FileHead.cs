@@ -7,14 +7,14 @@ namespace Library
 	public class FileHead
 	{
 		public string Name;
-		public byte Major;
-		public byte Minor;
+		public byte VerMajor;
+		public byte VerMinor;
 
 		public FileHead(string name, int major, int minor)
 		{
 			Name = name;
-			Major = (byte)major;
-			Minor = (byte)minor;
+			VerMajor = (byte)major;
+			VerMinor = (byte)minor;
 		}
 
 		// an empty head to be read, of the same kind as the one given
@@ -28,24 +28,24 @@ namespace Library
 			int n = ByteStream.Measure(Name);
 			ByteStream.PutByte(s, (byte)n);
 			ByteStream.PutString(s, n, Name);
-			ByteStream.PutByte(s, Major);
-			ByteStream.PutByte(s, Minor);
+			ByteStream.PutByte(s, VerMajor);
+			ByteStream.PutByte(s, VerMinor);
 		}
 
 		public void Read(Stream s)
 		{
 			int n = ByteStream.GetByte(s);
 			Name = ByteStream.GetString(s, n);
-			Major = ByteStream.GetByte(s);
-			Minor = ByteStream.GetByte(s);
+			VerMajor = ByteStream.GetByte(s);
+			VerMinor = ByteStream.GetByte(s);
 		}
 
 		public void Read(byte[] d, ref int i)
 		{
 			int n = ByteStream.GetByte(d, ref i);
 			Name = ByteStream.GetString(d, ref i, n);
-			Major = ByteStream.GetByte(d, ref i);
-			Minor = ByteStream.GetByte(d, ref i);
+			VerMajor = ByteStream.GetByte(d, ref i);
+			VerMinor = ByteStream.GetByte(d, ref i);
 		}
 
 		// throws unless the head read is of this kind and of no later version
@@ -53,8 +53,8 @@ namespace Library
 		{
 			if (that.Name != Name)
 				throw new Exception("Library.FileHead - File is not a \"" + Name + "\" file");
-			if (that.Major > Major || (that.Major == Major && that.Minor > Minor))
-				throw new Exception("Library.FileHead - \"" + Name + "\" file version " + that.Major + "." + that.Minor + " is newer than " + Major + "." + Minor);
+			if (that.VerMajor > VerMajor || (that.VerMajor == VerMajor && that.VerMinor > VerMinor))
+				throw new Exception("Library.FileHead - \"" + Name + "\" file version " + that.VerMajor + "." + that.VerMinor + " is newer than " + VerMajor + "." + VerMinor);
 		}
 
 		public void Test(Stream s)

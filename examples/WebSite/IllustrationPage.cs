@@ -9,7 +9,8 @@ using WebPage;
 namespace WebSite
 {
 	// The page's part: fills the drop-downs from the engine's product and state lists, and on post-back
-	// runs the illustration (calculation, graph JPEG, print PDF) and links the files it wrote.
+	// runs the illustration (calculation, graph JPEG, print PDF) and links the files it wrote, with the
+	// application form filled for the client.
 	public class IllustrationPage : Page
 	{
 		protected HtmlForm FormMain;
@@ -18,7 +19,7 @@ namespace WebSite
 		protected Label ErrorMessage;
 		protected Panel Result;
 		protected Literal Values;
-		protected HyperLink GraphLink, PrintLink;
+		protected HyperLink GraphLink, PrintLink, ApplicationLink;
 
 		private static IllustrationEngine engine;
 
@@ -105,6 +106,17 @@ namespace WebSite
 					print_option["PageLedger"] = 1;
 					PrintLink.NavigateUrl = "Output/" + Engine().InvokePrint(p, person, input, output, print_option);
 				}
+				// the application form for this illustration (address and agent are written in by hand)
+				Packet app = new Packet();
+				app["CompanyName"] = p.GetString("Company().Name");
+				app["ProductName"] = p.GetString("Name");
+				app["StateName"] = input.GetString("PropStateName");
+				app["Premium"] = input.GetDecimal("Premium").ToString("C");
+				app["OwnerName"] = person.GetString("ClientName");
+				app["OwnerDOB"] = person.GetDateTime("ClientDOB").ToString("d");
+				app["OwnerAddress"] = String.Empty;
+				app["AgentName"] = String.Empty;
+				ApplicationLink.NavigateUrl = "Output/" + Engine().MakeApplication("Application.RTF", app);
 				if (EMailTo.Text.Trim().Length > 0 && print)
 				{
 					InitFile init = new InitFile();

@@ -19,7 +19,7 @@
 <asp:Label id="ErrorMessage" runat="server" ForeColor="Red" Visible="false"/>
 <asp:Panel id="Result" runat="server" Visible="false">
 <asp:Literal id="Values" runat="server"/>
-<p><asp:HyperLink id="GraphLink" runat="server" Text="Graph (JPEG)"/> <asp:HyperLink id="PrintLink" runat="server" Text="Illustration (PDF)"/></p>
+<p><asp:HyperLink id="GraphLink" runat="server" Text="Graph (JPEG)"/> <asp:HyperLink id="PrintLink" runat="server" Text="Illustration (PDF)"/> <asp:HyperLink id="ApplicationLink" runat="server" Text="Application (PDF)"/></p>
 </asp:Panel>
 </form>
 </body>

@@ -70,6 +70,8 @@ namespace Tests
 			Assert.Equal(22.9m, Run.Calc("RMDCalc", "ULTFactor").GetDecimal("RMDFactor"));
 			Assert.Equal(10416.67m, Run.Calc("RMDCalc", "VALUES").GetDecimal("RMD"));
 			Assert.Equal(562.7m, Run.Calc("AnnOptionCalc", "VALUES").GetDecimal("AnnPayout", 0));
+			Assert.Equal(710.5m, Run.Calc("AnnOptionCalc", "VALUES", i => i["JointAnnAge"] = 80).GetDecimal("AnnPayout", 5));
+			Assert.Equal(36.3m, Run.Calc("RMDCalc", "JointLife", i => i["SpouseAge"] = 47).GetDecimal("LifeExpectancy"));
 			Exception e = Assert.Throws<Exception>(() => Run.Calc("AnnOptionCalc.badmode", "VALUES"));
 			Assert.StartsWith("BaseCalcLoad.Invoke - Error in class \"AnnOptionCalc\"", e.Message);
 		}

@@ -111,9 +111,11 @@ namespace Tests
 		public void AnnOptionPrintLaysOutTheReport()
 		{
 			Packet output;
-			string pdf = Print("AnnOptionCalc", "AnnOptionPrint", o => o["PageReport"] = 1, out output);
+			string pdf = Print("AnnOptionCalc", null, o => { o["PageCover"] = 1; o["PageReport"] = 1; }, out output);
 			Assert.Contains("Pat Sample", pdf);
-			Assert.Contains("Page 1 of 1", pdf);
+			Assert.Contains("April 15, 1960", pdf);
+			Assert.Contains("Contract Form #SPIA-01", pdf);
+			Assert.Contains("Page 2 of 2", pdf);
 		}
 
 		[Fact]

@@ -44,7 +44,8 @@ namespace Illustrate
 				ProdProfile profile = new ProdProfile();
 				profile.LoadResource(run + ex.GetAttribute("Profile"));
 				profile.Root = "Product(" + ex.GetAttribute("Product") + ")";
-				ProdCalcLoad.Invoke(run, profile.GetString("ObjCalc"), profile, person, input, output, "VALUES");
+				if (ex.HasAttribute("Base")) BaseCalcLoad.Invoke(run, ex.GetAttribute("Base"), person, input, output, "VALUES");
+				else ProdCalcLoad.Invoke(run, profile.GetString("ObjCalc"), profile, person, input, output, "VALUES");
 
 				// each graph the calculation names, drawn by the product's graph plug-in
 				string graph = profile.GetString("ObjGraph");

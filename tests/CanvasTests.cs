@@ -119,6 +119,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EIAPrintFiguresIndexedInterestOnItsSummaryPage()
+		{
+			Packet output;
+			string pdf = Print("EIACalc", null, o => { o["PageCover"] = 1; o["PageLedger"] = 1; }, out output);
+			Assert.DoesNotContain(TextForm.SetPercent(-1m, 2), pdf);
+			Assert.Contains("Gold Annual Point-to-Point with Cap has a Cap of " + TextForm.SetPercent(5m, 2) + ".", pdf);
+			Assert.Contains("Page 4 of 4", pdf);
+		}
+
+		[Fact]
 		public void PrintWithNoPagesGivesThePlugInsError()
 		{
 			Packet output;

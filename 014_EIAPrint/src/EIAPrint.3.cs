@@ -156,10 +156,11 @@ namespace EIAPrint
 			EscalateRate(DataOut, "IEscDeclared", layout);
 
 			// Output - Index strategies and their examples
-			int TypeRate = -1;
-			int TypeIndexRate = -1;
-			string RateText = string.Empty;
-			string IndexText = string.Empty;
+			// the examples of one method type stand together (a monthly sum's after the others)
+			int[] TypeRate = { -1, -1 };
+			int[] TypeIndexRate = { -1, -1 };
+			string[] RateText = { string.Empty, string.Empty };
+			string[] IndexText = { string.Empty, string.Empty };
 			for (i = 0; i < 5; i++)
 			{
 				if (CalcMethod[i].Length == 0)
@@ -176,19 +177,22 @@ namespace EIAPrint
 				layout.SubToken("$FundName" + n, Strategy[i].GetString("FundName"));
 				layout.SubToken("$KeyRate" + n, Strategy[i].GetString("KeyRateText"));
 				layout.SubToken("$Percent" + n, TextForm.SetPercent(DataIn.GetDecimal("PercIndexed" + n), 0));
-				layout.SubToken("$MethodNote" + n, ExampleDescription(CalcMethod[i], MethodName[i], t_factor,
-					DataOut.GetDecimal(p + "Fixed"), DataOut.GetDecimal(p + "Part"), DataOut.GetDecimal(p + "Spread"),
-					DataOut.GetDecimal(p + "BaseInt"), DataOut.GetDecimal(p + "Base"), DataOut.GetDecimal(p + "CapInt"),
-					DataOut.GetDecimal(p + "Cap"), DataOut.GetDecimal(p + "Guar")));
-				RateText += ExampleSP500Rate(ref TypeRate, CalcMethod[i], MethodName[i], t_growth);
-				IndexText += ExampleIndexRate(ref TypeIndexRate, CalcMethod[i], MethodName[i], t_growth, t_factor,
-					DataOut.GetDecimal(p + "Fixed"), DataOut.GetDecimal(p + "Part"), DataOut.GetDecimal(p + "Spread"),
-					DataOut.GetDecimal(p + "Base"), DataOut.GetDecimal(p + "Cap"));
+				// the examples know the method types (a gold or 18-month strategy is a PTP); EIACalc gives -1 for a term not set,
+				// which they read as none: 100 for a participation rate or cap, 0 for a spread, no floor for a base
+				string m = Strategy[i].GetString("MethodType");
+				decimal part = NotSet(DataOut.GetDecimal(p + "Part"), 100), spread = NotSet(DataOut.GetDecimal(p + "Spread"), 0), cap = NotSet(DataOut.GetDecimal(p + "Cap"), 100);
+				layout.SubToken("$MethodNote" + n, ExampleDescription(m, MethodName[i], t_factor,
+					DataOut.GetDecimal(p + "Fixed"), part, spread, DataOut.GetDecimal(p + "BaseInt"), DataOut.GetDecimal(p + "Base"),
+					NotSet(DataOut.GetDecimal(p + "CapInt"), 0), cap, DataOut.GetDecimal(p + "Guar")));
+				int g = (m == "MS") ? 1 : 0;
+				RateText[g] += ExampleSP500Rate(ref TypeRate[g], m, MethodName[i], t_growth) + "\\par ";
+				IndexText[g] += ExampleIndexRate(ref TypeIndexRate[g], m, MethodName[i], t_growth, t_factor,
+					DataOut.GetDecimal(p + "Fixed"), part, spread, NotSet(DataOut.GetDecimal(p + "Base"), -100), cap) + "\\par ";
 				EscalateRate(DataOut, "GEscIndexed" + n + "Cap", layout);
 			}
 			layout.SubToken("$PercDeclared", TextForm.SetPercent(DataIn.GetDecimal("PercDeclared"), 0));
-			layout.SubToken("$ExampleIndex", RateText);
-			layout.SubToken("$ExampleRate", IndexText);
+			layout.SubToken("$ExampleIndex", RateText[0] + RateText[1]);
+			layout.SubToken("$ExampleRate", IndexText[0] + IndexText[1]);
 
 			// Required Product Sections
 			bool Pages = false;
@@ -319,6 +323,11 @@ namespace EIAPrint
 			// Release Temps
 			foreach (string f in FileTemp)
 				File.Delete(f);
+		}
+
+		private static decimal NotSet(decimal v, decimal none)
+		{
+			return (v == -1) ? none : v;
 		}
 	}
 }

@@ -1,7 +1,8 @@
 // The agency web site's part (its ASP.NET pages are not in this repository): sets up the Local
-// database through WebStore, stores the client of Client.xml, runs an illustration for that
-// client, reads the client back, looks up bar codes and takes a credit through the contract
-// plug-in built beside this example, and e-mails the illustration to the local SMTP sink.
+// database through WebStore, stores the client of Client.xml, runs a base calculation and (when the
+// product is offered at the client's age) an illustration for that client, reads the client back,
+// looks up bar codes and takes a credit through the contract plug-in built beside this example, and
+// e-mails the illustration to the local SMTP sink.
 //   mono run/AgencyWeb.exe [examples/DataNetWeb/Client.xml]
 using System;
 using System.Collections;
@@ -41,11 +42,18 @@ namespace AgencyWeb
 				ArrayList attach = new ArrayList();
 				Illustrate(store, agent, ex, attach);
 
-				WebEMail mail = new WebEMail();
-				bool sent = mail.SendEMail(agent["OfficeEMail"].GetString(), "Illustration", "<p>The illustration is attached.</p>", attach);
-				Console.WriteLine("WebEMail: " + (sent ? "sent" : "not sent") + " with " + attach.Count + " attachment(s)");
-				System.Threading.Thread.Sleep(200);
-				foreach (string f in sink.Messages) Console.WriteLine("SMTP sink: " + f + " (" + new FileInfo(f).Length + " bytes)");
+				if (attach.Count == 0)
+				{
+					Console.WriteLine("WebEMail: no illustration to send");
+				}
+				else
+				{
+					WebEMail mail = new WebEMail();
+					bool sent = mail.SendEMail(agent["OfficeEMail"].GetString(), "Illustration", "<p>The illustration is attached.</p>", attach);
+					Console.WriteLine("WebEMail: " + (sent ? "sent" : "not sent") + " with " + attach.Count + " attachment(s)");
+					System.Threading.Thread.Sleep(200);
+					foreach (string f in sink.Messages) Console.WriteLine("SMTP sink: " + f + " (" + new FileInfo(f).Length + " bytes)");
+				}
 				sink.Stop();
 				return 0;
 			}

@@ -11,9 +11,9 @@ namespace AgencyWeb
 {
 	public partial class Program
 	{
-		// The client of the input through WebPerson, an illustration through WebProduct into the
-		// output cache (WebOutput), the client read back, and the contract's bar code and credit
-		// through WebAdmin.
+		// The client of the input through WebPerson, a base calculation and the state list through WebBase,
+		// an illustration through WebProduct into the output cache (WebOutput) when the product is offered
+		// at the client's age, the client read back, and the contract's bar code and credit through WebAdmin.
 		static partial void Illustrate(WebStore store, TableBasic agent, XmlElement ex, ArrayList attach)
 		{
 			Packet person = new Packet();
@@ -31,10 +31,33 @@ namespace AgencyWeb
 			Console.WriteLine("WebPerson: stored " + client["Node"].GetString() + ", read back " + read.GetString("ClientNameFirst") + " " + read.GetString("ClientNameLast")
 				+ ", " + read.GetString("ClientCity") + ", " + read.GetString("ClientEMail"));
 
+			// the site's base calculation for the client (the input's <Base>) and its state list, through WebBase
+			WebBase web_base = new WebBase();
+			StateList states = web_base.GetStateList();
+			Console.WriteLine("WebBase: " + states.States.Count + " states, default " + states.Default + "; the client's state " + read.GetString("ClientStateCode")
+				+ " is " + web_base.GetStateName(read.GetString("ClientStateCode")));
+			Packet base_in = new Packet();
+			Packet base_out = new Packet();
+			base_in.MarkupIn(ex["Base"].OuterXml, "Base");
+			web_base.InvokeCalc(ex["Base"].GetAttribute("Calc"), read, base_in, base_out, ex["Base"].GetAttribute("Action"));
+			Console.Write("WebBase: " + ex["Base"].GetAttribute("Calc") + " " + ex["Base"].GetAttribute("Action") + ":");
+			foreach (string k in base_out.ListValue()) Console.Write(" " + k + "=" + base_out.GetString(k));
+			Console.WriteLine();
+
+			// the products offered for the client's age, as a page lists them
 			WebProduct product = new WebProduct();
 			ProdProfile profile = product.LoadProdResource(ex.GetAttribute("Profile"));
+			int age_min = 0, age_max = 0;
+			product.GetAgeRange(profile, ref age_min, ref age_max);
 			product.FilterDOB(profile, input.GetDateTime("DateOfProposal"), person.GetDateTime("ClientDOB"));
-			profile.Root = "Product(" + ex.GetAttribute("Product") + ")";
+			string root = "Product(" + ex.GetAttribute("Product") + ")";
+			if (!Array.Exists(profile.ListRecord(string.Empty), f => string.Compare(f, root, true) == 0))
+			{
+				Console.WriteLine("WebProduct: " + ex.GetAttribute("Product") + " is not available for a client born " + person.GetDateTime("ClientDOB").ToString("yyyy-MM-dd")
+					+ " (issue ages " + age_min + " to " + age_max + " on " + input.GetDateTime("DateOfProposal").ToString("yyyy-MM-dd") + "): no illustration");
+				return;
+			}
+			profile.Root = root;
 			Packet output = new Packet();
 			Packet option = new Packet();
 			option["PageCover"] = 1;

@@ -148,14 +148,28 @@ namespace DataNet
 				+ ", formal name \"" + ComposeData.NameFormal(d_person, string.Empty) + "\", new " + d_person.IsNew);
 
 			// value lists
+			// each list as the input gives it (sorted by name; certificates latest first)
 			CompanyList companies = new CompanyList(p.GetString("AgentCompanyList"));
-			Console.WriteLine("CompanyList: " + companies.GetAt(0).name + ", " + companies.GetAt(1).name + "; code PL is " + companies.Find("pl").name);
+			string line = "CompanyList:";
+			for (int i = 0; i < companies.Count; i++) line += (i == 0 ? " " : ", ") + companies.GetAt(i).name;
+			if (companies.Count > 0) line += "; code " + companies.GetAt(0).code + " is " + companies.Find(companies.GetAt(0).code.ToLower()).name;
+			Console.WriteLine(line);
 			LicenseList licenses = new LicenseList(p.GetString("AgentLicenseList"));
-			Console.WriteLine("LicenseList: " + licenses.GetAt(0).name + " " + licenses.GetAt(0).number + ", " + licenses.GetAt(1).name + " " + licenses.GetAt(1).number);
+			line = "LicenseList:";
+			for (int i = 0; i < licenses.Count; i++) line += (i == 0 ? " " : ", ") + licenses.GetAt(i).name + " " + licenses.GetAt(i).number;
+			Console.WriteLine(line);
 			CertifyList certify = new CertifyList(p.GetString("AgentCertifyList"));
-			Console.WriteLine("CertifyList (latest first): " + certify.GetAt(0).c_name + ", " + certify.GetAt(1).c_name);
+			line = "CertifyList (latest first):";
+			for (int i = 0; i < certify.Count; i++) line += (i == 0 ? " " : ", ") + certify.GetAt(i).c_name;
+			Console.WriteLine(line);
 			ServiceList services = new ServiceList(p.GetString("AgentServiceList"));
-			Console.WriteLine("ServiceList: " + services.Count + " services, ADM expires " + services.Find("ADM").d_expire.ToString("yyyy-MM-dd"));
+			line = "ServiceList: " + services.Count + " services";
+			for (int i = 0; i < services.Count; i++)
+			{
+				ServiceItem s = services.Find(services.GetAt(i).code);
+				line += ", " + s.code + (s.d_expire.Ticks == 0 ? string.Empty : " expires " + s.d_expire.ToString("yyyy-MM-dd"));
+			}
+			Console.WriteLine(line);
 
 			FundsList funds = new FundsList(e_input["FundsList"].OuterXml);
 			Print(funds.Data, new string[] { "FundsListType", "FundsListRate", "FundsListBalance", "FundsListPremium", "FundsListWithdrawal" });
@@ -189,7 +203,8 @@ namespace DataNet
 			login.Revise(x_stats.DocumentElement);
 			Console.WriteLine("StatLogin: " + x_stats.OuterXml);
 
-			// cashier reconciliation of the cash payments received by the person's agent
+			// cashier reconciliation of the cash payments received by the person's agent; the last one deleted and undeleted
+			string last = null;
 			foreach (XmlNode n in e_input.ChildNodes)
 			{
 				XmlElement e = n as XmlElement;
@@ -197,15 +212,18 @@ namespace DataNet
 				string g = ReconcileUtil.Add(store, e.GetAttribute("CurrencyCode"), MyConvert.ToDecimal(e.GetAttribute("Amount")),
 					(long)PaymentMethod.Cash, person.MyName, person.MyGuid, string.Empty, string.Empty, string.Empty, e.GetAttribute("TransNumber"));
 				Console.WriteLine("Payment " + e.GetAttribute("Amount") + " " + e.GetAttribute("CurrencyCode") + ": user balance changed " + (g == user.MyGuid));
+				last = e.GetAttribute("TransNumber");
 			}
 			PrintBalance(store, user);
-			string last = ((XmlElement)e_input.SelectSingleNode("Payment[2]")).GetAttribute("TransNumber");
-			ReconcileUtil.Delete(store, string.Empty, string.Empty, string.Empty, last);
-			Console.Write("After deleting " + last + ":");
-			PrintBalance(store, user);
-			ReconcileUtil.Undelete(store, string.Empty, string.Empty, string.Empty, last);
-			Console.Write("After undeleting it:");
-			PrintBalance(store, user);
+			if (last != null)
+			{
+				ReconcileUtil.Delete(store, string.Empty, string.Empty, string.Empty, last);
+				Console.Write("After deleting " + last + ":");
+				PrintBalance(store, user);
+				ReconcileUtil.Undelete(store, string.Empty, string.Empty, string.Empty, last);
+				Console.Write("After undeleting it:");
+				PrintBalance(store, user);
+			}
 
 			// a utility plug-in that isn't there
 			try

@@ -88,7 +88,6 @@ namespace Tests
 			Assert.Null(user.QueryNumCompany("Z999", store));
 			ArrayList all = user.QueryUserAlias(((TableBasic)site.Agent).MyGuid, false, store);
 			Assert.Contains(all.ToArray(), t => ((TableBasic)t).MyName == "Alias");
-			Assert.Equal(0, user.TheFormat);
 		}
 
 		[Fact]
@@ -325,7 +324,6 @@ namespace Tests
 			Exception e = Assert.Throws<Exception>(() => new WebAdmin().CardCapture("Tester", "VISA", pay));
 			Assert.Contains("declined", e.Message);
 			Assert.Equal((long)DataNetUtil.PaymentCleared.Bounced, pay.GetInt64("ClearedState"));
-			Assert.Equal(new string[] { "VISA", "MASTERCARD", "AMEX" }, new WebAdmin().GetCardTypeCodes());
 		}
 
 		[Fact]

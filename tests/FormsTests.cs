@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Windows.Forms;
 using System.Xml;
 using Library;
 using Xunit;
@@ -153,5 +154,65 @@ public class FormsTests
 			for (int x = 0; x < b.Width && !ink; x++)
 				ink = b.GetPixel(x, y).ToArgb() != b.GetPixel(0, 0).ToArgb();
 		Assert.True(ink);
+	}
+
+	// the show read back from its file plays in FormShow: Enter goes on, a required edit frame that is
+	// left empty opens its input, the value typed reaches DataBank, Backspace goes back
+	[Fact]
+	public void ShowPlaysForwardBackAndKeepsTheInput()
+	{
+		PreShow show = new PreShow();
+		show.AspectX = 4;
+		show.AspectY = 3;
+		foreach (string n in new string[] { "Welcome", "Ask", "Thanks" })
+		{
+			PreSlide slide = new PreSlide();
+			slide.Parent = show;
+			slide.Name = n;
+			show.List.Add(slide);
+		}
+		PreFrameEdit edit = new PreFrameEdit();
+		edit.Parent = (PreSlide)show.List[1];
+		edit.Name = edit.Variable = "Who";
+		edit.Required = true;
+		edit.Area = new Rectangle(100, 450, 800, 100);
+		edit.Parent.List.Add(edit);
+		string file = Path.Combine(Path.GetTempPath(), "Play.NETPresent");
+		show.FileOut(file);
+		FormShow form = new FormShow();
+		form.RPath = Tests.Run.Dir;
+		form.TheShow.FileIn(file);
+
+		string trail = string.Empty;
+		int step = 0, ticks = 0;
+		Timer t = new Timer();
+		t.Interval = 100;
+		t.Tick += delegate
+		{
+			Form box = null;
+			foreach (Form f in Application.OpenForms) if (f is FormMessageBox) box = f;
+			Control[] input = form.Controls.Find("input", true);
+			if (++ticks > 300)
+				foreach (Form f in new Form[] { box, form }) if (f != null) f.DialogResult = DialogResult.Cancel;
+			if (!form.Visible || ticks > 300 || (step == 2) != (box != null) || (step == 3) != (input.Length > 0)) return;
+			trail += form.GetStackCount();
+			if (step == 2) ((Button)box.Controls.Find("PushOK", true)[0]).PerformClick();
+			if (step == 3) input[0].Text = "Ann";
+			Keys k = (step == 5) ? Keys.Back : Keys.Return;
+			// the key as the form takes it (KeyPreview), once the tick has returned
+			if (step++ != 2) form.BeginInvoke((MethodInvoker)delegate
+			{
+				typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.Invoke(form, new object[] { new KeyEventArgs(k) });
+			});
+		};
+		t.Start();
+		DialogResult r = form.DoShow();
+		t.Stop();
+		// slides on the run stack before each step: Welcome, Ask (Enter: the empty input complains, OK,
+		// type and Enter), Thanks, back to Ask, Thanks, and Enter past the last slide ends the show
+		Assert.Equal("12222323", trail);
+		Assert.Equal(DialogResult.OK, r);
+		Assert.Equal("Ann", form.DataBank.GetString("Who"));
 	}
 }

@@ -77,13 +77,21 @@ namespace Tests
 			Assert.Equal("Person," + dee.MyGuid + "\tPerson," + ann.MyGuid, ((TableBasic)root.result[0]).Tag);
 		}
 
+		// Ann in a new store, and a copy of her record that goes stale when she is written again
+		private static TableBasic Stale(out Database d, out TableBasic a)
+		{
+			TableBasic t = Person();
+			d = Store(t);
+			a = Add(d, t, "Ann", 30, "Household", "H1");
+			return (TableBasic)a.Clone(true);
+		}
+
 		[Fact]
 		public void StaleWriteCrashesUnlessReplacedOrLocked()
 		{
-			TableBasic t = Person();
-			Database d = Store(t);
-			TableBasic a = Add(d, t, "Ann", 30, "Household", "H1");
-			TableBasic stale = (TableBasic)a.Clone(true);
+			Database d;
+			TableBasic a;
+			TableBasic stale = Stale(out d, out a);
 			TableBasic late = (TableBasic)a.Clone(true);
 
 			a["Age"].MyData = 31;
@@ -157,6 +165,51 @@ namespace Tests
 			r2.q_list = r.q_list;
 			r2.MarkupIn(RootModeMarkup.Data, r.MarkupOut(RootModeMarkup.Data));
 			Assert.Equal(r.MarkupOut(RootModeMarkup.Data), r2.MarkupOut(RootModeMarkup.Data));
+		}
+
+		// a dialog shown by the host: the check runs once it shows, then the button is pressed
+		private static void Press(System.Windows.Forms.Form f, string button, Action shown)
+		{
+			f.Shown += delegate
+			{
+				shown();
+				System.Windows.Forms.Button b = (System.Windows.Forms.Button)f.Controls.Find(button, true)[0];
+				f.BeginInvoke((System.Windows.Forms.MethodInvoker)delegate { b.PerformClick(); });
+			};
+			f.ShowDialog();
+		}
+
+		[Fact]
+		public void LogbookDialogListsTheRecordsEntries()
+		{
+			TableBasic t = Person();
+			Database d = Store(t);
+			TableBasic a = Add(d, t, "Ann", 30, "Household", "H1");
+			d.Delete(a, new ContextBasic(0, "boss", "moved"), 0, null);
+			d.Undelete(a, new ContextBasic(0, "clerk", "back"), 0, null);
+			d.Read(a);
+			FormBasicLog log = new FormBasicLog(1.0f, a.TheLogbook);
+			string rows = string.Empty;
+			Press(log, "PushClose", delegate
+			{
+				CtrlLedger g = (CtrlLedger)log.Controls.Find("GridLog", true)[0];
+				for (int y = 2; y <= 4; y++) rows += g[2, y] + " " + g[3, y] + " " + g[4, y] + "|";
+			});
+			Assert.Equal("Insert clerk test|Delete boss moved|Undelete clerk back|", rows);
+		}
+
+		[Fact]
+		public void CrashDialogGivesTheChoiceBack()
+		{
+			Database d;
+			TableBasic a;
+			TableBasic stale = Stale(out d, out a);
+			d.Write(a, new ContextBasic(0, "one", "first"), 0, null);
+			CrashBasic crash = (CrashBasic)d.Write(stale, new ContextBasic(0, "two", "second"), 0, null);
+			Assert.Equal(CrashModeResolve.KeepThis, crash.mode_resolve);
+			FormCrashBasic form = new FormCrashBasic(1.0f, crash);
+			Press(form, "PushOK", delegate { ((System.Windows.Forms.RadioButton)form.Controls.Find("RadioKeepOther", true)[0]).PerformClick(); });
+			Assert.Equal(CrashModeResolve.KeepThat, crash.mode_resolve);
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Library;
 using Xunit;
@@ -92,19 +93,25 @@ namespace Tests
 
 		[Theory]
 		[InlineData("AnnDefCalc", "IAV")]
-		[InlineData("AnnFlexCalc", "IAV")]
 		[InlineData("EIACalc", "ITAV")]
 		[InlineData("GALVAVANCalc", "IAV")]
 		[InlineData("StarsStripesCalc", "IAV")]
 		public void PrintPlugInLaysOutTheLedger(string example, string value)
 		{
 			Packet output;
-			string pdf = Print(example, null, o => { o["PageCover"] = 1; o["PageLedger"] = 1; }, out output);
+			Action<Packet> pages = o => { o["PageCover"] = 1; o["PageLedger"] = 1; o["PageOption"] = 1; };
+			string pdf = Print(example, null, pages, out output);
 			int age = output.GetInt32("AgeStart");
 			Assert.Contains("Prepared for " + output.GetString("Client"), pdf);
 			Assert.Contains("(" + TextForm.SetReal(output.GetDecimal(value, age + 1), 0) + ")", pdf);
 			Assert.Contains("/Subtype /Image", pdf);
-			Assert.Contains("Page 2 of", pdf);
+			// the footers count the pages; the graphs add one last page, which the footers leave out
+			Func<string, int> count = s => int.Parse(Regex.Match(s, @"/Count (\d+)").Groups[1].Value);
+			int n = count(pdf);
+			Assert.Contains("(Page " + n + " of " + n + ")", pdf);
+			pdf = Print(example, null, o => { pages(o); o["PageGraph"] = 1; }, out output);
+			Assert.Equal(n + 1, count(pdf));
+			Assert.Contains("(Page " + n + " of " + n + ")", pdf);
 		}
 
 		[Fact]

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace Library
 {
-	// A state or territory: its postal code and its name, which a drop-down shows.
+	// A state or territory: its postal code, which a drop-down shows, and its name.
 	public class StateItem
 	{
 		public string StateCode;
@@ -18,7 +18,7 @@ namespace Library
 
 		public override string ToString()
 		{
-			return StateName;
+			return StateCode;
 		}
 	}
 

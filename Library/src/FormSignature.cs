@@ -9,7 +9,7 @@ namespace Library
 	/// <summary>
 	/// Signature capture: the signer draws with the mouse (or pen) in a pad whose width over
 	/// height is Ratio, above a base line at Base (0..1 of the height), in CPen. Signature is
-	/// the drawing, transparent outside the strokes.
+	/// the drawing, the strokes on white.
 	/// </summary>
 	public class FormSignature : Form
 	{
@@ -141,7 +141,7 @@ namespace Library
 			Signature = new Bitmap(Pad.ClientSize.Width, Pad.ClientSize.Height);
 			using (Graphics g = Graphics.FromImage(Signature))
 			{
-				g.Clear(Color.Transparent);
+				g.Clear(Color.White);
 				Draw(g);
 			}
 		}

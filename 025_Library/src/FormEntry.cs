@@ -349,7 +349,7 @@ namespace Library
 			this.LabelDetail.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);			this.LabelDetail.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.75F, System.Drawing.FontStyle.Italic, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.LabelDetail.Location = new System.Drawing.Point(116, 4);
 			this.LabelDetail.Name = "LabelDetail";
-			this.LabelDetail.Size = new System.Drawing.Size(484, 16);
+			this.LabelDetail.Size = new System.Drawing.Size(484, 20);
 			this.LabelDetail.TabIndex = 2;
 			// 
 			// LabelStatus
@@ -357,7 +357,7 @@ namespace Library
 			this.LabelStatus.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.75F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.LabelStatus.Location = new System.Drawing.Point(4, 4);
 			this.LabelStatus.Name = "LabelStatus";
-			this.LabelStatus.Size = new System.Drawing.Size(88, 16);
+			this.LabelStatus.Size = new System.Drawing.Size(88, 20);
 			this.LabelStatus.TabIndex = 0;
 			// 
 			// MenuMain

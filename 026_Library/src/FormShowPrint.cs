@@ -136,7 +136,6 @@ namespace Library
 			AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			CancelButton = this.PushNo;
-			ClientSize = new System.Drawing.Size(266, 168);
 			ControlBox = false;
 			Controls.Add(this.Radio8PP);
 			Controls.Add(this.Radio4PP);
@@ -154,6 +153,7 @@ namespace Library
 			ShowInTaskbar = false;
 			StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			Text = "Print";
+			ClientSize = new System.Drawing.Size(266, 168); // after Text: under Mono a Text set later does not grow the form for its caption
 			Load += new System.EventHandler(this.FormOutputAsk_Load);
 			FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormOutputAsk_FormClosing);
 			((System.ComponentModel.ISupportInitialize)(PictureIcon)).EndInit();

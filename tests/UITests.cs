@@ -186,6 +186,50 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FileListRowShowsCaseColumns()
+		{
+			MyStore s = new MyStore();
+			s.TheGate = "T" + Guid.NewGuid().ToString("N");
+			s.TheBuild = "1";
+			s.FileDir = "Cases";
+			s.Columns.Add("Client\tPerson/Name");
+			s.Columns.Add("Premium\tIn/Premium\t$2");
+			s.Make();
+			Packet a = new Packet();
+			a.Tag = "Person";
+			a["Name"] = "Ann Lee";
+			Packet b = new Packet();
+			b.Tag = "In";
+			b["Premium"] = 2500.5m;
+			s.Save((Form)null, new InitFile(), null, 1f, "My Case", new ArrayList { a, b });
+			string[] row = null;
+			Timer t = new Timer();
+			t.Interval = 100;
+			t.Tick += delegate
+			{
+				Form list = Open(typeof(FormFileList));
+				if (list == null || row != null) return;
+				CtrlLedger g = (CtrlLedger)Find(list, "GridList");
+				row = new string[] { g[2, 2], g[3, 2].TrimEnd() };
+				// OK on an empty row stops in an error box that waits for a user
+				Click(list, row[0].Length > 0 ? "PushOK" : "PushCancel");
+			};
+			t.Start();
+			string chosen;
+			try
+			{
+				chosen = s.Select((Form)null, new InitFile(), null, 1f);
+			}
+			finally
+			{
+				t.Stop();
+				Directory.Delete(WorkPath.FolderGate(WorkPathType.Local, s.TheGate), true);
+			}
+			Assert.Equal(new string[] { "Ann Lee", TextForm.SetDollar(2500.5m, 2) }, row);
+			Assert.Equal("My Case", chosen);
+		}
+
+		[Fact]
 		public void ContactAddedComesBack()
 		{
 			MyContacts m = new MyContacts();

@@ -27,8 +27,8 @@ namespace Desktop
 			store.TheGate = "Desktop";
 			store.TheBuild = "1";
 			store.FileDir = "Cases";
-			store.Columns.Add("Client\tName");
-			store.Columns.Add("Premium\tPremium");
+			store.Columns.Add("Client\tPerson/Name");
+			store.Columns.Add("Premium\tIn/Premium\t$2");
 			store.Make();
 			switch (word)
 			{
@@ -61,7 +61,11 @@ namespace Desktop
 					break;
 				case "backup":
 					store.Backup((Form)null, init, lang.DocumentElement, 1f);
-					Console.WriteLine("Backup folder: " + store.PathToBackup);
+					// the folder chosen is kept in the store's settings, inside the host's
+					InitFile kept = new InitFile();
+					kept.Parent = init;
+					kept.FileLoad("FileStore_" + store.FileDir + ".Init");
+					Console.WriteLine("Backup folder: " + (kept.Exists("BackupFolder") ? kept.GetString("BackupFolder") : store.PathToBackup));
 					break;
 				case "restore":
 					store.Restore((Form)null, init, lang.DocumentElement, 1f);

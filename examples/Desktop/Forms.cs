@@ -59,6 +59,10 @@ static class Forms
 			art.PutText(labels[i] + ":");
 		}
 		art.PutSigCap(1440, 6000, 4320, 720, "Client", false, false);
+		art.CursorX = 6000;
+		art.CursorY = 6360;
+		art.PutText("Date:");
+		art.CursorX = 6600;
 		art.PutSigDate("Client", "ClientDate");
 
 		IFormsForm form = new IFormsForm();

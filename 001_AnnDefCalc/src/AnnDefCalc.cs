@@ -237,7 +237,7 @@ namespace AnnDefCalc
             }
 
             ModePrem = DataIn.GetInt32("ModePrem");
-            if (ModePrem < 0 || ModePrem > 4)
+            if (ModePrem < 0 || ModePrem > 3)
             {
                 throw new Exception("Invalid \"ModePrem\"");
             }
@@ -272,7 +272,7 @@ namespace AnnDefCalc
             }
 
             ModeWith = DataIn.GetInt32("ModeWith");
-            if (ModeWith < 0 || ModeWith > 4)
+            if (ModeWith < 0 || ModeWith > 3)
             {
                 throw new Exception("Invalid \"ModeWith\"");
             }
@@ -651,9 +651,9 @@ namespace AnnDefCalc
                     {
                         TargAge = AgeStart + (TargAge * -1) - 1;
                     }
-                    if (TargAge < AgeStart || TargAge > AgeStop)
+                    if (TargAge < AgeStart || TargAge >= AgeStop)
                     {
-                        throw new Exception("\"TargAge\" must be from " + AgeStart.ToString() + " to " + AgeStop.ToString());
+                        throw new Exception("\"TargAge\" must be from " + AgeStart.ToString() + " to " + (AgeStop - 1).ToString());
                     }
                     AgeStop = TargAge + 1;
                     decimal TargAmount = DataIn.GetDecimal("TargAmount");

@@ -122,7 +122,7 @@ namespace AnnDefGraph {
 				WTP    = TextForm.SetDollar(DataOut.GetDecimal(Prefix + "TP",  AgeBreak-1));
 				WGAV   = TextForm.SetDollar(DataOut.GetDecimal(Prefix + "GAV", AgeBreak-1));
 				WIAV   = TextForm.SetDollar(DataOut.GetDecimal(Prefix + "IAV", AgeBreak-1));
-				WX     = TextForm.SetDollar(DataOut.GetDecimal(Prefix + "IAV", AgeBreak - 1) - DataOut.GetDecimal("TP", AgeBreak - 1));
+				WX     = TextForm.SetDollar(DataOut.GetDecimal(Prefix + "IAV", AgeBreak - 1) - DataOut.GetDecimal(Prefix + "TP", AgeBreak - 1));
 			}
 
 			string SExp    = TextForm.SetInteger(AgeExpire);

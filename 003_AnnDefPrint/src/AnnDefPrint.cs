@@ -50,6 +50,8 @@ namespace AnnDefPrint
 			string[]	d10a		= {"One", "Two", "Three", "Four", "Five", "Six", "Seven", "Eight", "Nine", "Ten", "Eleven", "Twelve"};
 			string[]	d10b		= {"First", "Second", "Third", "Fourth", "Fifth", "Sixth", "Seventh", "Eighth", "Ninth", "Tenth", "Eleventh", "Twelfth"};
 			ArrayList	FileTemp = new ArrayList();
+			try
+			{
             PagePre = 0;
             PagePost = 0;
 			// Data - Basic Product
@@ -461,7 +463,8 @@ namespace AnnDefPrint
 						FileTemp.Add(RName2);
 						int	GH	= 300;
 						int	GW	= (int)(GH*G.Ratio);
-						G.Draw(GW, GH).Save(RName2, ImageFormat.Png);
+						using (Bitmap GB = G.Draw(GW, GH))
+							GB.Save(RName2, ImageFormat.Png);
 						layout.SubToken("$GraphFile" + GArr[i], CanvasEscape.Out(RName2).Replace(@"\",@"\\"));
 						layout.SubToken("$GraphText" + GArr[i], G.Description);
 					}
@@ -606,10 +609,14 @@ namespace AnnDefPrint
 			        PageNum++;
                 }
 			}
+			}
+			finally
+			{
 			// Release Temps
 			j = FileTemp.Count;
 			for (i = 0; i < j; i++)
 				File.Delete((string)FileTemp[i]);
+			}
 		}
 
 		private void Conditional(Template layout, string tkey, string tdata)

@@ -380,7 +380,7 @@ namespace AnnFlexCalc
 
            ModePrem = DataIn.GetInt32("ModePrem");
 
-           if( ModePrem < 0 || ModePrem > 4 )
+           if( ModePrem < 0 || ModePrem > 3 )
               throw new Exception("Invalid \"ModePrem\"");
 
            // MP
@@ -491,7 +491,7 @@ namespace AnnFlexCalc
 
            ModeWith = DataIn.GetInt32("ModeWith");
 
-           if( ModeWith < 0 || ModeWith > 4 )
+           if( ModeWith < 0 || ModeWith > 3 )
               throw new Exception("Invalid \"ModeWith\"");
 
            // MW
@@ -873,8 +873,8 @@ namespace AnnFlexCalc
                  if( TargAge < 0 )
                     TargAge = (AgeStart+(TargAge*(-1))) - 1;
 
-                 if( TargAge < AgeStart || TargAge > AgeStop )
-                    throw new Exception("\"TargAge\" must be from "+AgeStart.ToString()+" to "+AgeStop.ToString());
+                 if( TargAge < AgeStart || TargAge >= AgeStop )
+                    throw new Exception("\"TargAge\" must be from "+AgeStart.ToString()+" to "+(AgeStop-1).ToString());
 
                  AgeStop = TargAge+1;
 
@@ -1856,8 +1856,8 @@ namespace AnnFlexCalc
                     holderM.Balance = Math.Max(0,holderM.Balance-((holderM.Balance/(originalM+originalV))*with_m[i]));
                     holderV.Balance = Math.Max(0,holderV.Balance-((holderV.Balance/(originalM+originalV))*with_m[i]));
 
-                    decimal diffM = holderM.Balance - originalM;
-                    decimal diffV = holderV.Balance - originalV;
+                    decimal diffM = originalM - holderM.Balance;
+                    decimal diffV = originalV - holderV.Balance;
 
                     the_with = diffM + diffV;
 

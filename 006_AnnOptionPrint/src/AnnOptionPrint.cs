@@ -95,6 +95,9 @@ namespace AnnOptionPrint
 
 			tempfiles.Add(TempFileName);
 
+			try
+			{
+
 			string StampResource = ResResolve.FileName(RPath, DLLFileName, Profile.GetString("FileText"), "Default", ".RTF");
 			string StampFolder   = StampResource.Substring(0,
 				(StampResource.LastIndexOf("|") != -1 ? StampResource.LastIndexOf("|") : StampResource.LastIndexOf("\\")) + 1);
@@ -343,13 +346,17 @@ namespace AnnOptionPrint
 			}
 
 
+			}
+			finally
+			{
 			// 'cleanup' temporary files.
 
-			I = tempfiles.Count;
+			int I = tempfiles.Count;
 
 			for (int T = 0; T < I; T++)
 			{
 				File.Delete(((string)(tempfiles[T])));
+			}
 			}
 		}
 

@@ -117,7 +117,7 @@ namespace DataNetModule
 		{ PutMat(the_shape, draw_area, 1.0f); }
 		public void PutMat(DrawMatShape the_shape, Rectangle draw_area, float gamma)
 		{
-			GraphicsPath the_path = new GraphicsPath();
+			GraphicsPath the_path = null;
 			//
 			switch (the_shape)
 			{
@@ -130,6 +130,9 @@ namespace DataNetModule
 				case DrawMatShape.Rounded:
 					int radius = Math.Min(5, Math.Max(1, (int)(Math.Min(draw_area.Width, draw_area.Height) * 0.075f)));
 					the_path = AutoShape.RectangleRounded(draw_area, radius);
+					break;
+				default:
+					the_path = new GraphicsPath();
 					break;
 			}
 			//
@@ -146,6 +149,7 @@ namespace DataNetModule
 			Matrix the_matrix = new Matrix();
 			the_matrix.Scale(the_scale, the_scale);
 			the_path.Transform(the_matrix);
+			the_matrix.Dispose();
 			the_draw.Add(new DrawMat(the_path, color_mat_new, draw_fill, fade_draw, false));
 		}
 		//

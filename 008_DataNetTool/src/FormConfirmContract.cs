@@ -319,6 +319,12 @@ namespace DataNetTool
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing && LabelClientPhoto != null && LabelClientPhoto.Image != null)
+			{
+				Image img = LabelClientPhoto.Image;
+				LabelClientPhoto.Image = null;
+				img.Dispose();
+			}
 			if (disposing && components != null)
 			{
 				components.Dispose();

@@ -70,6 +70,7 @@ namespace DataNetUtil
 				}
 				catch
 				{
+					throw;
 				}
 			}
 		}
@@ -192,6 +193,7 @@ namespace DataNetUtil
 			// segments
 			int a_min = 0;
 			int a_max = this.Data.Length-1;
+			Array.Clear(Data,0,Data.Length);
 			for(int i1=0; i1<e_root.ChildNodes.Count; i1+=1)
 			{
 				if(e_root.ChildNodes[i1].NodeType == XmlNodeType.Element)

@@ -65,8 +65,8 @@ namespace DataNetUtil
 			string[] v_Forsex = { "Male", "Female" };
 			layout.SubToken("$"+prefix+"Sex",v_Forsex[p.GetInt32(prefix+"Sex")]);
 			layout.SubToken("$"+prefix+"Sex"+p.GetInt32(prefix+"Sex").ToString(),string.Empty);
-			layout.SubToken("$"+prefix+"DOB",p.GetDateTime(prefix+"DOB").ToString("d"));
-			int v_age = Library.PersonAge.CalcAgeLast(p.GetDateTime(prefix+"DOB"),dop);
+			layout.SubToken("$"+prefix+"DOB",p.TestValue(prefix+"DOB") ? p.GetDateTime(prefix+"DOB").ToString("d") : string.Empty);
+			int v_age = p.TestValue(prefix+"DOB") ? Library.PersonAge.CalcAgeLast(p.GetDateTime(prefix+"DOB"),dop) : p.GetInt32(prefix+"Age");
 			layout.SubToken("$"+prefix+"Age",v_age.ToString());
 		}
 		public static void ToHash(System.Collections.SortedList h, Packet p, string prefix, DateTime dop)
@@ -83,8 +83,8 @@ namespace DataNetUtil
 			string[] v_Forsex = { "Male", "Female" };
 			h["$"+prefix+"Sex"] = v_Forsex[p.GetInt32(prefix+"Sex")];
 			h["$"+prefix+"Sex"+p.GetInt32(prefix+"Sex").ToString()] = string.Empty;
-			h["$"+prefix+"DOB"] = p.GetDateTime(prefix+"DOB").ToString("d");
-			int v_age = Library.PersonAge.CalcAgeLast(p.GetDateTime(prefix+"DOB"),dop);
+			h["$"+prefix+"DOB"] = p.TestValue(prefix+"DOB") ? p.GetDateTime(prefix+"DOB").ToString("d") : string.Empty;
+			int v_age = p.TestValue(prefix+"DOB") ? Library.PersonAge.CalcAgeLast(p.GetDateTime(prefix+"DOB"),dop) : p.GetInt32(prefix+"Age");
 			h["$"+prefix+"Age"] = v_age.ToString();
 		}
 		public static string Markup(Packet p, string prefix)

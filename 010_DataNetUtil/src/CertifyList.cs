@@ -112,6 +112,7 @@ namespace DataNetUtil
 				}
 				catch
 				{
+					throw;
 				}
 			}
 		}

@@ -245,7 +245,11 @@ namespace DataNetUtil
 			// Inherit settings.
 			f.Init.Parent = Init;
 			// Show the form.
-			f.ShowDialog(this);
+			try {
+				f.ShowDialog(this);
+			} finally {
+				f.Dispose();
+			}
 		}
 	}
 }

@@ -111,6 +111,7 @@ namespace DataNetUtil
 				}
 				catch
 				{
+					throw;
 				}
 			}
 		}

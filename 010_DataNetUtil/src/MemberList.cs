@@ -274,7 +274,7 @@ namespace DataNetUtil
                     d.LoadXml(t);
                     this.MarkupIn(d);
                 }
-                catch { }
+                catch { throw; }
             }
         }
 

@@ -35,6 +35,7 @@ namespace DataNetUtil
 			string temp;
 			string hash;
 			string async_key;
+			string bank;
 			XmlDocument window;
 			ManagerObj manager;
 			TimeSpan delay;
@@ -48,6 +49,7 @@ namespace DataNetUtil
 			if (local == null) {
 				local = new UtilityLocal();
 			}
+			bank = data.MarkupOut(false);
 			while (true) {
 				// Try to do the operation.
 				try {
@@ -65,7 +67,7 @@ namespace DataNetUtil
 							"	<Parameter>\r\n" + 
 							"		<Database Name=\"" + remote.name_database + "\" />\r\n" +
 							"		<Bank>\r\n" + 
-							data.MarkupOut(false) + 
+							bank + 
 							"		</Bank>\r\n" +
 							"		<Describe Data=\"" + MyXMLEscape.Out(f_describe) + "\" />\r\n" +
 							"	</Parameter>\r\n" + 
@@ -153,8 +155,10 @@ namespace DataNetUtil
 					fif.Init.Parent = local.parent_init;
 					// Show the form.
 					if (fif.ShowDialog(local.parent_form) == DialogResult.Abort) {
+						fif.Dispose();
 						throw;
 					}
+					fif.Dispose();
 					continue;
 				}
 				break;

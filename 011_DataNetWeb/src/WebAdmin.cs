@@ -248,7 +248,8 @@ namespace DataNetWeb
 				TablePerson.Pull(my_packet, p_person, "Client");
 			}
 			
-			BasicNodeData n_address = my_data.FindNode(guid.id_household).ChildPrimary("Address");
+			BasicNodeData n_household = my_data.FindNode(guid.id_household);
+			BasicNodeData n_address = n_household == null ? null : n_household.ChildPrimary("Address");
 			
 			if (n_address != null)
 			{
@@ -256,7 +257,7 @@ namespace DataNetWeb
 				TableAddress.Pull(my_packet, p_address, "Client", LocaleFormat);
 			}
 			
-			BasicNodeData n_phone = n_person.ChildPrimary("Phone");
+			BasicNodeData n_phone = n_person == null ? null : n_person.ChildPrimary("Phone");
 			
 			if (n_phone != null)
 			{
@@ -264,7 +265,7 @@ namespace DataNetWeb
 				TablePhone.Pull(my_packet, p_phone, "Client");
 			}
 			
-			BasicNodeData n_email = n_person.ChildPrimary("EMail");
+			BasicNodeData n_email = n_person == null ? null : n_person.ChildPrimary("EMail");
 			
 			if (n_email != null)
 			{
@@ -272,7 +273,7 @@ namespace DataNetWeb
 				TableEMail.Pull(my_packet, p_email, "Client");
 			}
 			
-			BasicNodeData n_id = n_person.ChildPrimary("Identification");
+			BasicNodeData n_id = n_person == null ? null : n_person.ChildPrimary("Identification");
 			
 			if (n_id != null)
 			{

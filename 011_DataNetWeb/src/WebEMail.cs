@@ -65,6 +65,8 @@ namespace DataNetWeb
 
             // set up email message
             MailMessage the_email = new MailMessage();
+            try
+                {
             the_email.From = new MailAddress(the_from);
             the_email.To.Add(new MailAddress(address_to));
             the_email.Subject = the_subject;
@@ -84,8 +86,6 @@ namespace DataNetWeb
                 }
 
             // send the email
-            try
-                {
                 the_sender.Send(the_email);
                 success = true;
                 }
@@ -95,6 +95,11 @@ namespace DataNetWeb
                 // false so the caller learns of the failure from the return value.
                 WebError my_err = new WebError();
                 my_err.AppendLog(x);
+                }
+            finally
+                {
+                the_email.Dispose();
+                the_sender.Dispose();
                 }
             return success;
             }

@@ -232,6 +232,7 @@ public class WebOutput {
 		System.Collections.ArrayList del_these = new System.Collections.ArrayList();
 		Template my_t = new Template();
 		string my_syntax = string.Empty;
+		try {
 		if(rname.Length > 0) {
 			//------------------------------------------------------------
 			ResLoad my_res = new ResLoad();
@@ -281,9 +282,11 @@ public class WebOutput {
 		my_t.DoLogic();
 		my_t.DoSub();
 		my_t.ToCanvas(new_can);
+		} finally {
 		//------------------------------------------------------------ Clean up	
 		foreach(string s_wipe in del_these) {
 			File.Delete(s_wipe);
+		}
 		}
 		return new_can;
 	}

@@ -174,25 +174,28 @@ namespace DataNetWeb {
         DataNetUtil.TablePerson.Pull(tReturn, tPerson, "Client");
       }
 
-      tNodeAddress = my_data.FindNode(guid.id_household).ChildPrimary("Address");
+      tNodeAddress = my_data.FindNode(guid.id_household);
+      if (tNodeAddress != null) {
+        tNodeAddress = tNodeAddress.ChildPrimary("Address");
+      }
       if (tNodeAddress != null) {
         tAddress = tNodeAddress.my_table;
         DataNetUtil.TableAddress.Pull(tReturn, tAddress, "Client", LocaleFormat);
       }
 
-      tNodePhone = tNodePerson.ChildPrimary("Phone");
+      tNodePhone = (tNodePerson != null) ? tNodePerson.ChildPrimary("Phone") : null;
       if (tNodePhone != null) {
         tPhone = tNodePhone.my_table;
         DataNetUtil.TablePhone.Pull(tReturn, tPhone, "Client");
       }
 
-      tNodeEMail = tNodePerson.ChildPrimary("EMail");
+      tNodeEMail = (tNodePerson != null) ? tNodePerson.ChildPrimary("EMail") : null;
       if (tNodeEMail != null) {
         tEMail = tNodeEMail.my_table;
         DataNetUtil.TableEMail.Pull(tReturn, tEMail, "Client");
       }
 
-      tNodeID = tNodePerson.ChildPrimary("Identification");
+      tNodeID = (tNodePerson != null) ? tNodePerson.ChildPrimary("Identification") : null;
       if (tNodeID != null) {
         tID = tNodeID.my_table;
         DataNetUtil.TableID.Pull(tReturn, tID, "Client");
@@ -643,6 +646,11 @@ namespace DataNetWeb {
 
             if (tSpouseData["LifeExpAge"].GetInt32() != tS_LifeExpAge) {
               tSpouseData["LifeExpAge"].MyData = tS_LifeExpAge;
+              changed = true;
+            }
+
+            if (tSpouseData["Sex"].GetInt32() != tS_Sex) {
+              tSpouseData["Sex"].MyData = tS_Sex;
               changed = true;
             }
 

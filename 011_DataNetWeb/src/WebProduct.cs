@@ -983,6 +983,11 @@ namespace DataNetWeb
                thePerson["Age"].MyData = Age;
                changed = true;
             }
+            if(thePerson["Sex"].GetInt32() != Sex)
+            {
+               thePerson["Sex"].MyData = Sex;
+               changed = true;
+            }
             if(changed)
             {
                string comm = "Update";

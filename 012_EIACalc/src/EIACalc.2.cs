@@ -846,7 +846,7 @@ namespace EIACalc
                 if (Flexible)
                 {
                     ModePrem = DataIn.GetInt32("ModePrem");
-                    if (ModePrem < 0 || ModePrem > 4)
+                    if (ModePrem < 0 || ModePrem > 3)
                     {
                         throw (new Exception("Invalid \"ModePrem\""));
                     }
@@ -1084,7 +1084,7 @@ namespace EIACalc
                             }
                         }
                         LIBRMode = DataIn.GetInt32("LIBRMode");
-                        if (LIBRMode < 0 || LIBRMode > 4)
+                        if (LIBRMode < 0 || LIBRMode > 3)
                         {
                             throw (new Exception("Invalid \"LIBRMode\""));
                         }
@@ -1390,9 +1390,9 @@ namespace EIACalc
                         {
                             TargAge = AgeStart + (TargAge * -1) - 1;
                         }
-                        if (TargAge < AgeStart || TargAge > AgeExpire)
+                        if (TargAge < AgeStart || TargAge >= AgeExpire)
                         {
-                            throw (new Exception("\"TargAge\" must be from " + AgeStart.ToString() + " to " + AgeExpire.ToString()));
+                            throw (new Exception("\"TargAge\" must be from " + AgeStart.ToString() + " to " + (AgeExpire - 1).ToString()));
                         }
                         AgeExpire = TargAge + 1;
                         Decimal TargAmount = DataIn.GetDecimal("TargAmount");

@@ -37,7 +37,7 @@ if(fl_year < th_year + 1)
 ArrayList new_dates1 = new ArrayList();
 foreach(DateTime d in dates)
 	{
-	new_dates1.Add(new DateTime(d.Year + diff2, d.Month, d.Day));
+	new_dates1.Add(d.AddYears(diff2));
 	}
 
 //get right history valuse based on dates here
@@ -46,7 +46,7 @@ int i1 = 0;
 DateTime date_start = (DateTime) new_dates1[i1];
 do {
 	DateTime date_value = ((HistoryValue) the_history[i]).the_date;
-	if(date_value < date_start)
+	if(date_value < date_start && i < the_history.Count - 1)
 		{
 		//too early
 		i = i + 1;
@@ -154,7 +154,7 @@ private decimal HistoryGainSum(ArrayList the_history, int i, DateTime date_roof,
         ArrayList new_dates1 = new ArrayList();
         foreach(DateTime d in dates)
             {
-            new_dates1.Add(new DateTime(d.Year + diff2, d.Month, d.Day));
+            new_dates1.Add(d.AddYears(diff2));
             }
         //get right history valuse based on dates here
         ArrayList closes = new ArrayList();
@@ -162,7 +162,7 @@ private decimal HistoryGainSum(ArrayList the_history, int i, DateTime date_roof,
         DateTime date_start = (DateTime) new_dates1[i1];
         do {
             DateTime date_value = ((HistoryValue) the_history[i]).the_date;
-            if(date_value < date_start)
+            if(date_value < date_start && i < the_history.Count - 1)
                 {
                 //too early
                 i = i + 1;

@@ -1799,11 +1799,11 @@ namespace EIACalc
 					GDCR[i] = TheBOY.DC;      _GDCR[i] = TheBOY._DC;
 
 
-					GI0AV[i] = TheBOY.I0AV;   _GI0AV[i] = TheBOY.I0AV;
-					GI1AV[i] = TheBOY.I1AV;   _GI1AV[i] = TheBOY.I1AV;
-					GI2AV[i] = TheBOY.I2AV;   _GI2AV[i] = TheBOY.I2AV;
-					GI3AV[i] = TheBOY.I3AV;   _GI3AV[i] = TheBOY.I3AV;
-					GI4AV[i] = TheBOY.I4AV;   _GI4AV[i] = TheBOY.I4AV;
+					GI0AV[i] = TheBOY.I0AV;   _GI0AV[i] = TheBOY._I0AV;
+					GI1AV[i] = TheBOY.I1AV;   _GI1AV[i] = TheBOY._I1AV;
+					GI2AV[i] = TheBOY.I2AV;   _GI2AV[i] = TheBOY._I2AV;
+					GI3AV[i] = TheBOY.I3AV;   _GI3AV[i] = TheBOY._I3AV;
+					GI4AV[i] = TheBOY.I4AV;   _GI4AV[i] = TheBOY._I4AV;
 				
 					GI0W[i] = TheBOY.I0W;     _GI0W[i] = TheBOY._I0W;
 					GI1W[i] = TheBOY.I1W;     _GI1W[i] = TheBOY._I1W;

@@ -947,6 +947,7 @@ namespace EIACalc
                 this._AP = AP;
                 this._AW = AW;
                 this._AI = AI;
+                this._AR = AR;
                 this._AB = AB;
                 this._AC = AC;
                 this._AF = AF;

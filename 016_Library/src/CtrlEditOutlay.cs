@@ -2070,9 +2070,11 @@ public class CtrlEditOutlay : Control
 							{
 							PopupTextBox text = new PopupTextBox();
 							text.Name = "input";
-							text.Font = new System.Drawing.Font(Font.Name,
+							System.Drawing.Font text_font = new System.Drawing.Font(Font.Name,
 								Font.Size * font_scale, Font.Style,
 								GraphicsUnit.Pixel);
+							text.Font = text_font;
+							text.Disposed += delegate { text_font.Dispose(); };
 							text.Tag = new MyCell(x, y);
 							text.TabIndex = 0;
 							text.TabStop = false;
@@ -2099,9 +2101,11 @@ public class CtrlEditOutlay : Control
 							{
 							PopupComboBox combo = new PopupComboBox();
 							combo.Name = "input";
-							combo.Font = new System.Drawing.Font(Font.Name,
+							System.Drawing.Font combo_font = new System.Drawing.Font(Font.Name,
 								Font.Size * font_scale, Font.Style,
 								GraphicsUnit.Pixel);
+							combo.Font = combo_font;
+							combo.Disposed += delegate { combo_font.Dispose(); };
 							combo.Tag = new MyCell(x, y);
 							combo.TabIndex = 0;
 							combo.TabStop = false;

@@ -48,7 +48,7 @@ namespace Library
 
             public int Count
             {
-                get { return (data.Count - floor); }
+                get { return data.Count; }
             }
 
             public object Get(int i)

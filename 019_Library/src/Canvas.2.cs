@@ -113,6 +113,7 @@ namespace Library
 					main.Flatten();
 
 					PointF[]	points = main.PathPoints;
+					main.Dispose();
 
 					if (points.Length > 1)
 					{
@@ -481,7 +482,11 @@ namespace Library
 			if (cnum > state.column.list.Count)
 			{
 				InfoColumn	ic = state.DefInfoColumn(PageNumber);
-				while (cnum > state.column.list.Count) state.column.list.Add(ic);
+				while (cnum > state.column.list.Count)
+				{
+					state.column.list.Add(ic);
+					ic = state.DefInfoColumn(PageNumber);
+				}
 			}
 
 			((InfoColumn) state.column.list[cnum - 1]).width = width;
@@ -518,7 +523,11 @@ namespace Library
 			if (cnum > state.column.list.Count)
 			{
 				InfoColumn	ic = state.DefInfoColumn(PageNumber);
-				while (cnum > state.column.list.Count) state.column.list.Add(ic);
+				while (cnum > state.column.list.Count)
+				{
+					state.column.list.Add(ic);
+					ic = state.DefInfoColumn(PageNumber);
+				}
 			}
 
 			((InfoColumn) state.column.list[cnum - 1]).space = space;
@@ -757,6 +766,8 @@ namespace Library
 			UTF8Encoding	utf8 = new UTF8Encoding();
 
 			FileStream		s = new FileStream(fname, FileMode.Create, FileAccess.Write);
+			try
+			{
 
 			CanvasHead		cgHead = new CanvasHead();
 			cgHead.Write(s);
@@ -1006,8 +1017,11 @@ namespace Library
 			}
 
 			ByteStream.PutByte(s, 0);
-
-			s.Close();
+			}
+			finally
+			{
+				s.Close();
+			}
 		}
 
 		public void TextIn(string text)

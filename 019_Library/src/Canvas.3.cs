@@ -20,9 +20,15 @@ namespace Library
 		{
 			string file = Path.GetTempFileName();
 
-			RawFile.Write( file, data );
-			FileIn( file, append );
-			File.Delete( file );
+			try
+			{
+				RawFile.Write( file, data );
+				FileIn( file, append );
+			}
+			finally
+			{
+				File.Delete( file );
+			}
 		}
 		public void FileIn( string fname )
 		{
@@ -53,6 +59,8 @@ namespace Library
 				Graphics graphics = Graphics.FromImage( bitmap );
 				UTF8Encoding code = new UTF8Encoding();
 				FileStream stream = new FileStream( fname, FileMode.Open, FileAccess.Read );
+				try
+				{
 
 				// Read file
 				CanvasHead head = new CanvasHead();
@@ -389,10 +397,13 @@ namespace Library
 					}
 
 				} while( more );
-
-				stream.Close();
-				graphics.Dispose();
-				bitmap.Dispose();
+				}
+				finally
+				{
+					stream.Close();
+					graphics.Dispose();
+					bitmap.Dispose();
+				}
 			}
 			else
 			{

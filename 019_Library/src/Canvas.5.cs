@@ -324,7 +324,7 @@ namespace Library
             s.Height = pg.size.Height * device.ppi / 1440;
             b = new Bitmap(s.Width, s.Height);
             g = Graphics.FromImage(b);
-            g.FillRectangle(new SolidBrush(Color.White),
+            g.FillRectangle(Brushes.White,
                 0, 0, s.Width, s.Height);
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;

@@ -415,7 +415,7 @@ namespace Library
                               image2.crc=image.crc;
                               image2.cache=image.cache;
                               image2.bshow=image.bshow;
-                              temp_num=found_num;
+                              temp_num=found_num-1;
                            }
                         }
                         else if(image2.refer>i)
@@ -778,8 +778,8 @@ namespace Library
             Font myfont=font.Make(r);
             
             SizeF sizeF=gtest.MeasureString(text,myfont,0,StringFormat.GenericTypographic);
-            size.Width=(int)sizeF.Width*1440/r;
-            size.Height=(int)sizeF.Height*1440/r;
+            size.Width=(int)(sizeF.Width*1440/r);
+            size.Height=(int)(sizeF.Height*1440/r);
          }
          return size;
       }
@@ -1058,8 +1058,8 @@ namespace Library
                UTF8Encoding m_utf8=new UTF8Encoding();
                byte[] m_text=m_utf8.GetBytes(text);
 
-               MD5CryptoServiceProvider m_md5=new MD5CryptoServiceProvider();
-               m_data=m_md5.ComputeHash(m_text);
+               using(MD5CryptoServiceProvider m_md5=new MD5CryptoServiceProvider())
+                  m_data=m_md5.ComputeHash(m_text);
             }
             
             return m_data;

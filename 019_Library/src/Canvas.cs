@@ -683,8 +683,8 @@ namespace Library
           ByteStream.PutFile(work, ref h, 16, ((MySigDate)sigdates[i]).MyMD5Hash);
         ////////////////////////
 
-        MD5CryptoServiceProvider md5=new MD5CryptoServiceProvider();
-        return md5.ComputeHash(work);
+        using(MD5CryptoServiceProvider md5=new MD5CryptoServiceProvider())
+          return md5.ComputeHash(work);
       }
     }
 
@@ -1028,8 +1028,8 @@ namespace Library
       }
       else
       {
-        int wide=sx*96/1440;
-        int tall=sy*96/1440;
+        int wide=Math.Max(1, sx*96/1440);
+        int tall=Math.Max(1, sy*96/1440);
 
         Bitmap bshow=new Bitmap(wide, tall);
         Graphics g=Graphics.FromImage(bshow);

@@ -485,6 +485,7 @@ namespace Library
 						point[i]=k.p;
 						type [i]=k.t;
 					}
+					path.Dispose();
 					path=new GraphicsPath(point,type);
 				}
 				return path;
@@ -567,9 +568,15 @@ namespace Library
 			// none, it becomes an empty path.
 			MyPath  p=new MyPath();
 			p.MarkupIn(e);
+			if(Path!=null){ Path.Dispose(); }
 			Path=p.GetPath();
 		}
 		#endregion
+		//-------------------------------------------------------------------------
+		public override void Free(){
+			// Releases the path handle; reading from XML builds a new path.
+			if(Path!=null){ Path.Dispose(); Path=null; }
+		}
 	}
 	//=============================================================================
 	public class MacroImage : MacroItem{

@@ -43,15 +43,17 @@ namespace Library
 
             public void Print()
             {
-                PrintDocument doc = new PrintDocument();
-                doc.PrinterSettings.PrinterName = printer;
-                doc.DocumentName = document;
-                doc.PrintController = new StandardPrintController();
-                doc.QueryPageSettings += new QueryPageSettingsEventHandler(this.EventQueryPage);
-                doc.PrintPage += new PrintPageEventHandler(this.EventPrintPage);
+                using (PrintDocument doc = new PrintDocument())
+                {
+                    doc.PrinterSettings.PrinterName = printer;
+                    doc.DocumentName = document;
+                    doc.PrintController = new StandardPrintController();
+                    doc.QueryPageSettings += new QueryPageSettingsEventHandler(this.EventQueryPage);
+                    doc.PrintPage += new PrintPageEventHandler(this.EventPrintPage);
 
-                page_out = page_from;
-                doc.Print();
+                    page_out = page_from;
+                    doc.Print();
+                }
             }
 
             private void EventQueryPage(object sender, QueryPageSettingsEventArgs e)

@@ -82,9 +82,11 @@ namespace Library
                     ByteStream.PutInt32(data, ref dpos, c_text.ToArgb());
 
                     // MD5 を求めて返す。
-                    MD5 md5 = new MD5CryptoServiceProvider();
-                    Byte[] hash = md5.ComputeHash(data);
-                    return hash;
+                    using (MD5 md5 = new MD5CryptoServiceProvider())
+                    {
+                        Byte[] hash = md5.ComputeHash(data);
+                        return hash;
+                    }
                 }
             }
 

@@ -311,6 +311,7 @@ namespace Library
 			//WPFで使ってよいフォーマットに変換する（デイスクのテンポラリー・ファイルを介さずにストリームに出力する）
 			MemoryStream ms=new MemoryStream();
 			image.Save(ms , ImageFormat.Bmp );//デイスクのテンポラリー・ファイルを介さずにストリームに出力する
+			ms.Position=0;
 			image.Dispose();
 			//ビット・イメージを作る
 			System.Windows.Media.Imaging.BitmapImage b=new System.Windows.Media.Imaging.BitmapImage();

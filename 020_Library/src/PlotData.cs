@@ -162,9 +162,12 @@ namespace Library
         public PlotData Clone() {
             PlotData plotData = new PlotData();
 
+            plotData.Tag = Tag;
+
             plotData.From = From;
             plotData.To = To;
 
+            plotData.Path.Dispose();
             plotData.Path = (GraphicsPath)Path.Clone();
             plotData.Label = string.Copy(Label);
             plotData.Offset = new PointF(Offset.X, Offset.Y);

@@ -751,7 +751,7 @@ namespace Library
 
             CellItem c = this.DoText(x, y, text);
 
-            c.hstring = text;
+            c.tstring = text;
             }
 
         // The cell text is returned as a simple string
@@ -1415,9 +1415,9 @@ namespace Library
                 int j;
                 int i;
 
-                for(j = y; j < y + height; j++)
+                for(j = y; j < y + height && j <= this.gsize.Height; j++)
                     {
-                    for(i = x; i < x + width; i++)
+                    for(i = x; i < x + width && i <= this.gsize.Width; i++)
                         {
                         if(this.gcell[i, j] is CellItem)
                             {
@@ -1458,6 +1458,8 @@ namespace Library
 
                 sized = text + "...";
                 }
+
+            mf.Free();
 
             return sized;
             }
@@ -1814,7 +1816,7 @@ namespace Library
             if(y > this.hsize)
                 {
                 ry = y - hsize - 1;
-                if(ry >= this.sel_y)
+                if(ry <= this.sel_y)
                     {
                     this.sel_y++;
                     SelExists = true;
@@ -3307,6 +3309,7 @@ namespace Library
                                 }
                             y += lq;
                             }
+                        lp.Dispose();
                         }
                     if((this.grid_lines & LedgerGridLines.X)
                         == LedgerGridLines.X)
@@ -3323,6 +3326,7 @@ namespace Library
                                 }
                             x += ls;
                             }
+                        lp.Dispose();
                         }
                     if(this.effects == true)
                         {
@@ -3353,6 +3357,7 @@ namespace Library
                         }
                     }
                 }
+            attr.Dispose();
             }
 
         private bool CellTest(int x_test, int y_test,
@@ -3742,6 +3747,8 @@ namespace Library
             gb.Dispose();
             e.Graphics.DrawImage(bb, 0, 0);
             bb.Dispose();
+
+            attr.Dispose();
 
             lfge.Dispose();
             lvfge.Dispose();

@@ -1114,6 +1114,11 @@ namespace Library {
 						+ "	<Command Data=\"" + my_command + "\" />\r\n"
 						+ "	<Parameter>\r\n"
 						+ "		<Database Name=\"" + this.name_database + "\" />\r\n"
+						+ "		<Log>\r\n"
+						+ "			<Security Data=\"" + MyConvert.ToString(context.the_security) + "\" />\r\n"
+						+ "			<Signature Data=\"" + MyXMLEscape.Out(context.the_signature) + "\" />\r\n"
+						+ "			<Reason Data=\"" + MyXMLEscape.Out(context.the_reason) + "\" />\r\n"
+						+ "		</Log>\r\n"
 						+ "		<Record>\r\n"
 						+ 			item_text
 						+ "		</Record>\r\n"

@@ -137,6 +137,7 @@ public class FormBasicLog : System.Windows.Forms.Form
 					my_form.TheNotes    = TheLog.MarkupOut();
 					my_form.ReadOnly    = true;
 					my_form.ShowDialog(this);
+					my_form.Dispose();
 
 					e.Handled = true;
 				}

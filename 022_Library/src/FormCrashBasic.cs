@@ -105,6 +105,7 @@ namespace Library {
 				F.PendingAction = TheCrash.p_action;
 				F.PendingSignature = TheCrash.p_signature;
 				F.ShowDialog(this);
+				F.Dispose();
 			}
 			if (x == 4 && y == 2) {
 				FormBasicLog F =new FormBasicLog(GrowRate, TheCrash.that_log);
@@ -114,6 +115,7 @@ namespace Library {
 				F.CrashIndex = TheCrash.index;
 				F.CrashColor = Crash.ColorThat;
 				F.ShowDialog(this);
+				F.Dispose();
 			}
 		}
 		/// <summary>

@@ -369,9 +369,9 @@ public string MarkupOut(TableModeMarkup m, string attrib)
 		case TableModeMarkup.Whole:
 		{
 			// Required for crash detection
-			the_markup += "\t" + "<MyGuid Data=\"" + my_guid       + "\"/>" + "\r\n";
-			the_markup += "\t" + "<ParentTable Data=\"" + parent_table  + "\"/>" + "\r\n";
-			the_markup += "\t" + "<ParentGuid Data=\"" + parent_guid   + "\"/>" + "\r\n";
+			the_markup += "\t" + "<MyGuid Data=\"" + MyXMLEscape.Out(my_guid)       + "\"/>" + "\r\n";
+			the_markup += "\t" + "<ParentTable Data=\"" + MyXMLEscape.Out(parent_table)  + "\"/>" + "\r\n";
+			the_markup += "\t" + "<ParentGuid Data=\"" + MyXMLEscape.Out(parent_guid)   + "\"/>" + "\r\n";
 			the_markup += "\t" + "<IsDeleted Data=\"" + MyConvert.ToString(is_deleted) + "\"/>" + "\r\n";
 			the_markup += "\t" + "<TheLogbook>" + "\r\n" + the_logbook.MarkupOut() +  "\t" + "</TheLogbook>" + "\r\n";
 

@@ -72,6 +72,7 @@ public class FileStore
                     def_name = item.FileName;
                     }
                 }
+            form.Dispose();
             init_file.FileSave(my_file);
             }
         catch (Exception e)
@@ -103,6 +104,10 @@ public class FileStore
             encode = new UTF8Encoding();
             string doc_text;
             doc_text = encode.GetString(buffer, 0, cnt);
+            if (doc_text.Length > 0 && doc_text[0] == '\uFEFF')
+                {
+                doc_text = doc_text.Substring(1);
+                }
             XmlDocument xdoc;
             xdoc = new XmlDocument();
             xdoc.LoadXml(doc_text);
@@ -184,6 +189,7 @@ public class FileStore
                 {
                 result = form.Description;
                 }
+            form.Dispose();
             init_file.FileSave(my_file);
             }
         catch (Exception e)
@@ -311,9 +317,11 @@ public class FileStore
                     form_f.PathName = p;
                     if (form_f.ShowDialog(owner) != DialogResult.OK)
                         {
+                        form_f.Dispose();
                         break;
                         }
                     p = form_f.PathName;
+                    form_f.Dispose();
                     init_file.TokenSet("BackupFolder", p);
                     form_b = new FormBackupTag(grow_rate);
                     if (lang_element != null)
@@ -322,11 +330,16 @@ public class FileStore
                         }
                     form_b.Init.Parent = init_file;
                     accepted = form_b.ShowDialog(owner) == DialogResult.OK;
+                    if (!accepted)
+                        {
+                        form_b.Dispose();
+                        }
                     } while (!accepted);
                 if (accepted)
                     {
                     string description;
                     description = form_b.Description;
+                    form_b.Dispose();
                     ArchivePack pack;
                     pack = new ArchivePack();
                     PopupMeter meter = new PopupMeter(owner, grow_rate);
@@ -455,6 +468,7 @@ public class FileStore
                                     {
                                     over_again = true;
                                     }
+                                form_r.Dispose();
                                 }
                             else /* Not choosing items */
                                 {
@@ -497,6 +511,7 @@ public class FileStore
                                     } /* For each archive item */
                                 } /* Not choosing items */
                             } /* FormWriteOver */
+                        f_over.Dispose();
                         } /* FormBackupList */
                     if (!folder_again)
                         {
@@ -526,8 +541,10 @@ public class FileStore
                             meter.MeterOff();
                             } /* There were items to restore */
                         }
+                    form_b.Dispose();
                     } /* Store OK */
                 } /* FormFolder */
+            form_f.Dispose();
             init_file.FileSave(my_file);
             }
         catch (Exception e)

@@ -151,10 +151,19 @@ private void PushAdd_Click(Object sender, EventArgs e)
 			                 d.MarkupOut(false) +
 			                 "</Packet>\r\n");
 			}
-		catch {}
+		catch (Exception ex)
+			{
+			MyMessageBox.Show(this,
+			                  ex.Message,
+			                  TableMess.Table["ErrHeading"],
+			                  MessageBoxButtons.OK,
+			                  MessageBoxIcon.Exclamation,
+			                  GrowRate,
+			                  LangDocument.Document.DocumentElement);
+			return;
+			}
 
-		// The grid is refreshed with the new path whether or not the write succeeded, because
-		// write errors are swallowed.
+		// The grid is refreshed with the new path only after the write succeeds.
 		ShowList(n);
 		}
 	}
@@ -174,7 +183,17 @@ private void PushEdit_Click(Object sender, EventArgs e)
 			{
 			d.MarkupIn(TextFile.Read(f_path), "Packet");
 			}
-		catch {}
+		catch (Exception ex)
+			{
+			MyMessageBox.Show(this,
+			                  ex.Message,
+			                  TableMess.Table["ErrHeading"],
+			                  MessageBoxButtons.OK,
+			                  MessageBoxIcon.Exclamation,
+			                  GrowRate,
+			                  LangDocument.Document.DocumentElement);
+			return;
+			}
 
 		FormContact fc = new FormContact(GrowRate, SList);
 		XmlElement x = LangDocument.Document.DocumentElement;
@@ -191,7 +210,17 @@ private void PushEdit_Click(Object sender, EventArgs e)
 				                      d.MarkupOut(false) +
 				                      "</Packet>\r\n");
 				}
-			catch {}
+			catch (Exception ex)
+				{
+				MyMessageBox.Show(this,
+				                  ex.Message,
+				                  TableMess.Table["ErrHeading"],
+				                  MessageBoxButtons.OK,
+				                  MessageBoxIcon.Exclamation,
+				                  GrowRate,
+				                  LangDocument.Document.DocumentElement);
+				return;
+				}
 
 			ShowList(f_path);
 			}

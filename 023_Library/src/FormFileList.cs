@@ -745,6 +745,9 @@ public class FileListItem {
 			fs.Close ();
 			UTF8Encoding encoder = new UTF8Encoding ();
 			string xml = encoder.GetString (buf, 0, length);
+			if (xml.Length > 0 && xml [0] == '\uFEFF') {
+				xml = xml.Substring (1);
+			}
 			XmlDocument d = new XmlDocument ();
 			d.XmlResolver = null;
 			d.LoadXml (xml);

@@ -123,6 +123,7 @@ public class MyContacts {
 				p = pp;
 			}
 		}
+		f.Dispose ();
 		return (p);
 	}
 }

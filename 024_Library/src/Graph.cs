@@ -1759,6 +1759,7 @@ namespace Library
 			MemoryStream x_stream=new MemoryStream();
 			x_image.Save(x_stream,ImageFormat.Bmp);
 			x_image.Dispose();
+			x_stream.Position=0;
 
 			BitmapImage image=new BitmapImage();
 
@@ -1863,7 +1864,7 @@ namespace Library
 
 				if (my_ratio > imageRatio)
 					{
-					int w=(int)(r_h*i_ratio);
+					int w=(int)(r_h*imageRatio);
 					dr_x=(r_w-w)/2;
 					dr_y=0;
 					dr_w=w;
@@ -1871,7 +1872,7 @@ namespace Library
 					}
 				else
 					{
-					int h=(int)(r_w/my_ratio);
+					int h=(int)(r_w/imageRatio);
 					dr_x=0;
 					dr_y=(r_h-h)/2;
 					dr_w=r_w;
@@ -2658,6 +2659,7 @@ namespace Library
 					Bitmap b_image=Bitmap.FromHbitmap(render.BitmapHandle);
 					b_image.MakeTransparent(c_mask);
 					t_render.DrawImage(b_image,0,0);
+					b_image.Dispose();
 
 					render.BitmapDelete();
 					}
@@ -2785,6 +2787,8 @@ namespace Library
 											PlotList plot=new PlotList();
 											plot.TheColor=aid.c_draw;
 											plot.Option|=PlotList.OptLeadIn|PlotList.OptLeadOut;
+
+											if (l_count == 0) break;
 
 											int c_min=((MyColumn)l_column[0]).index;
 											int c_max=((MyColumn)l_column[l_column.Count-1]).index;
@@ -3268,6 +3272,9 @@ namespace Library
 				FileStream f=new FileStream(
 					fname,FileMode.Open,FileAccess.Read);
 
+				try
+					{
+
 				GraphHead head=new GraphHead();
 
 				head.Test(f);
@@ -3644,8 +3651,12 @@ namespace Library
 						}
 					}
 					while (loop);
+					}
+				finally
+					{
+					f.Close();
+					}
 
-				f.Close();
 				return;
 				}
 
@@ -3931,9 +3942,11 @@ namespace Library
 						g_draw.FillRectangle(Brushes.Black,
 							x+w+1,y+h+1,boxSize-4,boxSize-4);
 
+						Brush brush5=new SolidBrush(aid.c_draw);
 						g_draw.FillRectangle(
-							new SolidBrush(aid.c_draw),x+w+2,y+h+2,
+							brush5,x+w+2,y+h+2,
 							boxSize-6,boxSize-6);
+						brush5.Dispose();
 
 						w=w+boxSize;
 
@@ -3947,6 +3960,8 @@ namespace Library
 
 							g_draw.DrawString(aid.ID,font,n,
 								x+w+b,y+h+b,StringFormat.GenericTypographic);
+
+							n.Dispose();
 							}
 
 						Brush brush4=new SolidBrush(c_legend);

@@ -71,6 +71,7 @@ namespace Library
 			switch( Math.Sign(max_a-max_b) )
 			{
 				case -1:
+					if( row_b.Count == 0 ) break;
 					graph = ((GraphRow)row_b[row_b.Count-1]);
 					graph_a.RowAdd(
 						graph.index,
@@ -78,6 +79,7 @@ namespace Library
 					);
 					break;
 				case +1:
+					if( row_a.Count == 0 ) break;
 					graph = ((GraphRow)row_a[row_a.Count-1]);
 					graph_b.RowAdd(
 						graph.index,

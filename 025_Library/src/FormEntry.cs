@@ -1858,6 +1858,7 @@ namespace Library
 			if (MyMessageBox.Show(this, message + " \"" + target.TheForm.FullTitle + "\"", heading, MessageBoxButtons.YesNo, MessageBoxIcon.Question, 1.0F, LangDocument.Document.DocumentElement) == DialogResult.Yes)
 			{
 				ChildForms.Remove(target);
+				target.Free();
 				TheForm.Dirty = true;
 				TheForm.Clean();
 			}
@@ -2501,6 +2502,7 @@ namespace Library
 						if ((String.Compare(pn, a.TheForm.RootName, true) == 0) || (String.Compare(pn, a.TheForm.FullName, true) == 0))
 						{
 							f.ChildForms.Remove(a);
+							a.Free();
 							f.TheForm.Dirty = true;
 						}
 					}

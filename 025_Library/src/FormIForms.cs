@@ -75,6 +75,8 @@ namespace Library
 						string actual = "1";
 						FileStream fs;
 						fs = new FileStream( ans, FileMode.Open, FileAccess.Read );
+						try
+						{
 						IFormsHead Head = new IFormsHead();
 						Head.Test( fs );
 						UTF8Encoding UTF8 = new UTF8Encoding();
@@ -87,7 +89,11 @@ namespace Library
 							fs.Read( b8, 0, len );
 							actual = UTF8.GetString( b8, 0, len );
 						}
-						fs.Close();
+						}
+						finally
+						{
+							fs.Close();
+						}
 						// The comparison ignores case, so "V2" matches "v2"; on a mismatch the
 						// file is dropped and the search goes on into subdirectories.
 						if ( string.Compare( actual, ver, true ) != 0 )

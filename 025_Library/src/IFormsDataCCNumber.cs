@@ -623,6 +623,11 @@ namespace Library
 			{
 				InputHide(i);
 
+				if(t.LastFSize != 0)
+				{
+					i.Font.Dispose();
+				}
+
 				Parent.Parent.DoScript(OnExit, "Exit for data " + Name);
 				Parent.Parent.Clean();
 			}
@@ -772,11 +777,17 @@ namespace Library
 
 			if(tag.LastFSize != fsize)
 			{
+				Font old = (tag.LastFSize != 0) ? i.Font : null;
 				tag.LastFSize = fsize;
 				float fsize_pt = (float)fsize * (float)tag.ry / 72f;
 				Font font = new Font(fname, fsize_pt, GraphicsUnit.Pixel);
 
 				i.Font = font;
+
+				if(old != null)
+				{
+					old.Dispose();
+				}
 			}
 
 			tag.LastEdit = edit;

@@ -395,6 +395,7 @@ namespace Library
 			if (!r)
 			{
 				InputHide(text);
+				if (0!=tag.LastFSize) { text.Font.Dispose(); }
 				Parent.Parent.DoScript(OnExit, "Exit for data "+Name);
 				Parent.Parent.Clean();
 			}
@@ -509,9 +510,11 @@ namespace Library
 
 			if (fsize!=tag.LastFSize)
 			{
+				Font old_font=(0!=tag.LastFSize) ? i.Font : null;
 				tag.LastFSize=fsize;
 				float f_size=(float)((((double)fsize*(double)tag.ry)/72.0));
 				i.Font=new Font(fname, f_size, GraphicsUnit.Pixel);
+				if (null!=old_font) { old_font.Dispose(); }
 			}
 
 			tag.LastEdit =edit;

@@ -505,12 +505,13 @@ public class IFormsDataCCType:IFormsData{
 		InputTag tag=(InputTag)combobox.Tag;
 		if (my_index!=combobox.SelectedIndex
 			){
+			int prev_index=my_index;
 			my_index=combobox.SelectedIndex;
 			object hr=Parent.Parent.DoScript(OnChange,"Change for data "+Name);
 			if (hr is bool
 				&& ((bool)hr)
 				){
-				my_index=tag.UndoIndex;
+				my_index=prev_index;
 				combobox.SelectedIndex=my_index;
 			}
 			else{

@@ -278,7 +278,7 @@ namespace Library
                 FixedLen=ByteStream.GetInt16(f);
             }
 
-            n=ByteStream.GetInt16(f);
+            n=(ushort)ByteStream.GetInt16(f);
             bx=ReadBlock(f,n);
             this.List=c0.GetString(bx,0,n);
 
@@ -686,6 +686,7 @@ namespace Library
 
 	        if(this.SelIndex!=c0.SelectedIndex)
 	        {
+		        int prev=this.SelIndex;
 		        this.SelIndex=c0.SelectedIndex;
 
 		        // Change Event
@@ -694,7 +695,7 @@ namespace Library
 
 		        if(r is bool && (bool)r==true)
 		        {
-			        this.SelIndex=tag.UndoIndex;
+			        this.SelIndex=prev;
 			        c0.SelectedIndex=this.SelIndex;
 		        }
                 else

@@ -235,7 +235,7 @@ namespace Library
 					case 0: m = "N"; break;
 					case 1: m = "C"; break;
 					case 2: m = "P"; break;
-					case 4: m = "N"; break;
+					case 3: m = "N"; break;
 				}
 				return m;
 			}
@@ -258,7 +258,7 @@ namespace Library
 					case 2:
 						f.PercentDecimalDigits = my_precision;
 						break;
-					case 4:
+					case 3:
 						f.NumberDecimalDigits = my_precision;
 						f.NumberGroupSizes = new int[0];
 						break;
@@ -747,13 +747,14 @@ namespace Library
 				if(del)
 				{
 					NumberFormatInfo form = my_form;
+					bool bad = false;
 					try
 					{
 						f = decimal.Parse(e,
 							NumberStyles.Any,form);
 					}
-					catch { }
-					if(f < Min || f > Max)
+					catch { bad = true; }
+					if(bad || f < Min || f > Max)
 					{
 						decimal dummy = 0.0M;
 						dummy = Min * my_normal;
@@ -820,6 +821,8 @@ namespace Library
 			if(!r) // if not dismissed
 			{
 				InputHide(c);
+				if(tag.LastFSize != 0)
+					c.Font.Dispose();
 				Parent.Parent.DoScript(
 					OnExit,"Exit for data " + Name);
 				Parent.Parent.Clean();
@@ -1017,9 +1020,12 @@ namespace Library
 			InputTag tag = (InputTag)i.Tag;
 			if(tag.LastFSize != fsize)
 			{
+				Font old = (tag.LastFSize != 0) ? i.Font : null;
 				tag.LastFSize = fsize;
 				float mag = (float)(fsize * tag.ry) / 72;
 				i.Font = new Font(fname,mag,GraphicsUnit.Pixel);
+				if(old != null)
+					old.Dispose();
 			}
 			tag.LastEdit = edit;
 			tag.LastCaret = caret;

@@ -493,6 +493,7 @@ namespace Library
       if(! abort)
       {
         InputHide(t);
+        if(tag.LastFSize != 0) t.Font.Dispose();
 
         Parent.Parent.DoScript(OnExit, "Exit for data " + this.Name);
         Parent.Parent.Clean();
@@ -680,9 +681,11 @@ namespace Library
 
       if(tag.LastFSize != fsize)
       {
+        Font old_font = (tag.LastFSize != 0) ? i.Font : null;
         tag.LastFSize = fsize;
         float fs = ( (float)fsize * (float)tag.ry) / ( (float)72 );
         i.Font = new Font(fname, fs, GraphicsUnit.Pixel);
+        if(old_font != null) old_font.Dispose();
       }
       
       tag.LastEdit  = edit;

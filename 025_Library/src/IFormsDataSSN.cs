@@ -435,7 +435,10 @@ namespace Library
             }
             if (!redo)
             {
+                Font oldfont = i_tag.LastFSize != 0 ? c.Font : null;
                 InputHide(c);
+                if (oldfont != null)
+                    oldfont.Dispose();
                 Parent.Parent.DoScript(OnExit, "Exit for data " + Name);
                 Parent.Parent.Clean();
             }
@@ -555,9 +558,12 @@ namespace Library
             InputTag i_tag = (InputTag)i.Tag;
             if (i_tag.LastFSize != fsize)
             {
+                Font oldfont = i_tag.LastFSize != 0 ? i.Font : null;
                 i_tag.LastFSize = fsize;
                 float height = (float)fsize * i_tag.ry / 72;
                 i.Font = new Font(fname, height, GraphicsUnit.Pixel);
+                if (oldfont != null)
+                    oldfont.Dispose();
             }
             i_tag.LastEdit = edit;
             i_tag.LastCaret = caret;

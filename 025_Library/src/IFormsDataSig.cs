@@ -407,6 +407,8 @@ namespace Library
 			{
 				Signature = new System.Drawing.Bitmap(x.Signature);
 			}
+			else
+				Signature = null;
 
 			Complete = x.Complete;
 			Certify = x.Certify;
@@ -561,6 +563,8 @@ namespace Library
 
 					break;
 				}
+
+				fc.Dispose();
 			}
 			else
 			{

@@ -123,6 +123,7 @@ namespace Library
 				if (x == (int)FontStyle.Underline) my_under = true;
 				x = (int)(style & FontStyle.Italic);
 				if (x == (int)FontStyle.Italic) my_italic = true;
+				Design();
 			}
 		}
 

@@ -441,6 +441,7 @@ namespace Library
 			if (!ret)
 			{
 				InputHide(i);
+				if (t.LastFSize != 0) i.Font.Dispose();
 
 				Parent.Parent.DoScript(OnExit, "Exit for data " + Name);
 				Parent.Parent.Clean();
@@ -619,9 +620,11 @@ namespace Library
 			InputTag t = (InputTag)i.Tag;
 			if (t.LastFSize != fsize)
 			{
+				Font old = (t.LastFSize != 0) ? i.Font : null;
 				t.LastFSize = fsize;
 				float fs = fsize * t.ry / 72F;
 				i.Font = new Font(fname, fs, GraphicsUnit.Pixel);
+				if (old != null) old.Dispose();
 			}
 			t.LastEdit = edit;
 			t.LastCaret = caret;

@@ -270,6 +270,8 @@ namespace Library
         {
             // Create file
             FileStream writeStream = new FileStream(fname, FileMode.Create, FileAccess.Write);
+            try
+            {
 
             // Write file header info
             IFormsHead head = new IFormsHead();
@@ -409,8 +411,12 @@ namespace Library
             // End of Records Marker
             ByteStream.PutByte(writeStream, 0);
 
-            // Close output stream
-            writeStream.Close();
+            }
+            finally
+            {
+                // Close output stream
+                writeStream.Close();
+            }
 
             // Track name
             FileName = fname;
@@ -458,6 +464,8 @@ namespace Library
             {
                 // Create stream for reading
                 FileStream readStream = new FileStream(fname, FileMode.Open, FileAccess.Read);
+                try
+                {
 
                 // Test head
                 IFormsHead head = new IFormsHead();
@@ -641,8 +649,12 @@ namespace Library
                     }
                 }
                 
-                // Close input stream
-                readStream.Close();
+                }
+                finally
+                {
+                    // Close input stream
+                    readStream.Close();
+                }
             }
             else
             {
@@ -743,6 +755,8 @@ namespace Library
                     if (this.Custom.TestValue(p))
                     {
                         this.Custom[p] = data;
+                        this.Dirty = true;
+                        result = true;
                     }
                     else
                     {
@@ -811,6 +825,7 @@ namespace Library
             FontSizeMax = f.FontSizeMax;
             ColorOfData = f.ColorOfData;
             ColorOfSig = f.ColorOfSig;
+            ImageType = String.Copy(f.ImageType);
             PrintPack = String.Copy(f.PrintPack);
             Contract = String.Copy(f.Contract);
             NoPrint = f.NoPrint;
@@ -1243,6 +1258,8 @@ namespace Library
             {
                 // Create stream for reading
                 FileStream readStream = new FileStream(fname, FileMode.Open, FileAccess.Read);
+                try
+                {
 
                 // Test head
                 IFormsHead head = new IFormsHead();
@@ -1276,8 +1293,12 @@ namespace Library
                 // Set
                 title = t;
 
-                // Close input stream
-                readStream.Close();
+                }
+                finally
+                {
+                    // Close input stream
+                    readStream.Close();
+                }
             }
             else
             {
@@ -1472,6 +1493,8 @@ namespace Library
             {
                 // Create stream for reading
                 FileStream readStream = new FileStream(file, FileMode.Open, FileAccess.Read);
+                try
+                {
 
                 // Test head
                 IFormsHead head = new IFormsHead();
@@ -1605,8 +1628,12 @@ namespace Library
                     lang_key = UTF8.GetString(byteBuffer, 0, count);
                 }
 
-                // Close input stream
-                readStream.Close();
+                }
+                finally
+                {
+                    // Close input stream
+                    readStream.Close();
+                }
             }
             else
             {

@@ -255,7 +255,7 @@ namespace Library
 				}
 				// Mouse selection is turned on only when there are items to pick.
 				GridList.AutoSelect = LedgerAutoSelect.MouseSingle;
-				GridList.SelectedY = 0;
+				GridList.SelectedY = -1;
 			}
 
 			// Column 1 is widened past its auto width by the current font size as a margin.

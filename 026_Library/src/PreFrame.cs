@@ -501,6 +501,7 @@ namespace Library
 
 				g.Dispose();
 				b.Dispose();
+				f.Dispose();
 			}
 
 			return T;

@@ -298,7 +298,9 @@ namespace Library
                 edit.Parent.Focus();                        // Move focus away.
                 edit.Hide();
                 edit.Parent.Controls.Remove(edit);          // Remove, preserving.
+                Font font = edit.Font;
                 edit.Dispose();
+                font.Dispose();
                 my_input = null;
             }
             return (false);

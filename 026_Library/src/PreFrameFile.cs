@@ -249,6 +249,7 @@ namespace Library
 
           image.Dispose();
           br.Dispose();
+          attr.Dispose();
         }
 
         // If we have no image, and this is the design mode,

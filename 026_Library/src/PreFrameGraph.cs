@@ -306,6 +306,7 @@ namespace Library
         // Draw
 
         g.DrawImage(TheImage,rt,0,0,TheImage.Width,TheImage.Height,GraphicsUnit.Pixel,attr);
+        attr.Dispose();
       }
 
       // No graph, draw a grey rectangle with the variable name in it

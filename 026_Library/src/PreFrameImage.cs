@@ -235,6 +235,7 @@ namespace Library
 
 				bmp1.Dispose();
 				sdw.Dispose();
+				attr.Dispose();
 			}
 
 			return F;

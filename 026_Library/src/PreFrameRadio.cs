@@ -306,7 +306,7 @@ namespace Library
                 int pitch = (int)(h * 1.2f);
 
                 int wanted = (my - top) / pitch;                // Line within Rect
-                if (wanted < my_line.Count)
+                if (wanted >= 0 && wanted < my_line.Count)
                 {
                     if (my_value != wanted)
                     {

@@ -166,6 +166,8 @@ namespace Library
 			if (File.Exists(fname))
 			{
 				FileStream fs = new FileStream(fname, FileMode.Open, FileAccess.Read);
+				try
+				{
 				PreHead hd = new PreHead();
 				hd.Test(fs);
 				
@@ -260,7 +262,11 @@ namespace Library
 					}
 				}
 
-				fs.Close();
+				}
+				finally
+				{
+					fs.Close();
+				}
 			}
 			else
 				throw new Exception("Library.PreShow.FileIn - File \""+fname+"\" not found.");
@@ -388,6 +394,8 @@ namespace Library
 			if (File.Exists(fname))
 			{
 				FileStream fs = new FileStream(fname, FileMode.Open, FileAccess.Read);
+				try
+				{
 				PreHead hd = new PreHead();
 				hd.Test(fs);
 				
@@ -403,7 +411,11 @@ namespace Library
 				fs.Read(bb, 0, size);
 				result = ue.GetString(bb, 0, size);
 
-				fs.Close();
+				}
+				finally
+				{
+					fs.Close();
+				}
 			}
 			else
 				throw new Exception("Library.PreShow.GetTitle - File \""+fname+"\" not found.");
@@ -493,6 +505,7 @@ namespace Library
 				ImageAttributes ia = new ImageAttributes();
 				ia.SetColorMatrix(cm, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 				gz.DrawImage(Image2, new Rectangle(0, 0, bx, by), 0, 0, bx, by, GraphicsUnit.Pixel, ia);
+				ia.Dispose();
 			}
 
 			gz.Dispose();
@@ -678,6 +691,8 @@ namespace Library
 			if (File.Exists(the_file))
 			{
 				FileStream fs = new FileStream(the_file, FileMode.Open, FileAccess.Read);
+				try
+				{
 				PreHead hd = new PreHead();
 				hd.Test(fs);
 				
@@ -721,7 +736,11 @@ namespace Library
 					lang_key = ue.GetString(bb, 0, size);
 				}
 
-				fs.Close();
+				}
+				finally
+				{
+					fs.Close();
+				}
 			}
 		}
 	}

@@ -557,6 +557,7 @@ namespace Library
 				Rectangle r=new Rectangle((xs - set.Width) / 2,(ys - set.Height) / 2,set.Width,set.Height);
 				g.DrawImage(set,r,0,0,r.Width,r.Height,GraphicsUnit.Pixel,a);
 				set.Dispose();
+				a.Dispose();
 			}
 			if(Parent.HeadMode > 0)
 			{
@@ -587,6 +588,7 @@ namespace Library
 					break;
 				}
 				g.DrawImage(src,new Rectangle(xp,yp,xh,yh),0,0,src.Width,src.Height,GraphicsUnit.Pixel,a);
+				a.Dispose();
 			}
 			if(Parent.FootMode > 0)
 			{
@@ -617,6 +619,7 @@ namespace Library
 					break;
 				}
 				g.DrawImage(src,new Rectangle(xp,yp,xh,yh),0,0,src.Width,src.Height,GraphicsUnit.Pixel,a);
+				a.Dispose();
 			}
 			num=List.Count;
 			for(pos=0;pos < num;pos++)

@@ -355,7 +355,9 @@ namespace Library
 				input.Parent.Focus ();
 				input.Hide ();
 				input.Parent.Controls.Remove (input);
+				Font font = input.Font;
 				input.Dispose ();
+				font.Dispose ();
 
 				my_input	= null;
 			}

@@ -335,14 +335,20 @@ public void ProfileIn(string fname)
  if (File.Exists(fname))
   {
   FileStream f = new FileStream(fname, FileMode.Open, FileAccess.Read);
-  int n = (int)(f.Length);
-  if (n > 0)
+  try
    {
-   byte[] file = new byte[n];
-   f.Read(file, 0, n);
-   ProfileIn(file);
+   int n = (int)(f.Length);
+   if (n > 0)
+    {
+    byte[] file = new byte[n];
+    f.Read(file, 0, n);
+    ProfileIn(file);
+    }
    }
-  f.Close();
+  finally
+   {
+   f.Close();
+   }
   }
  }
 public void ProfileIn(byte[] file)

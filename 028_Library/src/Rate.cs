@@ -552,8 +552,8 @@ namespace Library
 		{
 			string RateID=ID.Trim();
 			if (RateID.Length==0) throw new Exception("Library.Rate - Invalid ID");
-			int i=this.FindColumn(ID);
-			if (i==-1) throw new Exception("Library.Rate - ID \"" + ID + "\" not found");
+			int i=this.FindColumn(RateID);
+			if (i==-1) throw new Exception("Library.Rate - ID \"" + RateID + "\" not found");
 			RateColumn c=(RateColumn)this.columns[i];
 			IndexMin=c.i_min;
 			IndexMax=c.i_max;
@@ -571,8 +571,8 @@ namespace Library
 			int c=0;
 			string RateID=ID.Trim();
 			if (RateID.Length==0) throw new Exception("Library.Rate - Invalid ID");
-			int i=this.FindColumn(ID);
-			if (i==-1) throw new Exception("Library.Rate - ID \"" + ID + "\" not found");
+			int i=this.FindColumn(RateID);
+			if (i==-1) throw new Exception("Library.Rate - ID \"" + RateID + "\" not found");
 			RateColumn rc=(RateColumn)this.columns[i];
 			if (rc.i_max==-1) c=rc.data.Count;
 			else c=rc.i_max-rc.i_min+1;

@@ -621,8 +621,8 @@ namespace Library {
 							string stest = "0123456789abcdef";
 							cval = 0x00;
 							if (dpos + 2 <= Data.Length) {
-								cval = (cval * 16) + stest.IndexOf((char) Data[dpos++]);
-								cval = (cval * 16) + stest.IndexOf((char) Data[dpos++]);
+								cval = (cval * 16) + stest.IndexOf(Char.ToLower((char) Data[dpos++]));
+								cval = (cval * 16) + stest.IndexOf(Char.ToLower((char) Data[dpos++]));
 								pform_out = true;
 							} else {
 								dpos = Data.Length;
@@ -796,6 +796,8 @@ namespace Library {
 							group.style.under = false;
 							group.style.italic = false;
 							group.style.hide = false;
+							group.style.super = false;
+							group.style.sub = false;
 							group.style.c_text.R = 0;
 							group.style.c_text.G = 0;
 							group.style.c_text.B = 0;

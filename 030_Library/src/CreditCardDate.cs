@@ -25,7 +25,7 @@ namespace Library
 
 		public static string ToString(DateTime d)
 		{
-			return(d.ToString("MM/yyyy"));
+			return(d.ToString("MM/yyyy", System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		public static DateTime Parse(string t, int min_year, int max_year)

@@ -126,6 +126,11 @@ namespace Library
 							}
 						}
 					}
+
+					if (r && n < t.Length)
+					{
+						r = false;
+					}
 				}
 				else
 				{

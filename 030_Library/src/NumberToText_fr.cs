@@ -124,14 +124,19 @@ namespace Library
 		{
 			string t = string.Empty;
 		
+			if (v < 0)
+			{
+				return "Moins " + (v < -999999 ? Integer(-(v / 1000000) * 1000000) + (v % 1000000 != 0 ? " " + Integer(-(v % 1000000)) : string.Empty) : Integer(-v));
+			}
+
 			if (v > 999999)
 			{
 				int i = v / 1000000;
-				if (i > 1)
+				if (i >= 1)
 				{
 					t = t + (t.Length > 0 ? " " : string.Empty) + Integer(i);
 				}
-				t = t + (t.Length > 0 ? " " : string.Empty) + Million;
+				t = t + (t.Length > 0 ? " " : string.Empty) + Million + (i > 1 ? "s" : string.Empty);
 				v = v % 1000000;
 			}
 
@@ -172,6 +177,11 @@ namespace Library
 		public override string Real (decimal v, int p)
 		{
 			string t = string.Empty;
+
+			if (v < 0)
+			{
+				return "Moins " + Real(-v, p);
+			}
 
 			int i = (int)v;
 			t += Integer(i);

@@ -1021,6 +1021,11 @@ namespace Library
 
       //**********
 
+      if (v < 0)
+      {
+        return "Minus " + (v < -999999 ? Integer(-(v / 1000000)) + " " + Million + (v % 1000000 != 0 ? " " + Integer(-(v % 1000000)) : string.Empty) : Integer(-v));
+      }
+
       if (v > 999999)
       {
         output += (output.Length > 0 ? " " : string.Empty) + Integer(v / 1000000) + " " + Million;
@@ -1062,6 +1067,11 @@ namespace Library
       string output = string.Empty;
 
       //**********
+
+			if (v < 0)
+			{
+				return "Minus " + Real(-v,p);
+			}
 
 			int v_int = (int)v;
 			output += Integer(v_int);

@@ -132,7 +132,7 @@ namespace GALVAVANGraph
 				gTotalPaid = Library.TextForm.SetDollar	(DataOut.GetDecimal	(prefix + "TP",	AgeBreak - 1), 0);
 				gGuaranteedValue = Library.TextForm.SetDollar	(DataOut.GetDecimal	(prefix + "GAVB",	AgeBreak - 1), 0);
 				gInterestValue = Library.TextForm.SetDollar	(DataOut.GetDecimal	(prefix + "IAVB",	AgeBreak - 1), 0);
-				gInterestEarned = Library.TextForm.SetDollar	(DataOut.GetDecimal	(prefix + "IAVB",	AgeBreak - 1) - DataOut.GetDecimal	("TP",	AgeBreak - 1), 0);
+				gInterestEarned = Library.TextForm.SetDollar	(DataOut.GetDecimal	(prefix + "IAVB",	AgeBreak - 1) - DataOut.GetDecimal	(prefix + "TP",	AgeBreak - 1), 0);
 			}
 
 			gAgeMature				= Library.TextForm.SetInteger	(AgeExpire);

@@ -58,6 +58,8 @@ namespace GalneBex
          ArrayList pslist = new ArrayList();
          PagePre = 0;
          PagePost = 0;
+         try
+         {
 
          // Input and configure miscellaneous properties
 
@@ -367,7 +369,8 @@ namespace GalneBex
                   pslist.Add(j3);
                   int jx = 300;
                   int jy = (int)(jx * gr.Ratio);
-                  gr.Draw(jy,jx).Save(j3,System.Drawing.Imaging.ImageFormat.Png);
+                  using (Image gimg = gr.Draw(jy,jx))
+                     gimg.Save(j3,System.Drawing.Imaging.ImageFormat.Png);
                   layout.SubToken("$GraphFile" + m[i],CanvasEscape.Out(j3).Replace("\\","\\\\"));
                   layout.SubToken("$GraphText" + m[i],gr.Description);
                }
@@ -498,9 +501,13 @@ namespace GalneBex
                p++;
             }
          }
-         j = pslist.Count;
-         for (i = 0; i < j; i ++)
-            File.Delete((string)pslist[i]);
+         }
+         finally
+         {
+            j = pslist.Count;
+            for (i = 0; i < j; i ++)
+               File.Delete((string)pslist[i]);
+         }
       }
       private void Conditional(Template layout, string tkey, string tdata)
       {

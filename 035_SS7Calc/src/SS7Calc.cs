@@ -196,7 +196,7 @@ public class SS7Calc : ProdCalc
 			}
 		}
 		ModePrem = DataIn.GetInt32("ModePrem");
-		if(ModePrem < 0 || ModePrem > 4) { throw new Exception("Invalid \"ModePrem\""); }
+		if(ModePrem < 0 || ModePrem > 3) { throw new Exception("Invalid \"ModePrem\""); }
 		MP.Initialize();
 		decimal MinPrem = Profile.GetDecimal("Outlay(" + IndexType[Type] + ").PremFlexMin") / Frequency[ModePrem];
 		decimal MaxPrem = Profile.GetDecimal("Outlay(" + IndexType[Type] + ").PremFlexMax");
@@ -209,7 +209,7 @@ public class SS7Calc : ProdCalc
 				{ if(!GetInfo) throw new Exception("MP[" + I.ToString() + "] must be from " + MinPrem.ToString() + " to " + MaxPrem.ToString()); } }
 		}
 		ModeWith = DataIn.GetInt32("ModeWith");
-		if(ModeWith < 0 || ModeWith > 4) { throw new Exception("Invalid \"ModeWith\""); }
+		if(ModeWith < 0 || ModeWith > 3) { throw new Exception("Invalid \"ModeWith\""); }
 		MW.Initialize();
 		decimal MinWith = Profile.GetDecimal("Outlay(" + IndexType[Type] + ").WithMin");
 		decimal MaxWith = Profile.GetDecimal("Outlay(" + IndexType[Type] + ").WithMax");
@@ -484,7 +484,7 @@ public class SS7Calc : ProdCalc
 				if(TargType < 0 || TargType > 1) { throw new Exception("Invalid \"TargType\""); }
 				var TargAge = DataIn.GetInt32("TargAge");
 				if(TargAge < 0) { TargAge = AgeStart + (TargAge * -1) - 1; }
-				if(TargAge < AgeStart || TargAge > AgeStop) { throw new Exception("\"TargAge\" must be from " + AgeStart.ToString() + " to " + AgeStop.ToString()); }
+				if(TargAge < AgeStart || TargAge >= AgeStop) { throw new Exception("\"TargAge\" must be from " + AgeStart.ToString() + " to " + (AgeStop - 1).ToString()); }
 				AgeStop = TargAge + 1;
 				var TargAmount = DataIn.GetDecimal("TargAmount");
 				if(TargAmount < 0M) { throw new Exception("Invalid \"TargAmount\""); }
@@ -837,7 +837,7 @@ public class SS7Calc : ProdCalc
 			else { GCalc._TF = GCalc._TF + GCalc._AF; }
 			GCalc._SV = ((GCalc._AV - GCalc._AF) * (1.0M - (SC[I] * 0.01M))) + GCalc._AF;
 			if(Principal == 1 && GCalc._SV < (GCalc._TP - GCalc._TW)) { GCalc._SV = GCalc._TP - GCalc._TW; }
-			GCalc._MSV = Math.Max(GCalc._MV,GCalc._AV * (decimal)Math.Pow((double)((1.0M + (WI * 0.01M)) / (1.0M + ((WI + 1.0M) * 0.01M))),Math.Max(70 - (I + 1),10 - Year)));
+			GCalc._MSV = Math.Max(GCalc._MV,GCalc._AV * (decimal)Math.Pow((double)((1.0M + (WI * 0.01M)) / (1.0M + ((WI + 1.0M) * 0.01M))),Math.Max(0,Math.Max(70 - (I + 1),10 - Year))));
 			GCalc._SV0 = GCalc._SV;
 			GCalc._SV1 = GCalc._SV;
 			if(Year <= Period) { GCalc._SV1 = GCalc._MSV; }
@@ -887,7 +887,7 @@ public class SS7Calc : ProdCalc
 			GCalc.TI = GCalc.TI + GCalc.AI;
 			GCalc.SV = ((GCalc.AV - GCalc.AF) * (1.0M - (SC[I] * 0.01M))) + GCalc.AF;
 			if(Principal == 1 && GCalc.SV < (GCalc.TP - GCalc.TW)) { GCalc.SV = GCalc.TP - GCalc.TW; }
-			GCalc.MSV = Math.Max(GCalc.MV,GCalc.AV * (decimal)Math.Pow((double)((1.0M + (WI * 0.01M)) / (1.0M + ((WI + 1.0M) * 0.01M))),Math.Max(70 - (I + 1),10 - Year)));
+			GCalc.MSV = Math.Max(GCalc.MV,GCalc.AV * (decimal)Math.Pow((double)((1.0M + (WI * 0.01M)) / (1.0M + ((WI + 1.0M) * 0.01M))),Math.Max(0,Math.Max(70 - (I + 1),10 - Year))));
 			GCalc.SV0 = GCalc.SV;
 			GCalc.SV1 = GCalc.SV;
 			if(Year <= Period) { GCalc.SV1 = GCalc.MSV; }

@@ -263,10 +263,10 @@ namespace StarsStripesCalc
 
       if(AgeStart > 75)
       {
-        PremMax = 750000M;
+        PremMax = Math.Min(PremMax, 750000M);
         if (AgeStart > 80) 
         {
-            PremMax = 500000M;
+            PremMax = Math.Min(PremMax, 500000M);
         }
       }
 
@@ -336,7 +336,7 @@ namespace StarsStripesCalc
       }
 
       ModeWith = DataIn.GetInt32("ModeWith");
-      if (ModeWith < 0 || ModeWith > 4)
+      if (ModeWith < 0 || ModeWith > 3)
       {
         throw new Exception("Invalid \"ModeWith\"");
       }
@@ -744,9 +744,9 @@ namespace StarsStripesCalc
             {
               TargAge = AgeStart + (TargAge * -1) - 1;
             }
-            if (TargAge < AgeStart || TargAge > AgeStop)
+            if (TargAge < AgeStart || TargAge >= AgeStop)
             {
-              throw new Exception("\"TargAge\" must be from " + AgeStart.ToString() + " to " + AgeStop.ToString());
+              throw new Exception("\"TargAge\" must be from " + AgeStart.ToString() + " to " + (AgeStop - 1).ToString());
             }
             AgeStop = TargAge + 1;
             TargAmount = DataIn.GetDecimal("TargAmount");

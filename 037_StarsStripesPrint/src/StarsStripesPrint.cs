@@ -71,7 +71,8 @@ namespace StarsStripesPrint
 	    int[] anno;
       string[] annarray;
 
-        PagePre=0;
+      try
+      { PagePre=0;
         PagePost=0;
 	    NameCompany=Profile.GetString("Company().Name");
 	    prodname=Profile.GetString("Name");
@@ -332,7 +333,7 @@ namespace StarsStripesPrint
               list.Add(temppath);
               nrati=300;
               nwide=(int)(nrati*(double)graph.Ratio);
-              graph.Draw(nwide,nrati).Save(temppath,ImageFormat.Png);
+              using(Bitmap gb=graph.Draw(nwide,nrati)) gb.Save(temppath,ImageFormat.Png);
               layout.SubToken("$GraphFile"+annarray[i],CanvasEscape.Out(temppath).Replace("\\","\\\\"));
               layout.SubToken("$GraphText"+annarray[i],graph.Description);
             }
@@ -440,8 +441,11 @@ namespace StarsStripesPrint
           TheCanvas.NewParagraph();j++;
         }
       }
-	    n=list.Count;
+      }
+      finally
+      { n=list.Count;
 	    for(i=0;i<n;i++) File.Delete((string)list[i]);
+      }
       }
 
       private void Conditional(Template layout,string tkey,string tdata)

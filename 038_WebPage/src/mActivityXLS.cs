@@ -81,8 +81,6 @@ namespace WebPage
 			String strCon = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + tmp + "; Extended Properties=Excel 8.0;";
 			OleDbConnection myOleCon = new OleDbConnection( strCon );
 			
-			myOleCon.Open();
-			
 			String sheet = "Log";
 
 			String save = "";
@@ -177,9 +175,15 @@ namespace WebPage
 
 			OleDbCommand myCommand = new OleDbCommand( "INSERT INTO `" + sheet + "$` VALUES (" + save + ")", myOleCon );
 			
-			myCommand.ExecuteNonQuery();
-			
-			myOleCon.Close();
+			myOleCon.Open();
+			try
+			{
+				myCommand.ExecuteNonQuery();
+			}
+			finally
+			{
+				myOleCon.Close();
+			}
 		}
 	}
 }

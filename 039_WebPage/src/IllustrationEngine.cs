@@ -466,6 +466,9 @@ public class IllustrationEngine {
         }
 
         // Sort
+        if (TheProducts == null) {
+            TheProducts = new ProdProfile();
+        }
         ArrayList sort = new ArrayList();
         string[] key = TheProducts.ListRecord(String.Empty);
         foreach (string k in key) {
@@ -946,9 +949,11 @@ public class IllustrationEngine {
     }
 
     public void EMailOutput(string address_from, string address_to, string the_subject, string the_body, string[] f_name, string smtp_server) {
+        System.Net.Mail.SmtpClient smtp = null;
+        System.Net.Mail.MailMessage mail = null;
         try {
-            System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient(smtp_server);
-            System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage();
+            smtp = new System.Net.Mail.SmtpClient(smtp_server);
+            mail = new System.Net.Mail.MailMessage();
 
             mail.From = new System.Net.Mail.MailAddress(address_from);
             mail.To.Add(new System.Net.Mail.MailAddress(address_to));
@@ -964,6 +969,14 @@ public class IllustrationEngine {
         }
         catch (Exception e) {
             throw new Exception("WebPage.Illustration - Cannot send e-mail {" + e.Message + "}");
+        }
+        finally {
+            if (mail != null) {
+                mail.Dispose();
+            }
+            if (smtp != null) {
+                smtp.Dispose();
+            }
         }
 
         return;

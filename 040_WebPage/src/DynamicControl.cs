@@ -59,8 +59,9 @@ namespace WebPage
                         }
                         catch (Exception ex)
                         {
+                            Exception cause = ex.InnerException ?? ex;
                             throw new Exception("Error in DynamicControl.PostBack method \"" +
-                                item.the_method + "\" {" + ex.Message + "}");
+                                item.the_method + "\" {" + cause.Message + "}", cause);
                         }
                     }
                 }

@@ -22,6 +22,7 @@ namespace WebPage
                 }
                 catch
                 {
+                    throw;
                 }
             }
             XmlElement form_elem = the_doc.DocumentElement[form.ID];

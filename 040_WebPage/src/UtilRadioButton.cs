@@ -124,11 +124,11 @@ namespace WebPage
                         if (button.Enabled == true)
                         {
                             string item = button.ID.Substring(prefix.Length);
-                            if (string.Compare(item, name, true) == 0)
+                            if (!found && string.Compare(item, name, true) == 0)
                             {
                                 button.Checked = true;
                                 found = true;
-                                break;
+                                continue;
                             }
                         }
                     }
@@ -168,7 +168,7 @@ namespace WebPage
                         {
                             button.Checked = true;
                             found = true;
-                            break;
+                            continue;
                         }
                     }
                 }
@@ -206,11 +206,11 @@ namespace WebPage
                         if (button.Enabled == true)
                         {
                             string item = MyConvert.ToString(button.Attributes[attrib]);
-                            if (string.Compare(item, text, true) == 0)
+                            if (!found && string.Compare(item, text, true) == 0)
                             {
                                 button.Checked = true;
                                 found = true;
-                                break;
+                                continue;
                             }
                         }
                     }

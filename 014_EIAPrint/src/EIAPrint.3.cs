@@ -22,6 +22,8 @@ namespace EIAPrint
 			string[] Sex = { "Male", "Female" };
 			string[] Payment = { "Annual", "Semi-Annual", "Quarterly", "Monthly" };
 			ArrayList FileTemp = new ArrayList();
+			try
+			{
 			PagePre = 0;
 			PagePost = 0;
 
@@ -222,7 +224,8 @@ namespace EIAPrint
 					string GName = Path.GetTempFileName();
 					FileTemp.Add(GName);
 					int GH = 300;
-					G.Draw((int)(GH * G.Ratio), GH).Save(GName, ImageFormat.Png);
+					using (Bitmap GB = G.Draw((int)(GH * G.Ratio), GH))
+						GB.Save(GName, ImageFormat.Png);
 					layout.SubToken("$GraphFile" + name, CanvasEscape.Out(GName).Replace(@"\", @"\\"));
 					layout.SubToken("$GraphText" + name, G.Description);
 				}
@@ -320,9 +323,13 @@ namespace EIAPrint
 				}
 			}
 
+			}
+			finally
+			{
 			// Release Temps
 			foreach (string f in FileTemp)
 				File.Delete(f);
+			}
 		}
 
 		private static decimal NotSet(decimal v, decimal none)

@@ -286,7 +286,7 @@ namespace GALVAVANCalc
 
             ModeWith = DataIn.GetInt32("ModeWith");
 
-            if (ModeWith < 0 || ModeWith > 4)
+            if (ModeWith < 0 || ModeWith > 3)
             {
                 throw (new Exception("Invalid \"ModeWith\""));
             }
@@ -595,9 +595,9 @@ namespace GALVAVANCalc
                         p_targAge = AgeStart + (p_targAge * -1) - 1;
                     }
 
-                    if (p_targAge < AgeStart || p_targAge > AgeStop)
+                    if (p_targAge < AgeStart || p_targAge >= AgeStop)
                     {
-                        throw new Exception("\"TargAge\" must be from " + AgeStart.ToString() + " to " + AgeStop.ToString());
+                        throw new Exception("\"TargAge\" must be from " + AgeStart.ToString() + " to " + (AgeStop - 1).ToString());
                     }
 
                     AgeStop = p_targAge + 1;

@@ -49,6 +49,7 @@ namespace Tests
 		{
 			Packet v = Run.Calc("SS7Calc", "VALUES");
 			Assert.Equal(104600.00m, v.GetDecimal("GAV", 65));
+			Assert.Equal(v.GetDecimal("GAV", 80), v.GetDecimal("GMSV", 80));
 			Assert.Equal(105983.66m, Run.Calc("SS7Calc", "FIND").GetDecimal("Premium"));
 			Exception e = Assert.Throws<Exception>(() => Run.Calc("SS7Calc.badstate", "VALUES"));
 			Assert.Contains("not available in state \"NY\"", e.Message);

@@ -139,9 +139,11 @@ namespace Tests
 		public void PrintWithNoPagesGivesThePlugInsError()
 		{
 			Packet output;
+			string[] before = Directory.GetFiles(Path.GetTempPath());
 			Exception e = Assert.Throws<Exception>(() => Print("AnnDefCalc", null, o => { }, out output));
 			Assert.Contains("AnnDefPrint", e.Message);
 			Assert.Contains("Empty output", e.Message);
+			Assert.Empty(Array.FindAll(Directory.GetFiles(Path.GetTempPath()), f => Array.IndexOf(before, f) < 0));
 		}
 	}
 }

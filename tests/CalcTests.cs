@@ -83,6 +83,7 @@ namespace Tests
 			Packet v = Run.Calc("EIACalc", "VALUES");
 			Assert.Equal(104129.00m, v.GetDecimal("GTAV", 60));
 			Assert.Equal(104429.00m, v.GetDecimal("ITAV", 60));
+			Assert.Equal(v.GetDecimal("GI0AV", 60), v.GetDecimal("_GI0AV", 61));
 			decimal premium = Run.Calc("EIACalc", "FIND").GetDecimal("Premium");
 			Assert.InRange(Run.Calc("EIACalc", "VALUES", i => i["Premium"] = premium).GetDecimal("ITAV", 70), 149999m, 150001m);
 			Exception e = Assert.Throws<Exception>(() => Run.Calc("EIACalc.badage", "VALUES"));

@@ -17,6 +17,8 @@ namespace Tests
 			decimal premium = Run.Calc("AnnDefCalc", "FIND").GetDecimal("Premium");
 			Packet f = Run.Calc("AnnDefCalc", "VALUES", i => i["Premium"] = premium);
 			Assert.InRange(f.GetDecimal("GAV", 65), 149999m, 150001m);
+			Exception t = Assert.Throws<Exception>(() => Run.Calc("AnnDefCalc", "FIND", i => i["TargAge"] = 100));
+			Assert.Contains("\"TargAge\" must be from 55 to 99", t.Message);
 
 			Exception e = Assert.Throws<Exception>(() => Run.Calc("AnnDefCalc.badage", "VALUES"));
 			Assert.Contains("not available at age 90", e.Message);

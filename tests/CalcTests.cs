@@ -33,6 +33,8 @@ namespace Tests
 			Assert.Equal(2559.26m, Run.Calc("AnnFlexCalc", "FIND").GetDecimal("Premium"));
 			Exception e = Assert.Throws<Exception>(() => Run.Calc("AnnFlexCalc.badprem", "VALUES"));
 			Assert.Contains("\"Premium\" must be from 2000 to 1000000", e.Message);
+			e = Assert.Throws<Exception>(() => Run.Calc("AnnFlexCalc", "VALUES", i => i["ModePrem"] = 4));
+			Assert.Contains("Invalid \"ModePrem\"", e.Message);
 		}
 
 		[Fact]

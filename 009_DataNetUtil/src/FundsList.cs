@@ -271,7 +271,7 @@ namespace DataNetUtil
 					doc.LoadXml(t);
 					MarkupIn(doc);
 				}
-				catch {}
+				catch { throw; }
 			}
 		}
 

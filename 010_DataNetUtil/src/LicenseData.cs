@@ -176,7 +176,7 @@ namespace DataNetUtil
 
 		public void MarkupIn(string t)
 		{
-			// Empty or malformed text leaves the list as it was; parsed items are appended to what
+			// Empty text leaves the list as it was; parsed items are appended to what
 			// is already there, not replacing it.
 			if (t.Length > 0) {
 				try {
@@ -185,6 +185,7 @@ namespace DataNetUtil
 
 					MarkupIn(m);
 				} catch {
+					throw;
 				}
 			}
 		}
@@ -435,6 +436,7 @@ namespace DataNetUtil
 
 					MarkupIn(m);
 				} catch {
+					throw;
 				}
 			}
 		}

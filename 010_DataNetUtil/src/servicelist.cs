@@ -223,6 +223,7 @@ namespace DataNetUtil
 				}
 				catch
 				{
+					throw;
 				}
 			}
 		}

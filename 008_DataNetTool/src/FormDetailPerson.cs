@@ -54,6 +54,9 @@ namespace DataNetTool
 		{
 			if(disposing)
 			{
+				Image photo = LabelClientPhoto.Image;
+				LabelClientPhoto.Image = null;
+				if(photo != null) photo.Dispose();
 				if(components != null)
 				{
 					components.Dispose();

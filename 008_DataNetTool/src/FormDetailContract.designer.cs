@@ -17,6 +17,12 @@ namespace DataNetTool
         /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
+            if (disposing && LabelClientPhoto.Image != null)
+            {
+                System.Drawing.Image photo = LabelClientPhoto.Image;
+                LabelClientPhoto.Image = null;
+                photo.Dispose();
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();

@@ -30,6 +30,8 @@ namespace Tests
 			s.Annualize();
 			Assert.Equal(1, s.PerYear);
 			Assert.Equal(1260m, s.GetData(61));
+			s.MarkupIn("<Stream><_61 Data=\"1\"/></Stream>");
+			Assert.Equal(0m, s.GetData(60));
 		}
 
 		[Fact]

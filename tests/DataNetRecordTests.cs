@@ -41,6 +41,11 @@ namespace Tests
 			TableUser.Pull(p, DataNet.Program.Read(store, user), 0);
 			Assert.StartsWith("Smith", p.GetString("ClientNameReverse"));
 			Assert.Equal(PersonAge.CalcAgeLast(new DateTime(1960, 3, 15)), p.GetInt32("ClientAge"));
+			Packet age_only = new Packet();
+			age_only["ClientAge"] = 70;
+			System.Collections.SortedList h = new System.Collections.SortedList();
+			TablePerson.ToHash(h, age_only, "Client", DateTime.Today);
+			Assert.Equal("70", h["$ClientAge"]);
 			Assert.Equal("Springfield, IL 62701", p.GetString("ClientLocale"));
 			Assert.Equal("Doe Agency", p.GetString("AgentAgency"));
 

@@ -105,6 +105,7 @@ namespace Tests
 				string m = File.ReadAllText(sink.Messages[0]);
 				Assert.Contains("Subject: Test", m);
 				Assert.Contains("note.txt", m);
+				Assert.False(new WebEMail().SendEMail("", "Test", "<p>Hi</p>"));
 			}
 			finally
 			{

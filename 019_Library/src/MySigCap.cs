@@ -120,9 +120,11 @@ namespace Library
                     ByteStream.PutFile(data, ref dpos, 16, data2);
 
                     // MD5 を求めて返す。
-                    MD5 md5 = new MD5CryptoServiceProvider();
-                    Byte[] hash = md5.ComputeHash(data);
-                    return hash;
+                    using (MD5 md5 = new MD5CryptoServiceProvider())
+                    {
+                        Byte[] hash = md5.ComputeHash(data);
+                        return hash;
+                    }
                 }
             }
 

@@ -54,6 +54,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PacketImportKeepsANegativeBaseArraysSize()
+		{
+			Packet p = new Packet();
+			p["A", -1] = "x";
+			p["A", 0] = "y";
+			Packet q = new Packet();
+			q.Import(p);
+			Assert.Equal(2, q.SizeArray("A"));
+			Assert.Equal("y", q.GetString("A", 0));
+		}
+
+		[Fact]
 		public void MissingKeysReadAsEmpty()
 		{
 			Packet p = new Packet();

@@ -38,6 +38,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DeletingAPageKeepsTheImagesSharedAfterIt()
+		{
+			Canvas c = new Canvas();
+			System.Drawing.Bitmap b = new System.Drawing.Bitmap(8, 8);
+			b.SetPixel(1, 1, System.Drawing.Color.Red);
+			for (int i = 0; i < 3; i++)
+			{
+				if (i > 0) c.NewPage();
+				c.PutImage(1440, 1440, 1440, 1440, b, false);
+			}
+			c.Delete(1);
+			Assert.Equal(2, Regex.Matches(Pdf(c), "/I0 Do").Count);
+		}
+
+		[Fact]
 		public void TemplateSubstitutesTokensLogicAndTables()
 		{
 			string rtf = Path.GetTempFileName();

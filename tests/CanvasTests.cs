@@ -53,6 +53,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ColumnsFilledInBySetColWidthKeepTheirOwnWidth()
+		{
+			Canvas c = new Canvas();
+			int width = c.GetColWidth(1);
+			c.SetColWidth(3, width / 2);
+			Assert.Equal(width, c.GetColWidth(1));
+			Assert.Equal(width / 2, c.GetColWidth(3));
+		}
+
+		[Fact]
 		public void TemplateSubstitutesTokensLogicAndTables()
 		{
 			string rtf = Path.GetTempFileName();

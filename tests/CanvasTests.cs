@@ -63,6 +63,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AMissingImageAtItsNaturalSizeStillExports()
+		{
+			Canvas c = new Canvas();
+			c.PutImage(0, 0, 0, 0, Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png"), false);
+			Assert.Contains("/I0 Do", Pdf(c));
+		}
+
+		[Fact]
 		public void TemplateSubstitutesTokensLogicAndTables()
 		{
 			string rtf = Path.GetTempFileName();

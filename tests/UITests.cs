@@ -36,6 +36,10 @@ namespace Tests
 			Assert.Equal("Ann Lee", ((Packet)back[0]).GetString("Name"));
 			Assert.Equal(2500.5m, ((Packet)back[1]).GetDecimal("Premium"));
 			Assert.Throws<Exception>(() => FileStore.Load(d, "Missing"));
+			// a case saved by a writer that puts a byte order mark first
+			File.WriteAllText(d + "My_Case.XML", File.ReadAllText(d + "My_Case.XML"), new System.Text.UTF8Encoding(true));
+			Assert.Equal(2, FileStore.Load(d, "My Case").Count);
+			Assert.Equal("Ann Lee", new FileListItem(d + "My_Case.XML", "My Case", new ArrayList { "Client\tPerson/Name" }).ColData[0]);
 		}
 
 		[Fact]

@@ -167,6 +167,12 @@ namespace Tests
 			g.SelectedY = 3;
 			Assert.Equal(-1, g.SelectedY);
 			Assert.Equal(4, raised);
+			// a row inserted above the selection moves it down; with none selected none is made
+			g.YInsert(2);
+			Assert.Equal(-1, g.SelectedY);
+			g.SelectedY = 3;
+			g.YInsert(2);
+			Assert.Equal("Row 4", g[1, g.SelectedY + g.HeadingSize + 1]);
 		}
 			private static Control Find(Control c, string name)
 		{

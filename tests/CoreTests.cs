@@ -89,6 +89,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AmountsInWords()
+		{
+			Assert.Equal("Minus Five and 50/100", new NumberToText_en().Real(-5.5m, 2));
+			Assert.Equal("Un Million", new NumberToText_fr().Integer(1000000));
+			Assert.Equal("Deux Millions Cent", new NumberToText_fr().Integer(2000100));
+		}
+
+		[Fact]
 		public void ResourceArchiveEntries()
 		{
 			string f = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".NETRes");

@@ -527,6 +527,7 @@ namespace Library
             if (!bid)
             {
                 InputHide(ti);
+                if (tag.LastFSize != 0) ti.Font.Dispose();
 
                 Parent.Parent.DoScript(OnExit, "Exit for data " + Name);
                 Parent.Parent.Clean();
@@ -721,10 +722,12 @@ namespace Library
 
             if (tag.LastFSize != fsize)
             {
+                Font old = (tag.LastFSize != 0) ? i.Font : null;
                 tag.LastFSize = fsize;
 
                 float fs = ((float)fsize * (float)tag.ry) / (float)72;
                 i.Font = new Font(fname, fs, GraphicsUnit.Pixel);
+                if (old != null) old.Dispose();
             }
 
             tag.LastEdit = edit;

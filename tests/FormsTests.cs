@@ -38,9 +38,20 @@ public class FormsTests
 	public void FormFileRoundTripAndData()
 	{
 		string file = Path.Combine(Path.GetTempPath(), "Test.NETIForms");
-		NewForm().FileOut(file);
+		IFormsForm made = NewForm();
+		// a list whose items take more than 32767 bytes comes back whole
+		IFormsDataList list = new IFormsDataList();
+		list.Parent = (IFormsPage)made.List[0];
+		list.Name = "Pick";
+		list.Area = new Rectangle(1440, 2880, 2880, 360);
+		string[] items = new string[2000];
+		for (int i = 0; i < items.Length; i++) items[i] = "Choice number " + i;
+		list.List = string.Join("\r\n", items);
+		list.Parent.List.Add(list);
+		made.FileOut(file);
 		IFormsForm form = new IFormsForm();
 		form.FileIn(file);
+		Assert.Equal(list.List, ((IFormsDataList)form.GetData("Pick")).List);
 		form.GetString = new CallbackGetString(delegate(string n) { return n; });
 		Assert.Equal("Test", form.Name);
 		Assert.Equal("Test form", form.Title);

@@ -110,6 +110,15 @@ public class FormsTests
 		Assert.False(cc.Valid);
 		cc.Number = "4111111111111111";
 		Assert.True(cc.Valid, "card");
+		// style 3 draws the number with its decimals and no group separator
+		IFormsDataNumber num = new IFormsDataNumber();
+		num.Parent = page;
+		num.Area = new Rectangle(0, 0, 4320, 360);
+		num.Max = 100000M;
+		num.Precision = 2;
+		num.Style = 3;
+		num.Value = 1234.5M;
+		Assert.Equal(1234.5M.ToString("F2", form.InfoNumber), num.ToString());
 		IFormsDataDate d = (IFormsDataDate)form.GetData("When");
 		d.Max = new DateTime(2000, 1, 1);
 		Assert.Equal((int)my_template.MaxValueType.Value, d.MaxTest);

@@ -161,6 +161,12 @@ public class FormsTests
 		edit.Area = new Rectangle(100, 500, 800, 100);
 		slide.List.Add(edit);
 		show.List.Add(slide);
+		// a click far above the radio buttons picks none
+		PreFrameRadio radio = new PreFrameRadio();
+		radio.Parent = slide;
+		radio.Area = new Rectangle(100, 700, 800, 200);
+		radio.Text = "Yes\rNo";
+		Assert.False(radio.MouseDown(10, 0, null, Point.Empty, new Size(320, 240)));
 		string file = Path.Combine(Path.GetTempPath(), "Test.NETPresent");
 		show.FileOut(file);
 		PreShow back = new PreShow();

@@ -210,8 +210,10 @@ namespace Tests
 		{
 			ArrayList r = new ArrayList();
 			foreach (string n in new[] { "A", "B", "C" }) { RadioButton b = new RadioButton(); b.ID = "Radio" + n; b.Attributes["Code"] = n.ToLower(); b.Text = "Text" + n; r.Add(b); }
+			UtilRadioButton.Push(r, "c");
 			UtilRadioButton.Push(r, "b");
 			Assert.Equal("B", UtilRadioButton.Pull(r));
+			Assert.False(((RadioButton)r[2]).Checked);
 			UtilRadioButton.PushAttrib(r, "c", "Code");
 			Assert.Equal(2, UtilRadioButton.PullIndex(r));
 			((RadioButton)r[0]).Enabled = false;

@@ -17,6 +17,8 @@ namespace Tests
 			decimal premium = Run.Calc("AnnDefCalc", "FIND").GetDecimal("Premium");
 			Packet f = Run.Calc("AnnDefCalc", "VALUES", i => i["Premium"] = premium);
 			Assert.InRange(f.GetDecimal("GAV", 65), 149999m, 150001m);
+			Exception t = Assert.Throws<Exception>(() => Run.Calc("AnnDefCalc", "FIND", i => i["TargAge"] = 100));
+			Assert.Contains("\"TargAge\" must be from 55 to 99", t.Message);
 
 			Exception e = Assert.Throws<Exception>(() => Run.Calc("AnnDefCalc.badage", "VALUES"));
 			Assert.Contains("not available at age 90", e.Message);
@@ -31,6 +33,8 @@ namespace Tests
 			Assert.Equal(2559.26m, Run.Calc("AnnFlexCalc", "FIND").GetDecimal("Premium"));
 			Exception e = Assert.Throws<Exception>(() => Run.Calc("AnnFlexCalc.badprem", "VALUES"));
 			Assert.Contains("\"Premium\" must be from 2000 to 1000000", e.Message);
+			e = Assert.Throws<Exception>(() => Run.Calc("AnnFlexCalc", "VALUES", i => i["ModePrem"] = 4));
+			Assert.Contains("Invalid \"ModePrem\"", e.Message);
 		}
 
 		[Fact]
@@ -49,6 +53,7 @@ namespace Tests
 		{
 			Packet v = Run.Calc("SS7Calc", "VALUES");
 			Assert.Equal(104600.00m, v.GetDecimal("GAV", 65));
+			Assert.Equal(v.GetDecimal("GAV", 80), v.GetDecimal("GMSV", 80));
 			Assert.Equal(105983.66m, Run.Calc("SS7Calc", "FIND").GetDecimal("Premium"));
 			Exception e = Assert.Throws<Exception>(() => Run.Calc("SS7Calc.badstate", "VALUES"));
 			Assert.Contains("not available in state \"NY\"", e.Message);
@@ -82,6 +87,7 @@ namespace Tests
 			Packet v = Run.Calc("EIACalc", "VALUES");
 			Assert.Equal(104129.00m, v.GetDecimal("GTAV", 60));
 			Assert.Equal(104429.00m, v.GetDecimal("ITAV", 60));
+			Assert.Equal(v.GetDecimal("GI0AV", 60), v.GetDecimal("_GI0AV", 61));
 			decimal premium = Run.Calc("EIACalc", "FIND").GetDecimal("Premium");
 			Assert.InRange(Run.Calc("EIACalc", "VALUES", i => i["Premium"] = premium).GetDecimal("ITAV", 70), 149999m, 150001m);
 			Exception e = Assert.Throws<Exception>(() => Run.Calc("EIACalc.badage", "VALUES"));

@@ -38,6 +38,39 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DeletingAPageKeepsTheImagesSharedAfterIt()
+		{
+			Canvas c = new Canvas();
+			System.Drawing.Bitmap b = new System.Drawing.Bitmap(8, 8);
+			b.SetPixel(1, 1, System.Drawing.Color.Red);
+			for (int i = 0; i < 3; i++)
+			{
+				if (i > 0) c.NewPage();
+				c.PutImage(1440, 1440, 1440, 1440, b, false);
+			}
+			c.Delete(1);
+			Assert.Equal(2, Regex.Matches(Pdf(c), "/I0 Do").Count);
+		}
+
+		[Fact]
+		public void ColumnsFilledInBySetColWidthKeepTheirOwnWidth()
+		{
+			Canvas c = new Canvas();
+			int width = c.GetColWidth(1);
+			c.SetColWidth(3, width / 2);
+			Assert.Equal(width, c.GetColWidth(1));
+			Assert.Equal(width / 2, c.GetColWidth(3));
+		}
+
+		[Fact]
+		public void AMissingImageAtItsNaturalSizeStillExports()
+		{
+			Canvas c = new Canvas();
+			c.PutImage(0, 0, 0, 0, Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png"), false);
+			Assert.Contains("/I0 Do", Pdf(c));
+		}
+
+		[Fact]
 		public void TemplateSubstitutesTokensLogicAndTables()
 		{
 			string rtf = Path.GetTempFileName();
@@ -139,9 +172,11 @@ namespace Tests
 		public void PrintWithNoPagesGivesThePlugInsError()
 		{
 			Packet output;
+			string[] before = Directory.GetFiles(Path.GetTempPath());
 			Exception e = Assert.Throws<Exception>(() => Print("AnnDefCalc", null, o => { }, out output));
 			Assert.Contains("AnnDefPrint", e.Message);
 			Assert.Contains("Empty output", e.Message);
+			Assert.Empty(Array.FindAll(Directory.GetFiles(Path.GetTempPath()), f => Array.IndexOf(before, f) < 0));
 		}
 	}
 }

@@ -54,6 +54,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PacketImportKeepsANegativeBaseArraysSize()
+		{
+			Packet p = new Packet();
+			p["A", -1] = "x";
+			p["A", 0] = "y";
+			Packet q = new Packet();
+			q.Import(p);
+			Assert.Equal(2, q.SizeArray("A"));
+			Assert.Equal("y", q.GetString("A", 0));
+		}
+
+		[Fact]
 		public void MissingKeysReadAsEmpty()
 		{
 			Packet p = new Packet();
@@ -74,6 +86,14 @@ namespace Tests
 			DateTime b = DateTime.Parse(dob), d = DateTime.Parse(on);
 			Assert.Equal(last, PersonAge.CalcAgeLast(b, d));
 			Assert.Equal(nearest, PersonAge.CalcAgeNearest(b, d));
+		}
+
+		[Fact]
+		public void AmountsInWords()
+		{
+			Assert.Equal("Minus Five and 50/100", new NumberToText_en().Real(-5.5m, 2));
+			Assert.Equal("Un Million", new NumberToText_fr().Integer(1000000));
+			Assert.Equal("Deux Millions Cent", new NumberToText_fr().Integer(2000100));
 		}
 
 		[Fact]

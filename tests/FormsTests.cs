@@ -38,9 +38,20 @@ public class FormsTests
 	public void FormFileRoundTripAndData()
 	{
 		string file = Path.Combine(Path.GetTempPath(), "Test.NETIForms");
-		NewForm().FileOut(file);
+		IFormsForm made = NewForm();
+		// a list whose items take more than 32767 bytes comes back whole
+		IFormsDataList list = new IFormsDataList();
+		list.Parent = (IFormsPage)made.List[0];
+		list.Name = "Pick";
+		list.Area = new Rectangle(1440, 2880, 2880, 360);
+		string[] items = new string[2000];
+		for (int i = 0; i < items.Length; i++) items[i] = "Choice number " + i;
+		list.List = string.Join("\r\n", items);
+		list.Parent.List.Add(list);
+		made.FileOut(file);
 		IFormsForm form = new IFormsForm();
 		form.FileIn(file);
+		Assert.Equal(list.List, ((IFormsDataList)form.GetData("Pick")).List);
 		form.GetString = new CallbackGetString(delegate(string n) { return n; });
 		Assert.Equal("Test", form.Name);
 		Assert.Equal("Test form", form.Title);
@@ -99,6 +110,15 @@ public class FormsTests
 		Assert.False(cc.Valid);
 		cc.Number = "4111111111111111";
 		Assert.True(cc.Valid, "card");
+		// style 3 draws the number with its decimals and no group separator
+		IFormsDataNumber num = new IFormsDataNumber();
+		num.Parent = page;
+		num.Area = new Rectangle(0, 0, 4320, 360);
+		num.Max = 100000M;
+		num.Precision = 2;
+		num.Style = 3;
+		num.Value = 1234.5M;
+		Assert.Equal(1234.5M.ToString("F2", form.InfoNumber), num.ToString());
 		IFormsDataDate d = (IFormsDataDate)form.GetData("When");
 		d.Max = new DateTime(2000, 1, 1);
 		Assert.Equal((int)my_template.MaxValueType.Value, d.MaxTest);
@@ -141,6 +161,12 @@ public class FormsTests
 		edit.Area = new Rectangle(100, 500, 800, 100);
 		slide.List.Add(edit);
 		show.List.Add(slide);
+		// a click far above the radio buttons picks none
+		PreFrameRadio radio = new PreFrameRadio();
+		radio.Parent = slide;
+		radio.Area = new Rectangle(100, 700, 800, 200);
+		radio.Text = "Yes\rNo";
+		Assert.False(radio.MouseDown(10, 0, null, Point.Empty, new Size(320, 240)));
 		string file = Path.Combine(Path.GetTempPath(), "Test.NETPresent");
 		show.FileOut(file);
 		PreShow back = new PreShow();

@@ -36,6 +36,10 @@ namespace Tests
 			Assert.Equal("Ann Lee", ((Packet)back[0]).GetString("Name"));
 			Assert.Equal(2500.5m, ((Packet)back[1]).GetDecimal("Premium"));
 			Assert.Throws<Exception>(() => FileStore.Load(d, "Missing"));
+			// a case saved by a writer that puts a byte order mark first
+			File.WriteAllText(d + "My_Case.XML", File.ReadAllText(d + "My_Case.XML"), new System.Text.UTF8Encoding(true));
+			Assert.Equal(2, FileStore.Load(d, "My Case").Count);
+			Assert.Equal("Ann Lee", new FileListItem(d + "My_Case.XML", "My Case", new ArrayList { "Client\tPerson/Name" }).ColData[0]);
 		}
 
 		[Fact]
@@ -163,6 +167,12 @@ namespace Tests
 			g.SelectedY = 3;
 			Assert.Equal(-1, g.SelectedY);
 			Assert.Equal(4, raised);
+			// a row inserted above the selection moves it down; with none selected none is made
+			g.YInsert(2);
+			Assert.Equal(-1, g.SelectedY);
+			g.SelectedY = 3;
+			g.YInsert(2);
+			Assert.Equal("Row 4", g[1, g.SelectedY + g.HeadingSize + 1]);
 		}
 			private static Control Find(Control c, string name)
 		{

@@ -153,13 +153,7 @@ private void PushAdd_Click(Object sender, EventArgs e)
 			}
 		catch (Exception ex)
 			{
-			MyMessageBox.Show(this,
-			                  ex.Message,
-			                  TableMess.Table["ErrHeading"],
-			                  MessageBoxButtons.OK,
-			                  MessageBoxIcon.Exclamation,
-			                  GrowRate,
-			                  LangDocument.Document.DocumentElement);
+			ShowError(ex);
 			return;
 			}
 
@@ -185,13 +179,7 @@ private void PushEdit_Click(Object sender, EventArgs e)
 			}
 		catch (Exception ex)
 			{
-			MyMessageBox.Show(this,
-			                  ex.Message,
-			                  TableMess.Table["ErrHeading"],
-			                  MessageBoxButtons.OK,
-			                  MessageBoxIcon.Exclamation,
-			                  GrowRate,
-			                  LangDocument.Document.DocumentElement);
+			ShowError(ex);
 			return;
 			}
 
@@ -212,13 +200,7 @@ private void PushEdit_Click(Object sender, EventArgs e)
 				}
 			catch (Exception ex)
 				{
-				MyMessageBox.Show(this,
-				                  ex.Message,
-				                  TableMess.Table["ErrHeading"],
-				                  MessageBoxButtons.OK,
-				                  MessageBoxIcon.Exclamation,
-				                  GrowRate,
-				                  LangDocument.Document.DocumentElement);
+				ShowError(ex);
 				return;
 				}
 
@@ -511,6 +493,17 @@ private void PushRestore_Click(Object sender, EventArgs e)
 //============================================================================
 // FormContactList - Suport - Private
 //============================================================================
+private void ShowError(Exception ex)
+	{
+	MyMessageBox.Show(this,
+	                  ex.Message,
+	                  TableMess.Table["ErrHeading"],
+	                  MessageBoxButtons.OK,
+	                  MessageBoxIcon.Exclamation,
+	                  GrowRate,
+	                  LangDocument.Document.DocumentElement);
+	}
+
 private void ShowList()
 	{
 	// Refreshes with an empty path.

@@ -85,12 +85,12 @@ namespace Library
 			return Color.FromArgb(c & 0xFF, (c >> 8) & 0xFF, (c >> 16) & 0xFF);
 		}
 
-		private PointF P(Vector3d v)
+		private PointF ToBitmapPoint(Vector3d v)
 		{
 			return new PointF((v.X / size.X + 0.5f) * bitmap.Width, (0.5f - v.Y / size.Y) * bitmap.Height);
 		}
 
-		private float S(float d)
+		private float ToBitmapLength(float d)
 		{
 			return d / size.Y * bitmap.Height;
 		}
@@ -123,23 +123,23 @@ namespace Library
 
 		public void DrawCube(Vector3d at, ArrayList section, Vector3d box, int color, int type)
 		{
-			PointF c = P(at);
+			PointF c = ToBitmapPoint(at);
 			float w = box.X / size.X * bitmap.Width;
-			float h = S(box.Y);
+			float h = ToBitmapLength(box.Y);
 			using (Brush b = new SolidBrush(ToColor(color))) graphics.FillRectangle(b, c.X - w / 2, c.Y - h / 2, w, h);
 		}
 
 		public void DrawPolygon(ArrayList points, int color)
 		{
 			PointF[] p = new PointF[points.Count];
-			for (int i = 0; i < p.Length; i++) p[i] = P((Vector3d)points[i]);
+			for (int i = 0; i < p.Length; i++) p[i] = ToBitmapPoint((Vector3d)points[i]);
 			using (Brush b = new SolidBrush(ToColor(color))) graphics.FillPolygon(b, p);
 		}
 
 		public void DrawSphere(Vector3d at, float radius, int slices, int stacks, int color)
 		{
-			PointF c = P(at);
-			float r = S(radius);
+			PointF c = ToBitmapPoint(at);
+			float r = ToBitmapLength(radius);
 			using (Brush b = new SolidBrush(ToColor(color))) graphics.FillEllipse(b, c.X - r, c.Y - r, r * 2, r * 2);
 		}
 
@@ -155,14 +155,14 @@ namespace Library
 
 		public void DrawLine(Vector3d from, Vector3d to, float wide, int color)
 		{
-			using (Pen p = new Pen(ToColor(color), Math.Max(1, S(wide)))) graphics.DrawLine(p, P(from), P(to));
+			using (Pen p = new Pen(ToColor(color), Math.Max(1, ToBitmapLength(wide)))) graphics.DrawLine(p, ToBitmapPoint(from), ToBitmapPoint(to));
 		}
 
 		// a wedge of the pie from start to end (radians), seen from the front as a flat slice
 		public void DrawWedge(Vector3d at, ArrayList section, float height, float radius, float start, float end, int steps, int color, int type)
 		{
-			PointF c = P(at);
-			float r = S(radius + height);
+			PointF c = ToBitmapPoint(at);
+			float r = ToBitmapLength(radius + height);
 			using (Brush b = new SolidBrush(ToColor(color)))
 				graphics.FillPie(b, c.X - r, c.Y - r, r * 2, r * 2, (float)(start * 180 / Math.PI) - 90, (float)((end - start) * 180 / Math.PI));
 		}
@@ -170,8 +170,8 @@ namespace Library
 		// text with its lower left corner at at, of the given height
 		public void DrawString(Vector3d at, float height, int color, string text)
 		{
-			PointF c = P(at);
-			using (Font f = new Font("Arial", Math.Max(1, S(height)), GraphicsUnit.Pixel))
+			PointF c = ToBitmapPoint(at);
+			using (Font f = new Font("Arial", Math.Max(1, ToBitmapLength(height)), GraphicsUnit.Pixel))
 			using (Brush b = new SolidBrush(ToColor(color)))
 				graphics.DrawString(text, f, b, c.X, c.Y - f.GetHeight());
 		}

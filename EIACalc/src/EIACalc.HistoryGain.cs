@@ -29,7 +29,7 @@ if(fl_year < th_year + 1)
 	{
 	int fi_year = ((DateTime) dates[0]).Year;
 	int dif_a = fi_year - fl_year;
-	int year_d = ro_year - th_year;
+	int year_d = Math.Max(1, ro_year - th_year);
 	int rem_a = dif_a % year_d;
 	int new_fl = th_year + 1 + rem_a;
 	diff2 = new_fl - fi_year;

@@ -35,6 +35,8 @@ namespace Tests
 			Assert.Contains("\"Premium\" must be from 2000 to 1000000", e.Message);
 			e = Assert.Throws<Exception>(() => Run.Calc("AnnFlexCalc", "VALUES", i => i["ModePrem"] = 4));
 			Assert.Contains("Invalid \"ModePrem\"", e.Message);
+			// a single-bucket product takes each withdrawal from both of its pools
+			Assert.True(Run.Calc("AnnFlexCalc", "VALUES", null, p => p["Index"] = "TSAIII").GetDecimal("GW", 70) > 0);
 		}
 
 		[Fact]
@@ -92,6 +94,8 @@ namespace Tests
 			Assert.InRange(Run.Calc("EIACalc", "VALUES", i => i["Premium"] = premium).GetDecimal("ITAV", 70), 149999m, 150001m);
 			Exception e = Assert.Throws<Exception>(() => Run.Calc("EIACalc.badage", "VALUES"));
 			Assert.Contains("not available at age 88", e.Message);
+			// a proposal in the year after the index history's first year
+			Assert.True(Run.Calc("EIACalc", "VALUES", i => i["DateOfProposal"] = new DateTime(2005, 7, 1)).GetDecimal("ITAV", 60) > 0);
 		}
 
 		[Fact]

@@ -28,7 +28,7 @@ namespace Tests
 		}
 
 		// runs an input of examples/Calc through the loaders, as the example host does
-		public static Packet Calc(string example, string action, Action<Packet> change = null)
+		public static Packet Calc(string example, string action, Action<Packet> change = null, Action<ProdProfile> profile = null)
 		{
 			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 			doc.Load(Path.Combine(Dir, "..", "examples", "Calc", example + ".xml"));
@@ -44,6 +44,7 @@ namespace Tests
 			else
 			{
 				ProdProfile p = Profile(ex.GetAttribute("Profile"), ex.GetAttribute("Product"));
+				if (profile != null) profile(p);
 				ProdCalcLoad.Invoke(Dir, p.GetString("ObjCalc"), p, person, input, output, action);
 			}
 			return output;
